@@ -1,0 +1,7 @@
+namespace Xceed.SSH.Core
+{
+  public interface ISSHAlgorithmFactory<T>
+  {
+    T Create( string algorithmName );
+  }
+}

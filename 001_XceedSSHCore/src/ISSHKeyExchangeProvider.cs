@@ -1,0 +1,7 @@
+namespace Xceed.SSH.Core
+{
+  public interface ISSHKeyExchangeProvider
+  {
+    void KeyExchange( SSHPacketPayload serverKeyExchangeInitialization );
+  }
+}

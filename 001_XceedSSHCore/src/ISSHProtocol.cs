@@ -1,0 +1,11 @@
+namespace Xceed.SSH.Core
+{
+  public interface ISSHProtocol
+  {
+    SSHConnectionManager ConnectionManager { get; }
+    bool Connected { get; }
+
+    void Connect( SSHConnectionManager connectionManager );
+    void Disconnect();
+  }
+}

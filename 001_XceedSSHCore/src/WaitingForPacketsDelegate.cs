@@ -1,0 +1,4 @@
+namespace Xceed.SSH.Core
+{
+  public delegate void WaitingForPacketsDelegate();
+}

@@ -1,0 +1,9 @@
+namespace Xceed.SSH.Protocols
+{
+  public interface EllipticCurve
+  {
+    string Name { get; }
+
+    int HashingSize { get; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace Xceed.SSH.Protocols
+{
+  public interface IDataIntegrityAlgorithmOverride
+  {
+    string DataIntegrityAlgorithmOverride { get; }
+  }
+}

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Xceed.SSH.Protocols
+{
+  public interface ISSHPublicKeyAuthenticationDataSource
+  {
+    void Read( Stream stream, byte[] passphrase );
+  }
+}

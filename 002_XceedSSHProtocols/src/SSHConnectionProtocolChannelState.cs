@@ -1,0 +1,10 @@
+namespace Xceed.SSH.Protocols
+{
+  public enum SSHConnectionProtocolChannelState
+  {
+    Closed,
+    EofTransmit,
+    EofReceive,
+    Opened
+  }
+}

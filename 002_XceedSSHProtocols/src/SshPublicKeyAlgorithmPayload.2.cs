@@ -1,0 +1,12 @@
+using Xceed.SSH.Core;
+
+namespace Xceed.SSH.Protocols
+{
+  public abstract class SshPublicKeyAlgorithmPayload : SSHPayload
+  {
+    public abstract string PublicKeyAlgorithmString
+    {
+      get;
+    }
+  }
+}

@@ -1,0 +1,483 @@
+using System;
+using System.IO;
+
+using System.Text.RegularExpressions;
+using Azure;
+using Azure.Storage.Blobs;
+using Azure.Storage;
+using Azure.Storage.Blobs.Models;
+using Azure.Storage.Blobs.Specialized;
+
+
+using System.Web;
+
+namespace AlreTor
+{
+    /// <summary>
+    /// Summary description for LORROLIOAzureBlobTransferExecutor.
+    /// </summary>
+    public class LORROLIOAzureBlobTransferExecutor : AlreTorGroupExecutor
+    {
+
+        public override bool Execute(bool bInvertDefaultMode)
+        {
+            bool bSuccess = true;
+
+            StatusFile sfLogger = StatusFile.GetInstance();
+            if (TransferGroup.Direction == Common.Core.Data.TransferDirection.Incoming)
+            {
+                LogLogMessage(FileLogging.LogLevel.INFO, "Azure Storage Blob Jobstep incoming (receiving) started.");
+
+                string bucketName = TransferGroup.BucketName;
+
+                string accessKey = this.parentJob.AccessKey;
+
+                BlobServiceClient s3Client = null;
+                // Create Azure Blobclient
+                try
+                {
+                    s3Client = new BlobServiceClient(accessKey);
+
+
+                }
+                catch (System.Exception exc)
+                {
+                    LogLogMessage(FileLogging.LogLevel.ERROR, "Azure BlobServiceClient error:", exc);
+                    bSuccess = false;
+                }
+                if (this.parentJob.UseProxy)
+                {
+
+                    LogLogMessage(FileLogging.LogLevel.ERROR, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
+                }
+
+                if (s3Client == null)
+                {
+                    return false;
+                }
+
+                // Check existence of the Blob Container
+                BlobContainerClient buck = null;
+                var blobContainers = s3Client.GetBlobContainers();
+                bool bExists = false;
+
+                try
+                {
+                    foreach (var item in blobContainers)
+                    {
+                        if (item.Name == bucketName)
+                        {
+                            bExists = true;
+                        }
+                    }
+
+                }
+                catch (System.Exception exc)
+                {
+                    LogLogMessage(FileLogging.LogLevel.ERROR, "Azure BlobServiceClient error:", exc);
+                    bSuccess = false;
+                }
+                if (bExists == false)
+                {
+                    // As we are only 'reading' we do not want to create a Blob Container
+                    return bSuccess;
+                }
+                else
+                {
+                    buck = s3Client.GetBlobContainerClient(bucketName);
+                }
+
+
+
+
+
+                Azure.Pageable<BlobItem> Allobjects = buck.GetBlobs();
+
+                Wildcard    wc = new Wildcard(ConstructKeyname(transferGroup.RemoteDir, transferGroup.Mask), RegexOptions.IgnoreCase);
+
+                foreach (var item in Allobjects)
+                {
+
+                    string key = item.Name;
+
+                    LogLogMessage(FileLogging.LogLevel.VERBOSE, String.Format("Checking if {0} matches mask {1} in folder {2}", key, TransferGroup.Mask, TransferGroup.RemoteDir));
+
+                    bool isMatch = false;
+
+
+                    isMatch = wc.IsMatch(key);
+
+                    if (isMatch)
+                    {
+                        string regexp = wc.ToString();
+                        int count = Regex.Matches(regexp, '/'.ToString()).Count;
+                        int count2 = Regex.Matches(key, '/'.ToString()).Count;
+
+                        if (count == count2)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.VERBOSE, "We have a match");
+                            isMatch = true;
+                        } else
+                        {
+                            LogLogMessage(FileLogging.LogLevel.VERBOSE, "We do not have a real match. It's a subfolder. Lets Skip this.");
+                            isMatch = false;
+                        }
+
+
+
+                    }
+
+                    if (isMatch)
+                    {
+                        long ? size = item.Properties.ContentLength;
+                        if (size.HasValue)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.VERBOSE, string.Format("Blobsize = {0} bytes", size.Value));
+                        }
+                        else
+                        {
+                            LogLogMessage(FileLogging.LogLevel.VERBOSE, "Blobsize unknown");
+                        }
+
+
+
+                        BlobClient blobclient = null;
+
+                        try
+                        {
+                            blobclient = buck.GetBlobClient(item.Name);
+                        }
+                        catch (System.Exception exc)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure GetBlobClient error:", exc);
+                            bSuccess = false;
+                        }
+                        if (bSuccess == false)
+                        {
+                            continue;
+                        }
+                        string file = NormalizeKey(item.Name);
+                        string localFile = Path.Combine(TransferGroup.LocalDir, file);
+
+
+                        if (File.Exists(localFile))
+                        {
+                            LogLogMessage(FileLogging.LogLevel.VERBOSE, "Deleting already existing local file");
+                            File.Delete(localFile);
+                        }
+
+                        LogLogMessage(FileLogging.LogLevel.INFO, String.Format("Downloading to {0}", localFile));
+
+                        try
+                        {
+                            Azure.Response response = blobclient.DownloadTo(localFile);
+                            LogLogMessage(FileLogging.LogLevel.VERBOSE, String.Format("Status: {0}", response.Status));
+                            LogLogMessage(FileLogging.LogLevel.VERBOSE, String.Format("Status: {0}", response.ReasonPhrase));
+                        }
+                        catch (System.Exception exc)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure DownloadTo error:", exc);
+                            bSuccess = false;
+                        }
+                        if (bSuccess == false || this.transferGroup.Delete == false)
+                        {
+                            continue;
+                        }
+                        // DELETE FILE FROM REMOTE CONTAINER
+
+                        LogLogMessage(FileLogging.LogLevel.INFO, String.Format("Delete file {1} from Container {0}", bucketName, file));
+
+                        try
+                        {
+                            blobclient.DeleteIfExists(Azure.Storage.Blobs.Models.DeleteSnapshotsOption.None);
+
+                        }
+                        catch (System.Exception exc)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure GetBlobClient error:", exc);
+                            bSuccess = false;
+                            continue;
+                        }
+
+
+
+
+
+                    }
+                    else
+                    {
+                        LogLogMessage(FileLogging.LogLevel.VERBOSE, "Not Matching");
+                    }
+
+
+                }
+
+
+
+                return bSuccess;
+            } else
+            {
+                LogLogMessage(FileLogging.LogLevel.INFO, "Azure Storage Blob Jobstep outgoing (sending) started.");
+
+                DirectoryInfo dirInfo = new DirectoryInfo(TransferGroup.LocalDir);
+                FileInfo[] files = null;
+                BlobServiceClient s3Client = null;
+
+
+                try
+                {
+                    files = dirInfo.GetFiles(TransferGroup.Mask);
+                }
+                catch (System.Exception exc)
+                {
+
+                    bSuccess = false;
+                    LogLogMessage(FileLogging.LogLevel.INFO, "Directory Exception: " + exc.Message, exc);
+
+                }
+
+
+                if (bSuccess)
+                {
+
+                    LogLogMessage(FileLogging.LogLevel.VERBOSE, string.Format("{0} files selected for transfer.", files.Length));
+
+
+
+                    if (files.Length > 0)
+                    {
+
+
+                        if (this.parentJob.UseProxy)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.INFO, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
+                            if (ParentJob.ProxyUsername.Length > 0)
+                            {
+                                LogLogMessage(FileLogging.LogLevel.INFO, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
+                            }
+
+                            LogLogMessage(FileLogging.LogLevel.ERROR, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
+
+                        }
+
+                        string accessKey = this.parentJob.AccessKey;
+
+                        try
+                        {
+
+                            s3Client = new BlobServiceClient(accessKey);
+
+                        }
+                        catch (System.Exception exc)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure error:", exc);
+                            bSuccess = false;
+                        }
+
+                        if (s3Client == null)
+                        {
+                            return false;
+                        }
+
+                        string bucketName = transferGroup.BucketName;
+                        BlobContainerClient buck = null;
+
+                        var blobContainers = s3Client.GetBlobContainers();
+                        bool bExists = false;
+
+                        try
+                        {
+                            foreach (var item in blobContainers)
+                            {
+                                if (item.Name == bucketName)
+                                {
+                                    bExists = true;
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exc)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure error:", exc);
+                            bSuccess = false;
+                        }
+
+
+
+                        if (bExists == false)
+
+                        {
+                            try
+                            {
+                                buck = s3Client.CreateBlobContainer(bucketName, PublicAccessType.None);
+
+
+                            }
+                            catch (System.Exception exc)
+                            {
+                                bSuccess = false;
+                                LogLogMessage(FileLogging.LogLevel.ERROR, "Azure CreateBlobContainer error:", exc);
+                            }
+
+                        }
+                        else
+                        {
+
+                            try
+                            {
+                                buck = s3Client.GetBlobContainerClient(bucketName);
+                            }
+                            catch (System.Exception exc)
+                            {
+                                bSuccess = false;
+                                LogLogMessage(FileLogging.LogLevel.ERROR, "Azure GetBlobContainerClient error:", exc);
+                            }
+
+                        }
+
+
+                        if (bSuccess)
+                        {
+                            foreach (FileInfo file in files)
+                            {
+
+                                string keyName = ConstructKeyname(TransferGroup.RemoteDir, file.Name);
+
+                                LogLogMessage(FileLogging.LogLevel.INFO, string.Format("Uploading {0}", file.Name));
+
+
+
+                                try
+                                {
+                                    BlobClient blobclient = null;
+                                    try
+                                    {
+                                        blobclient = buck.GetBlobClient(keyName);
+                                    }
+                                    catch (System.Exception exc)
+                                    {
+                                        LogLogMessage(FileLogging.LogLevel.ERROR, "Azure GetBlobClient error:", exc);
+                                        bSuccess = false;
+                                    }
+                                    if (bSuccess)
+                                    {
+                                        try
+                                        {
+                                            using (FileStream uploadFileStream = File.OpenRead(file.FullName))
+                                            {
+                                                try
+                                                {
+                                                    String contentType = GetContentType(file.Name);
+
+                                                    LogLogMessage(FileLogging.LogLevel.VERBOSE, string.Format("Content type is: {0}", contentType));
+                                                    blobclient.Upload(uploadFileStream, new BlobHttpHeaders { ContentType = contentType }, null);
+                                                    long sizetotal = blobclient.GetProperties().Value.ContentLength;
+
+                                                    LogLogMessage(FileLogging.LogLevel.INFO, String.Format("Original file size: {0}",  file.Length));
+                                                    LogLogMessage(FileLogging.LogLevel.INFO, String.Format("Uploaded {0} bytes.", sizetotal));
+
+                                                    LogLogMessage(FileLogging.LogLevel.VERBOSE, "File uploaded ");
+                                                }
+                                                catch (System.Exception exc)
+                                                {
+                                                    LogLogMessage(FileLogging.LogLevel.ERROR, "Azure Upload error:", exc);
+                                                    bSuccess = false;
+                                                }
+                                            }
+
+
+
+                                            if (bSuccess && TransferGroup.Delete)
+                                            {
+                                                LogLogMessage(FileLogging.LogLevel.INFO, string.Format("Deleting {0} ", file.FullName));
+                                                try
+                                                {
+                                                    File.Delete(file.FullName);
+                                                }
+                                                catch (System.Exception e)
+                                                {
+                                                    LogLogMessage(FileLogging.LogLevel.ERROR, string.Format("Delete of {0} failed: {1}", file.FullName, e.Message));
+                                                    bSuccess = false;
+                                                }
+                                            }
+                                        }
+                                        catch (System.Exception exc)
+                                        {
+                                            LogLogMessage(FileLogging.LogLevel.ERROR, "File read error", exc);
+                                        }
+                                    }
+
+
+                                }
+                                catch (System.Exception exc)
+                                {
+                                    bSuccess = false;
+                                    LogLogMessage(FileLogging.LogLevel.ERROR, "Azure error:", exc);
+                                }
+
+                            }
+                        }
+
+                    }
+                }
+
+                return bSuccess;
+
+            }
+
+
+
+
+
+
+        }
+        private string NormalizeDirectory(string remoteDir)
+        {
+            remoteDir = remoteDir.Replace("\\", "/");
+            if (remoteDir.StartsWith("/"))
+                remoteDir = remoteDir.Substring(1);
+            return remoteDir;
+        }
+
+        private string ConstructKeyname(string remoteDir, string name)
+        {
+            /* string replacements of \\ by / */
+            remoteDir = NormalizeDirectory(remoteDir);
+            /* make sure remoteDir ends with a / */
+            if (remoteDir.Length > 0 && !remoteDir.EndsWith("/"))
+                remoteDir = remoteDir + "/";
+            return remoteDir + name;
+
+        }
+        private string NormalizeKey(string keyname)
+        {
+            if (keyname.EndsWith("/"))
+            {
+                return null;
+            }
+            int d = keyname.LastIndexOf('/');
+            if (d < 0)
+                return keyname;
+            return keyname.Substring(d + 1);
+        }
+        /// <summary>
+        /// Obtain ContentType by file name
+        /// </summary>
+        /// <param name="fileName"></param>
+        /// <returns></returns>
+        public string GetContentType(string fileName)
+        {
+            string contentType = MimeMapping.GetMimeMapping(fileName);
+
+
+            if (contentType == string.Empty)
+            {
+                contentType = "application/octed-stream";
+            }
+            return contentType;
+        }
+
+
+
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+
+using FileLogging;
+
+namespace AlreTor
+{
+	/// <summary>
+	/// Summary description for LORROLIOCopyTransferGroupExecutor.
+	/// </summary>
+	public class LORROLIOCopyTransferGroupExecutor : AlreTorGroupExecutor
+	{
+        public LORROLIOCopyTransferGroupExecutor()
+        {
+
+        }
+
+        public override bool Execute(bool bInvertDefaultMode)
+        {
+
+            string localPath = string.Empty;
+            string remotePath = string.Empty;
+            if (bInvertDefaultMode)
+            {
+                return false;
+            }
+
+            if (TransferGroup.Direction == Common.Core.Data.TransferDirection.Incoming)
+            {
+                localPath = ParentJob.Url + "\\" + TransferGroup.RemoteDir ;
+                remotePath = TransferGroup.LocalDir;
+            }
+            else if (TransferGroup.Direction == Common.Core.Data.TransferDirection.Outgoing)
+            {
+                localPath = TransferGroup.LocalDir;
+                remotePath = ParentJob.Url + "\\" + TransferGroup.RemoteDir;
+
+            }
+            if(localPath == string.Empty || remotePath  == string.Empty)
+            {
+                return false;
+            }
+
+
+            string[] files = Directory.GetFiles(localPath, TransferGroup.Mask);
+
+            if(files.Length>0)
+            {
+                foreach (string fPath in files)
+                {
+                    FileInfo fInfo = new FileInfo(fPath);
+
+                    fInfo.CopyTo(remotePath + "\\" + fInfo.Name, true);
+
+                }
+            }
+
+            return true;
+        }
+
+
+    }
+}

@@ -1,0 +1,1096 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using FileLogging;
+
+using Xceed.Ftp;
+
+namespace AlreTor
+{
+    public class LORROLIOFtpTransferGroupExecutor : AlreTorGroupExecutor
+    {
+        public int currentPercent;
+        public int Port;
+        private List<FtpItemInfo> ftpItemInfos = new List<FtpItemInfo>();
+
+        /// <summary>
+        /// Constructor of class LORROLIOFtpTransferGroupExecutor
+        /// </summary>
+        public LORROLIOFtpTransferGroupExecutor()
+        {
+            currentPercent = -1;
+        }
+
+        public override bool Execute( bool bInvertDefaultMode)
+        {
+            bool everyPutFileSucceded = false;
+            FtpClient ftp;
+            bool bSuccess = true;
+            FtpItemInfoList ftpDirectoryInfo = null;
+            Certificate certificate = null;
+            StatusFile stf = StatusFile.GetInstance();
+
+            if (TransferGroup.Direction == AlreTorGroup.TransferGroupDirection.Incoming)
+            {
+                LogLogMessage(LogLevel.INFORM, "FTP Jobstep incoming (receiving) started.");
+            }
+            else
+            {
+                LogLogMessage(LogLevel.INFORM, "FTP Jobstep outgoing (sending) started.");
+            }
+
+            if (TransferGroup.Direction == AlreTorGroup.TransferGroupDirection.Incoming)
+            {
+                ftp = new FtpClient();
+
+                if (this.ParentJob.XceedLogging.Length > 0)
+                {
+                    ftp.TraceWriter = new StreamWriter(this.ParentJob.XceedLogging, true);
+                }
+
+                if (this.ParentJob.PassiveOverrideIP == true)
+                {
+                    ftp.UseRemoteAddress = true;
+                }
+
+                ftp.StateChanged += new EventHandler(ftp_StateChanged);
+                ftp.FileTransferStatus += new FileTransferStatusEventHandler(ftp_FileTransferStatus);
+
+                if (this.parentJob.UseProxy)
+                {
+                    ProxyClient proxy = null;
+                    if (this.ParentJob.ProxyType == "HTTP" || this.ParentJob.ProxyType == string.Empty)
+                    {
+                        LogLogMessage(LogLevel.INFORM, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
+                        if (this.ParentJob.ProxyUsername.Length == 0)
+                        {
+                            if (this.ParentJob.ProxyPort == 0)
+                            {
+                                 proxy = new HttpProxyClient(this.ParentJob.ProxyAddress);
+                            }
+                            else
+                            {
+                                LogLogMessage(LogLevel.INFORM, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
+                                proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort);
+                            }
+                        }
+                        else
+                        {
+                            int pport = this.ParentJob.Port;
+                            if (pport == 0)
+                            {
+                                pport = 80;
+                            }
+                            proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
+                            LogLogMessage(LogLevel.INFORM, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
+                        }
+                        ftp.Proxy = proxy;
+                    }
+                    if (this.ParentJob.ProxyType == "SOCKS4" || this.ParentJob.ProxyType == "SOCKS5")
+                    {
+                        LogLogMessage(LogLevel.INFORM, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
+                    }
+                }
+
+                if (bInvertDefaultMode)
+                {
+                    ftp.PassiveTransfer = !this.ParentJob.PassiveTransfer;
+                    if (ftp.PassiveTransfer)
+                    {
+                        LogLogMessage(LogLevel.DEBUG, "Retry Modus: Passive transfermode used.");
+                    }
+                    else
+                    {
+                        LogLogMessage(LogLevel.DEBUG, "Retry Modus: Active transfermode used.");
+                    }
+                }
+                else
+                {
+                    ftp.PassiveTransfer = this.ParentJob.PassiveTransfer;
+                }
+
+                if (ftp.PassiveTransfer)
+                {
+                    LogLogMessage(LogLevel.INFORM, "Passive transfermode used.");
+                }
+                else
+                {
+                    LogLogMessage(LogLevel.INFORM, "Active transfermode used.");
+                }
+
+                LogLogMessage(LogLevel.INFORM, string.Format("Port: {0}", parentJob.Port));
+
+                if (parentJob.CertificateFilename != string.Empty)
+                {
+                    try
+                    {
+                        X509Certificate2 xc = new X509Certificate2(parentJob.CertificateFilename, parentJob.CertificatePassword);
+                        certificate = new Xceed.Ftp.Certificate(parentJob.CertificateFilename, parentJob.CertificatePassword);
+                    }
+                    catch (Exception e)
+                    {
+                        LogLogMessage(LogLevel.INFORM, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
+                        certificate = null;
+                    }
+                }
+                ftp.CertificateReceived += new CertificateReceivedEventHandler(ftp_CertificateReceived);
+
+                try
+                {
+                    switch (this.parentJob.LoginMode)
+                    {
+                        case AlreTorJob.LogInModes.Normally:
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                            break;
+                        case AlreTorJob.LogInModes.ImplicitSSL:
+                            if (parentJob.Port != 990)
+                                LogLogMessage(LogLevel.INFORM, "port should be 990 for Implicit SSL");
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port, AuthenticationMethod.ImplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate);
+                            break;
+                        case AlreTorJob.LogInModes.ExplicitSSL30:
+                        case AlreTorJob.LogInModes.SSL3:
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                            ftp.Authenticate(AuthenticationMethod.ExplicitSSL3, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                            break;
+                        case AlreTorJob.LogInModes.ExplicitSSL31:
+                        case AlreTorJob.LogInModes.TlsSSL:
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                            ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                            break;
+                        case AlreTorJob.LogInModes.SSL2:
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                            ftp.Authenticate(AuthenticationMethod.ExplicitSSL2, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                            break;
+                        case AlreTorJob.LogInModes.SSLAuto:
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                            ftp.Authenticate(AuthenticationMethod.AutoDetectSSL, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                            break;
+                        case AlreTorJob.LogInModes.TlsAuto:
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                            ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                            break;
+                        case AlreTorJob.LogInModes.TLS11:
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                            ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                            break;
+                        case AlreTorJob.LogInModes.TLS12:
+                            ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                            ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                            break;
+                    }
+                }
+                catch (FtpInvalidStateException fise)
+                {
+                    bSuccess = false;
+                    LogLogMessage(LogLevel.INFORM, fise);
+                }
+                catch (FtpReplyException fre)
+                {
+                    bSuccess = false;
+                    LogLogMessage(LogLevel.INFORM, fre);
+                }
+                catch (FtpIOException fioe)
+                {
+                    bSuccess = false;
+                    LogLogMessage(LogLevel.INFORM, fioe);
+                }
+                catch (FtpInternalException fie)
+                {
+                    bSuccess = false;
+                    LogLogMessage(LogLevel.INFORM, fie);
+                }
+                catch (Exception e)
+                {
+                    bSuccess = false;
+                    LogLogMessage(LogLevel.INFORM, e);
+                }
+
+                if (bSuccess)
+                {
+                    try
+                    {
+                        ftp.Login(ParentJob.User, ParentJob.Password);
+                    }
+                    catch (FtpInvalidStateException fise)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fise);
+                    }
+                    catch (FtpReplyException fre)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fre);
+                    }
+                    catch (FtpIOException fioe)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fioe);
+                    }
+                    catch (FtpInternalException fie)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fie);
+                    }
+                    catch (Exception e)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, e);
+                    }
+                }
+                 
+                if (bSuccess)
+                {
+                    //Change Ftp-Server Folder based on Settings
+                    try
+                    {
+                        LogLogMessage(LogLevel.TRACE, string.Format("Directory before change is: {0}", ftp.GetCurrentFolder()));
+                        ftp.ChangeCurrentFolder(TransferGroup.RemoteDir);
+                        LogLogMessage(LogLevel.TRACE, string.Format("Directory after change is: {0}", ftp.GetCurrentFolder()));
+                    }
+                    catch (Exception e)
+                    {
+                        LogLogMessage(LogLevel.FATAL, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
+                        LogLogMessage(LogLevel.FATAL, string.Format("Message: {0}", e.Message));
+                        if (ftp.Connected)
+                        {
+                            ftp.Disconnect();
+                        }
+                        bSuccess = false;
+                    }
+                }
+                if (bSuccess)
+                {
+                    //Change Binary/Ascii Mode based on Settings
+                    ftp.RepresentationType = TransferGroup.RepresentationType;
+                    if (ftp.RepresentationType == Xceed.Ftp.RepresentationType.Binary)
+                    {
+                        LogLogMessage(LogLevel.INFORM, "Binary transfer.");
+                    }
+                    else
+                    {
+                        LogLogMessage(LogLevel.INFORM, "ASCII transfer.");
+                    }
+
+                    if (ParentJob.TryStreamingMode)
+                    {
+                        try
+                        {
+                            ftp.ChangeTransferMode(Xceed.Ftp.TransferMode.ZlibStreamMode);
+                        }
+                        catch (Exception e)
+                        {
+                            LogLogMessage(LogLevel.DEBUG, "Warning: could not use streamingmode for this server: " + e.Message, e);
+                        }
+                    }
+                }
+                    //Lockfile optional
+                if (bSuccess && this.ParentJob.WithLock)
+                {
+                    try
+                    {
+                        PutLockFile(ftp);
+                        everyPutFileSucceded = true;
+                    }
+                    catch (Exception e)
+                    {
+                        LogLogMessage(LogLevel.INFORM, "Warning: Could not create lock file. Proceding without lock.");
+                        LogLogMessage(LogLevel.INFORM, string.Format("Warning: Message {0}.", e.Message), e);
+                        everyPutFileSucceded = false;
+                    }
+                }
+
+                //Overall filelist of Directory on Ftp-Server
+                if (bSuccess)
+                {
+                    try
+                    {
+                        ftpDirectoryInfo = ftp.GetFolderContents();
+                        ftpItemInfos = RemoveFilesFromListNotMatchingMask(ftpDirectoryInfo, TransferGroup.Mask);
+                        if (ftpItemInfos != null)
+                        {
+                            LogLogMessage(LogLevel.TRACE, string.Format("{0} number of files are selected for the mask {1} in folder {2}", ftpItemInfos.Count, TransferGroup.Mask, ftp.GetCurrentFolder()));
+                        }
+                        else
+                        {
+                            LogLogMessage(LogLevel.TRACE, string.Format("No files are selected for the mask {0} in folder {1}", TransferGroup.Mask, ftp.GetCurrentFolder()));
+                        }
+                    }
+                    catch (FtpTimeoutException fte)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fte);
+                    }
+                    catch (FtpInvalidStateException fise)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fise);
+                    }
+                    catch (FtpReplyException fre)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fre);
+                    }
+                    catch (FtpIOException fioe)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fioe);
+                    }
+                    catch (FtpInternalException fie)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fie);
+                    }
+                    catch (Exception e)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, e);
+                    }
+                }
+                
+                if (bSuccess)
+                {
+                    if (ftpItemInfos != null)
+                    {
+                        foreach (FtpItemInfo fi in ftpItemInfos) // foreach File/directory in current Ftp-Server directory!
+                        {
+                            LogLogMessage(LogLevel.DEBUG, string.Format("Retrieving file {0}, Size {1}, Created {2}", fi.Name, fi.Size, fi.DateTime.ToString()));
+
+                            bSuccess = true;
+                            if (fi.Size == 0)
+                            {
+                                if (transferGroup.SkipZeroBytes)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", fi.Name));
+                                    bSuccess = false;
+                                }
+                                else
+                                {
+                                    LogLogMessage(LogLevel.INFORM, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", fi.Name));
+                                }
+                            }
+
+                            if (bSuccess)
+                            {
+                                try
+                                {
+                                    LogLogMessage(LogLevel.INFORM, string.Format("GET {0} to {1}, Size: {2}", fi.Name, TransferGroup.LocalDir + @"\" + fi.Name, fi.Size));
+                                    ftp.ReceiveFile(fi.Name, TransferGroup.LocalDir + @"\" + fi.Name, false);
+                                }
+                                catch (FtpInvalidStateException fise)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fise);
+                                    bSuccess = false;
+                                }
+                                catch (FtpReplyException fre)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fre);
+                                    bSuccess = false;
+                                }
+                                catch (FtpIOException fioe)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fioe);
+                                    bSuccess = false;
+                                }
+                                catch (FtpInternalException fie)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fie);
+                                    bSuccess = false;
+                                }
+                                catch (FtpTimeoutException fte)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fte);
+                                    bSuccess = false;
+                                }
+                                catch (Exception e)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, e);
+                                    bSuccess = false;
+                                }
+                            }
+
+
+                            if (bSuccess)
+                            {
+                                //filecheck optional if client and server is speaking right!!!
+                                if (ParentJob.WithCheck)
+                                {
+                                    FileInfo fiLocal = new FileInfo(TransferGroup.LocalDir + @"\" + fi.Name);
+                                    if (fiLocal.Length != fi.Size)
+                                    {
+                                        if (ftp.RepresentationType == Xceed.Ftp.RepresentationType.Binary)
+                                        {
+                                            LogLogMessage(LogLevel.ERROR, string.Format("File retrieved does not have the same length. {0} On Server {1}, Local {2}", fi.Name, fi.Size, fiLocal.Length));
+                                            bSuccess = false;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        LogLogMessage(LogLevel.DEBUG, "SizeCheck: Local Size and Server Size are equal.");
+                                    }
+                                }
+                                else
+                                {
+                                    LogLogMessage(LogLevel.DEBUG, "Sizecheck Skipped. WithCheck = false");
+                                }
+                            }
+
+                            //delete on ftp server file if parent.delete == true
+                            if (bSuccess && TransferGroup.Delete)
+                            {
+                                try
+                                {
+                                    LogLogMessage(LogLevel.INFORM, string.Format("Delete {0} from server", fi.Name));
+                                    ftp.DeleteFile(fi.Name);
+                                }
+                                catch (FtpInvalidStateException fise)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fise);
+                                    bSuccess = false;
+                                }
+                                catch (FtpReplyException fre)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fre);
+                                    bSuccess = false;
+                                }
+                                catch (FtpIOException fioe)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fioe);
+                                    bSuccess = false;
+                                }
+                                catch (FtpInternalException fie)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, fie);
+                                    bSuccess = false;
+                                }
+                                catch (Exception e)
+                                {
+                                    LogLogMessage(LogLevel.INFORM, e);
+                                    bSuccess = false;
+                                }
+                            }
+
+                            if (bSuccess)
+                            {
+                                stf.LogStatus(fi.Name, StatusFile.Status.Okay, StatusFile.Direction.Receiving);
+                            }
+                            else
+                            {
+                                stf.LogStatus(fi.Name, StatusFile.Status.Error, StatusFile.Direction.Receiving);
+                            }
+                        }
+                        ResetStats();
+                    }
+
+                }
+                else
+                {
+                    stf.LogStatus("ALL", StatusFile.Status.CouldNotListDirectory, StatusFile.Direction.Receiving);
+                }
+
+                if (everyPutFileSucceded)
+                { 
+                    try
+                    {
+                       RemoveLockFile(ftp);
+
+                    }
+                    catch (Exception e)
+                    {
+                        LogLogMessage(LogLevel.FATAL, "Could not remove lockfile." + e.Message);
+                        stf.LogStatus("ALL", StatusFile.Status.CouldNotRemoveLockFile, StatusFile.Direction.Receiving);
+                    }
+                }
+                
+                //Disconnect
+                try
+                {
+                    if (ftp.Connected)
+                    {
+                        ftp.Disconnect();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+
+               
+                // Write the trace of the FtpClient to the file.
+                if ((ftp != null) && (ftp.TraceWriter != null))
+                {
+                    ftp.TraceWriter.Close();
+                    ftp.TraceWriter.Dispose();
+                    ftp.TraceWriter = null;
+                }
+            }
+            else // Direction outgoing. File is sent.
+            {
+
+                // Check Files in Directory
+                DirectoryInfo di = new DirectoryInfo(TransferGroup.LocalDir);
+                FileInfo[] fisLocal = null;
+                
+                try
+                {
+                    fisLocal = di.GetFiles(TransferGroup.Mask);
+                }
+                catch (Exception e)
+                {
+                    bSuccess = false;
+                    LogLogMessage(LogLevel.INFORM, "Directory Exception: " + e.Message, e);
+                }
+
+                if (bSuccess && fisLocal.Length != 0)
+                {
+                    ftp = new FtpClient();
+
+                    if (ParentJob.XceedLogging.Length > 0)
+                    {
+                        ftp.TraceWriter = new StreamWriter(this.ParentJob.XceedLogging, true);
+                    }
+
+                    if (this.ParentJob.PassiveOverrideIP == true)
+                    {
+                        ftp.UseRemoteAddress = true;
+                    }
+
+                    ftp.StateChanged += new EventHandler(ftp_StateChanged);
+                    ftp.FileTransferStatus += new FileTransferStatusEventHandler(ftp_FileTransferStatus);
+                    if (this.parentJob.UseProxy)
+                    {
+                        ProxyClient proxy = null;
+                        if (this.ParentJob.ProxyType == "HTTP" || this.ParentJob.ProxyType == string.Empty)
+                        {
+                            LogLogMessage(LogLevel.INFORM, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
+                            if (this.ParentJob.ProxyUsername.Length == 0)
+                            {
+                                if (this.ParentJob.ProxyPort == 0)
+                                {
+                                    proxy = new HttpProxyClient(this.ParentJob.ProxyAddress);
+                                }
+                                else
+                                {
+                                    LogLogMessage(LogLevel.INFORM, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
+                                    proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort);
+                                }
+                            }
+                            else
+                            {
+                                int pport = this.ParentJob.Port;
+                                if (pport == 0)
+                                {
+                                    pport = 80;
+                                }
+                                proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
+                                LogLogMessage(LogLevel.INFORM, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
+                            }
+                            ftp.Proxy = proxy;
+                        }
+                        if (this.ParentJob.ProxyType == "SOCKS4" || this.ParentJob.ProxyType == "SOCKS5")
+                        {
+                            LogLogMessage(LogLevel.INFORM, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
+                        }
+                    }
+
+
+                    // Invert Default Passive Mode of Connection?
+                    if (bInvertDefaultMode)
+                    {
+                        ftp.PassiveTransfer = !this.ParentJob.PassiveTransfer;
+                        if (ftp.PassiveTransfer)
+                        {
+                            LogLogMessage(LogLevel.DEBUG, "Retry Modus: Passive transfermode used.");
+                        }
+                        else
+                        {
+                            LogLogMessage(LogLevel.DEBUG, "Retry Modus: Active transfermode used.");
+                        }
+                    }
+                    else
+                    {
+                        ftp.PassiveTransfer = this.ParentJob.PassiveTransfer;
+                    }
+
+                    if (ftp.PassiveTransfer)
+                    {
+                        LogLogMessage(LogLevel.INFORM, "Passive transfermode used.");
+                    }
+                    else
+                    {
+                        LogLogMessage(LogLevel.INFORM, "Active transfermode used.");
+                    }
+
+                    LogLogMessage(LogLevel.INFORM, string.Format("Port: {0}", parentJob.Port));
+
+
+                    if (certificate != null)
+                    {
+                        certificate = null;
+
+                    }
+                    if (parentJob.CertificateFilename != string.Empty)
+                    {
+                        try
+                        {
+                            certificate = new Xceed.Ftp.Certificate(parentJob.CertificateFilename, parentJob.CertificatePassword);
+                        }
+                        catch (Exception e)
+                        {
+                            LogLogMessage(LogLevel.INFORM, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
+                            certificate = null;
+                        }
+                    }
+                    ftp.CertificateReceived += new CertificateReceivedEventHandler(ftp_CertificateReceived);
+
+
+
+                    try
+                    {
+                        switch (this.parentJob.LoginMode)
+                        {
+                            case AlreTorJob.LogInModes.Normally:
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                                break;
+                            case AlreTorJob.LogInModes.ImplicitSSL:
+                                if (parentJob.Port != 990)
+                                    LogLogMessage(LogLevel.INFORM, "port should be 990 for Implicit SSL");
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port, AuthenticationMethod.ImplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate);
+                                break;
+                            case AlreTorJob.LogInModes.ExplicitSSL30:            
+                            case AlreTorJob.LogInModes.TlsSSL:
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                                ftp.Authenticate(AuthenticationMethod.ExplicitSSL3, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                                break;
+                            case AlreTorJob.LogInModes.ExplicitSSL31:
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                                ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                                break;
+                            case AlreTorJob.LogInModes.SSL2:
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                                ftp.Authenticate(AuthenticationMethod.ExplicitSSL2, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                                break;
+                            case AlreTorJob.LogInModes.SSLAuto:
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                                ftp.Authenticate(AuthenticationMethod.AutoDetectSSL, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                                break;
+                            case AlreTorJob.LogInModes.TlsAuto:
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                                ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                                break;
+                            case AlreTorJob.LogInModes.TLS11:
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                                ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                                break;
+                            case AlreTorJob.LogInModes.TLS12:
+                                ftp.Connect(this.parentJob.Url, this.parentJob.Port);
+                                ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
+                                break;
+                        }
+                    }
+                    catch (FtpInvalidStateException fise)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fise);
+                    }
+                    catch (FtpReplyException fre)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fre);
+                    }
+                    catch (FtpIOException fioe)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fioe);
+                    }
+                    catch (FtpInternalException fie)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, fie);
+                    }
+                    catch (Exception e)
+                    {
+                        bSuccess = false;
+                        LogLogMessage(LogLevel.INFORM, e);
+                    }
+
+                    if (bSuccess)
+                    {
+                        try
+                        {
+                            ftp.Login(ParentJob.User, ParentJob.Password);
+                        }
+                        catch (Exception e)
+                        {
+                            LogLogMessage(LogLevel.ERROR, "Could not login for user " + ParentJob.User);
+                            LogLogMessage(LogLevel.ERROR, e);
+                            if (ftp.Connected)
+                            {
+                                ftp.Disconnect();
+                            }
+                            ResetStats();
+                            bSuccess = false;
+                        }
+                    }
+
+                    if (bSuccess)
+                    {
+                        //Change Ftp-Server Folder based on Settings
+                        try
+                        {
+                            ftp.ChangeCurrentFolder(TransferGroup.RemoteDir);
+                        }
+                        catch (Exception e)
+                        {
+                            LogLogMessage(LogLevel.FATAL, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
+                            LogLogMessage(LogLevel.FATAL, string.Format("Message: {0}", e.Message), e);
+                            if (ftp.Connected)
+                            {
+                                ftp.Disconnect();
+                            }
+                            ResetStats();
+                            bSuccess = false;
+                            return false;
+                        }
+                    }
+                    if (bSuccess)
+                    {
+                        //Change Binary/Ascii Mode based on Settings
+                        ftp.RepresentationType = TransferGroup.RepresentationType;
+                        if (ParentJob.TryStreamingMode)
+                        {
+                            try
+                            {
+                                ftp.ChangeTransferMode(Xceed.Ftp.TransferMode.ZlibStreamMode);
+                            }
+                            catch (Exception e)
+                            {
+                                LogLogMessage(LogLevel.DEBUG, "Warning: can not use streamingmode (ZLib Compression) on this ftp server: " + e.Message, e);
+                            }
+                        }
+                    }
+
+                    // Lockfile optional
+                    if (bSuccess && this.ParentJob.WithLock)
+                    {
+                        try
+                        {
+                            PutLockFile(ftp);
+                            everyPutFileSucceded = true;
+                        }
+                        catch (Exception e)
+                        {
+                            LogLogMessage(LogLevel.INFORM, "Warning: Could not create lock file. Proceding without lock.");
+                            LogLogMessage(LogLevel.INFORM, string.Format("Warning: Message {0}", e.Message), e);
+                            everyPutFileSucceded = false;
+                        }
+                    }
+
+                    // foreach file in Directory, Put File to default or changed ( above) ftp Directory!
+                    if (bSuccess)
+                    {
+                        int Putloop = 0;
+                        foreach (FileInfo fi in fisLocal)
+                        {
+                            if (Putloop >= 3) break;
+                            bSuccess = true;
+                            //PUT File
+                            try
+                            {
+                                LogLogMessage(LogLevel.INFORM, string.Format("PUT {0} to {1}, Size: {2}", fi.FullName, fi.Name, fi.Length));
+                                if (ParentJob.Timeout > 0)
+                                {
+                                    ftp.Timeout = ParentJob.Timeout;
+                                }
+                                if (ParentJob.KeepAliveInterval > 0)
+                                {
+                                    ftp.KeepAliveInterval = parentJob.KeepAliveInterval;
+                                }
+                                ftp.SendFile(fi.FullName, fi.Name, false);
+                            }
+                            catch (Exception e)
+                            {
+                                LogLogMessage(LogLevel.ERROR, e);
+                                bSuccess = false;
+                            }
+
+                            if (ftp.RepresentationType == Xceed.Ftp.RepresentationType.Binary)
+                            {
+                                //check for filelength
+                                if (ParentJob.WithCheck == true)
+                                {
+                                    FileInfo fiLocal = new FileInfo(fi.FullName);
+                                    FtpItemInfoList fl = null;
+
+                                    try
+                                    {
+                                        fl = ftp.GetFolderContents();
+                                        ftpItemInfos = RemoveFilesFromListNotMatchingMask(fl, TransferGroup.Mask);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        LogLogMessage(LogLevel.ERROR, e);
+                                        bSuccess = false;
+                                    }
+                                    if (bSuccess)
+                                    {
+                                        if (parentJob.WithCheck)
+                                        {
+                                            foreach (FtpItemInfo f in ftpItemInfos)
+                                            {
+                                                if (f.Name == fi.Name)
+                                                {
+                                                    if (f.Size == fiLocal.Length)
+                                                    {
+                                                        LogLogMessage(LogLevel.DEBUG, "Filesize on server and local are equal. Transfer OK!");
+                                                    }
+                                                    else
+                                                    {
+                                                        bSuccess = false;
+                                                        LogLogMessage(LogLevel.ERROR, "Filesize on server and local differs. This should not be for a binary file.");
+                                                    }
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            LogLogMessage(LogLevel.DEBUG, "Sizecheck skipped. WithCheck = false");
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    LogLogMessage(LogLevel.DEBUG, "Filesize check skipped - WithCheck=false");
+                                }
+                            }
+                            
+
+                            //Delete local Files
+                            if (bSuccess && TransferGroup.Delete)
+                            {
+                              LogLogMessage(LogLevel.INFORM, string.Format("Deleting {0} ", fi.FullName));
+                                try
+                                {
+                                    File.Delete(fi.FullName);
+                                }
+                                catch (Exception e)
+                                {
+                                    LogLogMessage(LogLevel.ERROR, string.Format("Delete of {0} failed: {1}", fi.FullName, e.Message));
+                                    bSuccess = false;
+                                }
+                            }
+
+                            // Rename Files back if WithLock=true
+                            if (bSuccess && ParentJob.WithLock)
+                            {
+                                if (! LockingMechanismRename_ReleaseLock(ftp, fi.Name) )
+                                { 
+                                    bSuccess = false;
+                                }   
+                            }
+
+                            if (bSuccess)
+                            {
+                                stf.LogStatus(fi.Name, StatusFile.Status.Okay, StatusFile.Direction.Sending);
+                            }
+                            else
+                            {
+                                stf.LogStatus(fi.Name, StatusFile.Status.Error, StatusFile.Direction.Sending);
+                            }
+                            if (!bSuccess)
+                                Putloop = Putloop + 1;
+ 
+                        }// end of foreach
+                    }
+                    else
+                    {
+                        stf.LogStatus("ALL", StatusFile.Status.CouldNotListDirectory, StatusFile.Direction.Sending);
+                    }
+
+                    // delete Lockfile if exists
+                    if (everyPutFileSucceded)
+                    {
+                        try
+                        {
+                            RemoveLockFile(ftp);
+                        }
+                        catch (Exception e)
+                        {
+                            LogLogMessage(LogLevel.FATAL, "Could not remove lockfile." + e.Message, e);
+                            stf.LogStatus("ALL", StatusFile.Status.CouldNotRemoveLockFile, StatusFile.Direction.Sending);
+                        }
+                    }
+                    
+                    //Disconnect
+                    try
+                    {
+                        if (ftp.Connected)
+                        {
+                            ftp.Disconnect();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+
+                    ftp.StateChanged -= new EventHandler(ftp_StateChanged);
+                    ftp.FileTransferStatus -= new FileTransferStatusEventHandler(ftp_FileTransferStatus);
+
+                    ftp.CertificateReceived -= new CertificateReceivedEventHandler(ftp_CertificateReceived);
+
+                    ResetStats();
+                    // Write the trace of the FtpClient to the file.
+                    if ((ftp != null) && (ftp.TraceWriter != null))
+                    {
+                        ftp.TraceWriter.Close();
+                        ftp.TraceWriter.Dispose();
+                        ftp.TraceWriter = null;
+                    }
+                }
+            }
+            LogLogMessage(LogLevel.INFORM, "FTP Job(step) execution ended.");
+            return bSuccess;
+        }
+
+        private void ftp_CertificateReceived(object sender, CertificateReceivedEventArgs e)
+        {
+            if (e.Status != VerificationStatus.None)
+            {
+                if (e.Status == VerificationStatus.Untrusted)
+                {
+                    if (e.ServerCertificate != null)
+                    {
+                        LogLogMessage(LogLevel.ERROR, string.Format("The FTPS server you are connected to uses an untrusted server certificate. It's identity is not guaranteed. (rejected) - {0}", e.Status.ToString()));
+                    }
+
+                }
+                else
+                {
+                    LogLogMessage(LogLevel.ERROR,(string.Format("(rejected:) Server Certificate invalid: {0}", e.Status.ToString())));
+                }
+                e.Action = VerificationAction.Reject;
+            }
+            else
+            {
+                e.Action = VerificationAction.AcceptOnce;
+            }
+
+            if (e.ServerCertificate != null)
+            {
+                LogLogMessage(LogLevel.ERROR, "Server Certficate information: ");
+
+                if (((X509Certificate2)e.ServerCertificate).SerialNumber != null)
+                {
+                    LogLogMessage(LogLevel.ERROR,string.Format("    Serial number: {0}", ((X509Certificate2)e.ServerCertificate).SerialNumber));
+                }
+                if (e.ServerCertificate.Issuer != null)
+                {
+                    LogLogMessage(LogLevel.ERROR, string.Format("    Issuer       : {0}", e.ServerCertificate.Issuer));
+                }
+                if (e.ServerCertificate.Subject != null )
+                {
+                    LogLogMessage(LogLevel.ERROR, string.Format("    Subject      : {0}", e.ServerCertificate.Subject));
+                }
+                if (((X509Certificate2)e.ServerCertificate).Thumbprint != null)
+                {
+                    LogLogMessage(LogLevel.ERROR,string.Format("    Thumbprint   : {0}", ((X509Certificate2)e.ServerCertificate).Thumbprint.ToString()));
+                }
+            }
+        }
+        
+        private bool LockingMechanismRename_ReleaseLock(FtpClient ftp, String filename)
+        {
+            String filenameTo;
+            bool bSuccess = true;
+
+            filenameTo = filename +".LORROLIO";
+            try
+            {
+                ftp.RenameFile(filename, filenameTo);
+            }
+            catch (Exception e)
+            {
+                LogLogMessage(LogLevel.ERROR, "Locking rename failed:" + e.Message,e);
+                bSuccess = false;
+            }
+
+            return bSuccess;         
+        }
+
+        private void PutLockFile(FtpClient ftp)
+        {
+        }
+    
+        private void RemoveLockFile(FtpClient ftp)
+        {
+        }
+        
+        private void ftp_ReceivingFile(object sender, TransferringFileEventArgs e)
+        {
+            FileLogging.FileLogging.GetInstance().LogMessage(LogLevel.INFORM, string.Format("Receiving {0} from {1}", e.LocalFilename, e.RemoteFilename));
+        }
+        
+        private void ftp_FileTransferStatus(object sender, FileTransferStatusEventArgs e)
+        {
+            int percent = e.BytesPercent;
+            if (percent == currentPercent)
+                return;
+            currentPercent = percent;
+            FileLogging.FileLogging Log = FileLogging.FileLogging.GetInstance();
+            if ((percent % 25 == 0) && (percent > 0))
+            {
+                Log.LogMessage(LogLevel.DEBUG, string.Format("Status: {0}/{1}", e.FilesTransferred, e.FilesTotal));
+                Log.LogMessage(LogLevel.DEBUG, string.Format("Status: {0}% of current, {1}% of total", percent, e.AllBytesPercent));
+            }
+
+            if (SetPercentHandler != null)
+            {
+                SetPercentHandler(percent);
+            }
+        }
+
+        private void ResetStats()
+        {
+        }
+
+        private void ftp_StateChanged(object sender, EventArgs e)
+        {
+            FileLogging.FileLogging.GetInstance().LogMessage(LogLevel.DEBUG, string.Format("FTP Status: {0}", ((FtpClient)sender).State.ToString()));
+        }
+
+        private void ftp_SendingFile(object sender, TransferringFileEventArgs e)
+        {
+            FileLogging.FileLogging.GetInstance().LogMessage(LogLevel.INFORM, string.Format("Sending {0} to {1}", e.LocalFilename, e.RemoteFilename));
+        }
+        
+        private void ftp_MultipleFileTransferError(object sender, MultipleFileTransferErrorEventArgs e)
+        {
+            FileLogging.FileLogging.GetInstance().LogMessage(LogLevel.INFORM, string.Format("File transfer error: {0}-{1}-{2}", e.Action.ToString(), e.LocalItemName, e.RemoteItemName));
+
+            e.Action = MultipleFileTransferErrorAction.SkipItem;
+        }
+        
+        private List<FtpItemInfo> RemoveFilesFromListNotMatchingMask(FtpItemInfoList theList, String Mask)
+        {
+            this.ftpItemInfos = new List<FtpItemInfo>();
+            foreach (FtpItemInfo fi in theList)
+            {
+                if (FitsMask(fi.Name, Mask))
+                {
+                    ftpItemInfos.Add(fi);
+                }
+            }
+            return this.ftpItemInfos;
+        }
+
+        /// <param name="sFileName">Name of file</param>
+        private bool FitsMask(string sFileName, string sFileMask)
+        {
+            Regex mask = new Regex("^" + sFileMask.Replace(".", "[.]").Replace("*", ".*").Replace("?", ".") + "$");
+            return mask.IsMatch(sFileName);
+        }
+           
+    }
+}
