@@ -1,0 +1,6 @@
+namespace Xceed.SSH.Core
+{
+  public interface ISSHPacket
+  {
+  }
+}
