@@ -8,7 +8,7 @@ using Xceed.SSH.Core;
 
 namespace Xceed.SSH.Protocols
 {
-  public partial class SSHTransportLayerProtocol : SSHProtocol, ISSHTransportLayerProtocol
+  public partial class SSHTransportLayerProtocol : SSHProtocol, ISSHTransportLayerProtocol, ISSHSequenceNumberGenerator
   {
     #region delegates definitions
 

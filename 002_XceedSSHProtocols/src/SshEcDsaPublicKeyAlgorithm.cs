@@ -12,7 +12,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Security.Cryptography;
 using Xceed.SSH.Core;
-using Xceed.Utils.Math;
 using Xceed.Utils.Numerics;
 
 namespace Xceed.SSH.Protocols
