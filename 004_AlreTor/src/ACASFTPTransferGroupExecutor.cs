@@ -71,9 +71,9 @@ namespace AlreTor
 	    StatusFile objStatusFile = StatusFile.GetInstance();
 
 	      if (TransferGroup.Direction == TransferDirection.Incoming){
-			LogLogMessage2(FileLogging.LogLevel.Medium,"SFtp Jobstep incoming (receiving) started.");
+			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep incoming (receiving) started.");
 	      } else {
-			LogLogMessage2(FileLogging.LogLevel.Medium,"SFtp Jobstep outgoing (sending) started.");
+			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep outgoing (sending) started.");
 	      }
 
 	      // The proxy type is matched exactly and an empty type counts as HTTP. Any value other
@@ -81,14 +81,14 @@ namespace AlreTor
 	      if (parentJob.UseProxy) {
 		  Xceed.SSH.Core.ProxyClient objProxyClient = null;
 		  if ( (ParentJob.ProxyType =="HTTP") || (ParentJob.ProxyType==string.Empty) ) {
-		      LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using Proxy {0}", ParentJob.ProxyAddress) );
+		      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Proxy {0}", ParentJob.ProxyAddress) );
 		      if (ParentJob.ProxyUsername.Length == 0) {
 			  // A ProxyPort of 0 uses the constructor without a port and leaves the port to the
 			  // library.
 			  if ( ParentJob.ProxyPort == 0) {
 			      objProxyClient = new HttpProxyClient(ParentJob.ProxyAddress); 
 			  } else {
-			      LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
+			      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
 			      objProxyClient = new HttpProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
@@ -103,17 +103,17 @@ namespace AlreTor
 							       ParentJob.ProxyPort,
 							       ParentJob.ProxyUsername,
 							       ParentJob.ProxyPassword);
-			  LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
+			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
 		      }
 		      mySshClient.ProxyClient = objProxyClient;
 		  }
 		  if ( ParentJob.ProxyType =="SOCKS4" ) {
-		      LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using SOCKS4 Proxy {0}", ParentJob.ProxyAddress) );
+		      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using SOCKS4 Proxy {0}", ParentJob.ProxyAddress) );
 		      if (ParentJob.ProxyUsername.Length == 0) {
 			  if ( ParentJob.ProxyPort == 0) {
 			      objProxyClient = new SOCKS4ProxyClient(ParentJob.ProxyAddress); 
 			  } else {
-			      LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
+			      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
 			      objProxyClient = new SOCKS4ProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
@@ -125,17 +125,17 @@ namespace AlreTor
 			  objProxyClient = new SOCKS4ProxyClient(ParentJob.ProxyAddress, 
 								 ParentJob.ProxyPort,
 								 ParentJob.ProxyUsername);
-			  LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
+			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
 		      }
 		      mySshClient.ProxyClient = objProxyClient;
 		  } 
 		  if ( ParentJob.ProxyType =="SOCKS5" ) {
-		      LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using SOCKS5 Proxy {0}", ParentJob.ProxyAddress) );
+		      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using SOCKS5 Proxy {0}", ParentJob.ProxyAddress) );
 		      if (ParentJob.ProxyUsername.Length == 0) {
 			  if ( ParentJob.ProxyPort == 0) {
 			      objProxyClient = new SOCKS5ProxyClient(ParentJob.ProxyAddress); 
 			  } else {
-			      LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
+			      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
 			      objProxyClient = new SOCKS5ProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
@@ -148,7 +148,7 @@ namespace AlreTor
 								 ParentJob.ProxyPort,
 								 ParentJob.ProxyUsername,
 								 ParentJob.ProxyPassword);
-			  LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
+			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
 		      }
 		      mySshClient.ProxyClient = objProxyClient;
 		  } 
@@ -160,22 +160,22 @@ namespace AlreTor
 		    mySshClient.Connect(this.parentJob.Url, ParentJob.Port);
 		} catch (Xceed.SSH.Protocols.SSHIdentificationStringException exi) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Medium, exi );
+		    LogLogMessage(FileLogging.LogLevel.Normal, exi );
 		} catch (Xceed.SSH.Protocols.SSHKeyExchangeException exk) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Medium, exk );
+		    LogLogMessage(FileLogging.LogLevel.Normal, exk );
 		} catch (Xceed.SSH.Protocols.UnsupportedSSHProtocolException exu) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Medium, exu );
+		    LogLogMessage(FileLogging.LogLevel.Normal, exu );
 		} catch (Xceed.SSH.Core.SSHTimeoutException exn) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Medium, exn );
+		    LogLogMessage(FileLogging.LogLevel.Normal, exn );
 		} catch (System.Net.Sockets.SocketException exn) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Medium, exn );
+		    LogLogMessage(FileLogging.LogLevel.Normal, exn );
 		} catch (System.Exception exn) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Medium, exn );
+		    LogLogMessage(FileLogging.LogLevel.Normal, exn );
 		}
 
 	      if (bstatus) {
@@ -201,7 +201,7 @@ namespace AlreTor
 
 		      if (privatekeyfile ==null) {
 			  // Logon with user name and password only
-			  LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("SFTP authentication using username {0} and password.", parentJob.User ));
+			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0} and password.", parentJob.User ));
 			  // Asks the server which methods it offers this user. Password is preferred and
 			  // keyboard-interactive is the fallback; any other offer fails the step and logs the
 			  // returned method list.
@@ -245,7 +245,7 @@ namespace AlreTor
 			  // password and the key are sent together in one call.
 			  if (parentJob.Password.Length==0)
 			  {
-				  LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("SFTP authentication using username {0} and PUTTY private/public key file.", parentJob.User ));
+				  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0} and PUTTY private/public key file.", parentJob.User ));
 				  try {
 				      mySshClient.Authenticate(parentJob.User,privatekeyfile);
 				  } catch (System.Exception exu ) {
@@ -253,7 +253,7 @@ namespace AlreTor
 				      bstatus = false;
 				  }
 	      } else {
-			      LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("SFTP authentication using username {0}, password and PUTTY private/public key file.", parentJob.User ));
+			      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0}, password and PUTTY private/public key file.", parentJob.User ));
 		      try {
 			  mySshClient.Authenticate(parentJob.User, ParentJob.Password, privatekeyfile );
 		      } catch (System.Exception exu) {
@@ -266,13 +266,13 @@ namespace AlreTor
 
 		  } catch (Xceed.SSH.Protocols.SSHIdentificationStringException exi) {
 		      bstatus = false;
-		      LogLogMessage(FileLogging.LogLevel.Medium, exi );
+		      LogLogMessage(FileLogging.LogLevel.Normal, exi );
 		  } catch (Xceed.SSH.Core.SSHTimeoutException exn) {
 		      bstatus = false;
-		      LogLogMessage(FileLogging.LogLevel.Medium, exn );
+		      LogLogMessage(FileLogging.LogLevel.Normal, exn );
 		  } catch (System.Exception exn) {
 		      bstatus = false;
-		      LogLogMessage(FileLogging.LogLevel.Medium, exn );
+		      LogLogMessage(FileLogging.LogLevel.Normal, exn );
 		  }
 	      }
 
@@ -318,8 +318,8 @@ namespace AlreTor
 						PutLockFile(mySftpSession.SFtpClient, sRemoteDir );
 						bFileLocked = true;
 					} catch ( Exception ex ) {
-						LogLogMessage2(FileLogging.LogLevel.Medium, "Warning: Could not create lock file. Proceding without lock.");
-						LogLogMessage3(FileLogging.LogLevel.Medium, string.Format("Warning: Message {0}.", ex.Message ),ex );
+						LogLogMessage2(FileLogging.LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
+						LogLogMessage3(FileLogging.LogLevel.Normal, string.Format("Warning: Message {0}.", ex.Message ),ex );
 						bFileLocked = false;
 					}
 		      }
@@ -333,17 +333,17 @@ namespace AlreTor
 		if (bstatus) {
 		    try {
 			Xceed.FileSystem.AbstractFolder remoteFolder = new Xceed.SSH.Client.SFtpFolder(mySftpSession, sRemoteDir); 
-			LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Remote folder: {0}: {1}", remoteFolder.FullName, remoteFolder.HostedFullName ));
+			LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Remote folder: {0}: {1}", remoteFolder.FullName, remoteFolder.HostedFullName ));
 			// Lists only files in RemoteDir that match Mask, without descending into subfolders.
 			files = remoteFolder.GetFiles(false, new Xceed.FileSystem.NameFilter(TransferGroup.Mask) );
 			if (files.Length == 0) {
-			    LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Remote folder {0}:  no files for mask {1}", remoteFolder.FullName, transferGroup.Mask ));
+			    LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Remote folder {0}:  no files for mask {1}", remoteFolder.FullName, transferGroup.Mask ));
 			} else {
-			    LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Remote folder {0}:  {2} files for mask {1}", remoteFolder.FullName, transferGroup.Mask, files.Length ));
+			    LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Remote folder {0}:  {2} files for mask {1}", remoteFolder.FullName, transferGroup.Mask, files.Length ));
 			}
 		    } catch (System.Exception exfil) {
 			bstatus = false;
-			LogLogMessage(FileLogging.LogLevel.Medium, exfil );
+			LogLogMessage(FileLogging.LogLevel.Normal, exfil );
 		    } 
 		}
 		if (bstatus) {
@@ -356,10 +356,10 @@ namespace AlreTor
 				// which is its default. The skipped file is still recorded with status 1.
 				if (item.Size == 0) {
 					if (transferGroup.SkipZeroBytes) {
-					LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", item.Name)); 
+					LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", item.Name)); 
 					bstatus = false;
 					} else {
-						LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", item.Name)); 
+						LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", item.Name)); 
 					}
 				}
 				
@@ -371,7 +371,7 @@ namespace AlreTor
 						// fails each file separately rather than ending the loop.
 						destFolder = new DiskFolder (TransferGroup.LocalDir);
 					} catch (System.Exception exdirh) {
-						LogLogMessage3(FileLogging.LogLevel.Medium, string.Format("Opening local dir failed: {0}", exdirh.Message),exdirh );
+						LogLogMessage3(FileLogging.LogLevel.Normal, string.Format("Opening local dir failed: {0}", exdirh.Message),exdirh );
 						bstatus=false;
 					}
 
@@ -388,7 +388,7 @@ namespace AlreTor
 							bstatus=false;
 						}
 						if (bstatus) {
-							LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Get {0} to {1}, size: {2}", item.FullName, item.Name, item.Size) );
+							LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Get {0} to {1}, size: {2}", item.FullName, item.Name, item.Size) );
 						}
 					}
 				
@@ -407,10 +407,10 @@ namespace AlreTor
 							item.Name, item.Size, f1.Length) );
 								bstatus = false;
 					} else {
-						    LogLogMessage2(FileLogging.LogLevel.Low, "SizeCheck: Local Size and Server Size are equal."); 
+						    LogLogMessage2(FileLogging.LogLevel.Verbose, "SizeCheck: Local Size and Server Size are equal."); 
 						}
 				    } else {
-					    LogLogMessage2(FileLogging.LogLevel.Low, "SizeCheck Skipped. WithCheck = false"); 
+					    LogLogMessage2(FileLogging.LogLevel.Verbose, "SizeCheck Skipped. WithCheck = false"); 
 				    }
 				}
 
@@ -419,10 +419,10 @@ namespace AlreTor
 				    // check. A delete failure is logged but the file still counts as successful.
 				    if (TransferGroup.Delete == true) {
 					    try {
-						LogLogMessage2(FileLogging.LogLevel.Medium, "Delete " + item.Name + " from server"); 
+						LogLogMessage2(FileLogging.LogLevel.Normal, "Delete " + item.Name + " from server"); 
 						item.Delete();
 					    } catch  (System.Exception exde) {
-					    LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Delete {0} from server failed: {1}", item.Name, exde.Message) ); 
+					    LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Delete {0} from server failed: {1}", item.Name, exde.Message) ); 
 
 					    }
 				    }
@@ -432,9 +432,9 @@ namespace AlreTor
 				// Every listed file gets exactly one entry: 0 if all its stages passed, 1 if it
 				// was skipped or any stage failed.
 				if (bstatus) {
-					objStatusFile.LogStatus(item.Name, 0, StatusFile.Direction.Incoming);
+					objStatusFile.LogStatus(item.Name, 0, StatusFile.Direction.Get);
 				} else {
-					objStatusFile.LogStatus(item.Name, 1, StatusFile.Direction.Incoming);
+					objStatusFile.LogStatus(item.Name, 1, StatusFile.Direction.Get);
 				}
 
 		      } // for each file
@@ -446,7 +446,7 @@ namespace AlreTor
 		} else {
 		    // Reached when connecting, login, session setup or the remote listing failed, so no
 		    // file was handled.
-		    objStatusFile.LogStatus("ALL", 2, StatusFile.Direction.Incoming );
+		    objStatusFile.LogStatus("ALL", 2, StatusFile.Direction.Get );
 		} // if bstatus
 
 
@@ -459,7 +459,7 @@ namespace AlreTor
 		      try {
 			  RemoveLockFile(mySftpSession.SFtpClient, sRemoteDir );
 		      } catch (System.Exception exl ) {
-			  LogLogMessage2(FileLogging.LogLevel.High, "Could not remove lockfile." + exl.Message );
+			  LogLogMessage2(FileLogging.LogLevel.Error, "Could not remove lockfile." + exl.Message );
 		      }
 		      }
 
@@ -478,7 +478,7 @@ namespace AlreTor
 			filesh = dirh.GetFiles(TransferGroup.Mask);
 		    } catch (System.Exception exdir) {
 			bstatus=false;
-			LogLogMessage3(FileLogging.LogLevel.Medium, "Directory Exception: " + exdir.Message,exdir );
+			LogLogMessage3(FileLogging.LogLevel.Normal, "Directory Exception: " + exdir.Message,exdir );
 		    }
 
 		    if (bstatus) {
@@ -489,8 +489,8 @@ namespace AlreTor
 					PutLockFile(mySftpSession.SFtpClient, transferGroup.RemoteDir );
 					bFileLocked = true;
 				} catch ( Exception ex ) {
-					LogLogMessage2(FileLogging.LogLevel.Medium, "Warning: Could not create lock file. Proceding without lock.");
-					LogLogMessage3(FileLogging.LogLevel.Medium, string.Format("Warning: Message {0}", ex.Message ),ex );
+					LogLogMessage2(FileLogging.LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
+					LogLogMessage3(FileLogging.LogLevel.Normal, string.Format("Warning: Message {0}", ex.Message ),ex );
 					bFileLocked = false;
 				}
 			    }
@@ -517,7 +517,7 @@ namespace AlreTor
 					Xceed.SSH.Client.SFtpFile remote = new Xceed.SSH.Client.SFtpFile (mySftpSession, sremotefilename); 
 					// Overwrites any remote file with the same name.
 					lokal.CopyTo (remote, true);
-					LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("PUT {0} to {1}, Size: {2}", item.FullName, item.Name, item.Length) );
+					LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("PUT {0} to {1}, Size: {2}", item.FullName, item.Name, item.Length) );
 				    } catch (System.Exception exgr ) {
 					LogLogMessage2(FileLogging.LogLevel.Error, string.Format("Error: sftp to file {0} failed: {1} ", sremotefilename, exgr.Message) ); 
 						// Logs up to two levels of inner exceptions, each with its stack trace.
@@ -537,7 +537,7 @@ namespace AlreTor
 					// The local source is removed only after a successful upload. Unlike the
 					// incoming direction, a failed delete fails the file here.
 					if (TransferGroup.Delete == true) {
-					    LogLogMessage2(FileLogging.LogLevel.Medium, string.Format("Deleting {0} ", item.FullName) ); 
+					    LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Deleting {0} ", item.FullName) ); 
 					    try {
 						File.Delete(item.FullName );
 					    } catch (Exception eex) {
@@ -559,9 +559,9 @@ namespace AlreTor
 
 				    //
 				    if (bstatus) {
-					objStatusFile.LogStatus(item.Name, 0 , StatusFile.Direction.Outgoing);
+					objStatusFile.LogStatus(item.Name, 0 , StatusFile.Direction.Put);
 				    } else {
-					objStatusFile.LogStatus(item.Name, 1 , StatusFile.Direction.Outgoing);
+					objStatusFile.LogStatus(item.Name, 1 , StatusFile.Direction.Put);
 				    }
 				    //
 				    if (!bstatus) {
@@ -570,7 +570,7 @@ namespace AlreTor
 				}
 			}
 		    } else {
-			objStatusFile.LogStatus("ALL", 2 , StatusFile.Direction.Outgoing);
+			objStatusFile.LogStatus("ALL", 2 , StatusFile.Direction.Put);
 		    }
 
 				 // A failure to remove the lock adds an "ALL" entry with code 4 on top of the
@@ -579,8 +579,8 @@ namespace AlreTor
 				     try {
 					 RemoveLockFile(mySftpSession.SFtpClient, sRemoteDir );
 				     } catch (System.Exception exlock ) {
-					 LogLogMessage3(FileLogging.LogLevel.High, "Could not remove lockfile." + exlock.Message,exlock );
-					 objStatusFile.LogStatus("ALL", 4 , StatusFile.Direction.Outgoing);
+					 LogLogMessage3(FileLogging.LogLevel.Error, "Could not remove lockfile." + exlock.Message,exlock );
+					 objStatusFile.LogStatus("ALL", 4 , StatusFile.Direction.Put);
 				     }
 				 }
 	      } // outgoing
@@ -608,9 +608,9 @@ namespace AlreTor
 	      }
 
 	      if (TransferGroup.Direction == TransferDirection.Incoming){
-			LogLogMessage2(FileLogging.LogLevel.Medium,"SFtp Jobstep incoming (receiving) finished.");
+			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep incoming (receiving) finished.");
 	      } else {
-			LogLogMessage2(FileLogging.LogLevel.Medium,"SFtp Jobstep outgoing (sending) finished.");
+			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep outgoing (sending) finished.");
 	      }
 	      return bstatus;
 

@@ -1,6 +1,6 @@
 using System;
 using Xceed.FileSystem;
-using RetException;
+using LORROLIO.Support.Tools.RetException;
 
 namespace AlreTor
 {

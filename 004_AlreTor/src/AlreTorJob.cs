@@ -1,6 +1,6 @@
 using System;
 using System.Xml.XPath;
-using RetException;
+using LORROLIO.Support.Tools.RetException;
 using System.Threading;
 using Xceed.FileSystem;
 using Amazon;

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using RetException;
+using LORROLIO.Support.Tools.RetException;
 
 namespace AlreTor
 {

@@ -355,14 +355,14 @@ namespace AlreTor
 				HandleEnd();
 				return;
 			}
-			fl.LogMessage(FileLogging.LogLevel.Informational,string.Format("Loading job {0}.",JobName));
+			fl.LogMessage(FileLogging.LogLevel.Normal,string.Format("Loading job {0}.",JobName));
 			this.AddMessage(string.Format("Loading job {0}.",JobName));
 			theJob = new AlreTorJob();
 			theJob.Name = JobName;
 			// A false result is only logged; the code below still goes on with the job.
 			if (!theJob.FillFromXml(theFile)) 
 			{
-				fl.LogMessage(FileLogging.LogLevel.Critical,"No jobsteps loaded for job " + JobName);
+				fl.LogMessage(FileLogging.LogLevel.Fatal,"No jobsteps loaded for job " + JobName);
 				AddMessage("No jobsteps loaded for job " + JobName);
 			}
 			//fill job -> log filename
@@ -372,13 +372,13 @@ namespace AlreTor
 			}
 			//OK. Werk. En liefst terwijl we een beetje overzicht bieden.
 			AddMessage("Starting job " + theJob.Name);
-			fl.LogMessage(FileLogging.LogLevel.Critical,"Starting job " + theJob.Name);
+			fl.LogMessage(FileLogging.LogLevel.Fatal,"Starting job " + theJob.Name);
 			// An empty InitialConnection runs the job at once with the no-dial-up completion
 			// handler. Otherwise the named dial-up entry must exist; if it is already connected
 			// the job runs now, and if not it is dialed first.
 			if ( theJob.InitialConnection != string.Empty) 
 			{ 
-				fl.LogMessage(FileLogging.LogLevel.Informational,"Job requires initial connection " + theJob.InitialConnection);
+				fl.LogMessage(FileLogging.LogLevel.Normal,"Job requires initial connection " + theJob.InitialConnection);
 				AddMessage("Job requires initial connection " + theJob.InitialConnection);
 				// eerst testen of deze al open is.
 				fl.LogMessage(FileLogging.LogLevel.Verbose,"Checking if open rasconnection " + theJob.InitialConnection);
@@ -449,7 +449,7 @@ namespace AlreTor
 		private void HandleEnd()
 		{
 			FileLogging fl = FileLogging.GetInstance();
-			fl.LogMessage(FileLogging.LogLevel.Critical, "Application about to close.");
+			fl.LogMessage(FileLogging.LogLevel.Fatal, "Application about to close.");
 			//
 			// invoke if required geval
 			//
@@ -543,7 +543,7 @@ namespace AlreTor
 			if ( theJob != null) 
 			{
 				AddMessage("Dialup reports dialup connection now open. Starting job execution.");
-				fl.LogMessage(FileLogging.LogLevel.Informational,"Dialup connection now open. Starting job execution.");
+				fl.LogMessage(FileLogging.LogLevel.Normal,"Dialup connection now open. Starting job execution.");
 				// maak een executor op en executeer.
 				AlreTorJobExecutor theExecutor = new AlreTorJobExecutor();
 				theExecutor.TransferJob = theJob;
@@ -683,7 +683,7 @@ namespace AlreTor
 		private void rasConnection1_Disconnected(object sender, System.EventArgs e)
 		{
 			FileLogging fl = FileLogging.GetInstance();
-			fl.LogMessage(FileLogging.LogLevel.Informational,"Dialup connection clossed.");
+			fl.LogMessage(FileLogging.LogLevel.Normal,"Dialup connection clossed.");
 			AddMessage("Dialup connection clossed.");			
 		}
 

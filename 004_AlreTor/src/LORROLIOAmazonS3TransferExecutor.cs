@@ -4,7 +4,7 @@ namespace AlreTor
     using Amazon.Runtime;
     using Amazon.S3;
     using Amazon.S3.Model;
-    using FileLogging;
+    using static AlreTor.FileLogging;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -65,11 +65,11 @@ namespace AlreTor
 
             if (0 == TransferGroup.Direction)
             {
-                LogLogMessage2(LogLevel.Info, "Amazon S3 Jobstep incoming (receiving) started.");
+                LogLogMessage2(LogLevel.Normal, "Amazon S3 Jobstep incoming (receiving) started.");
             }
             else
             {
-                LogLogMessage2(LogLevel.Info, "Amazon S3 Jobstep outgoing (sending) started.");
+                LogLogMessage2(LogLevel.Normal, "Amazon S3 Jobstep outgoing (sending) started.");
             }
 
             if (0 == TransferGroup.Direction)
@@ -78,13 +78,13 @@ namespace AlreTor
 
                 if (parentJob.UseProxy)
                 {
-                    LogLogMessage2(LogLevel.Diagnostic, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
+                    LogLogMessage2(LogLevel.Debug, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
 
                     config.ProxyHost = ParentJob.ProxyAddress;
                     config.ProxyPort = ParentJob.ProxyPort;
                     if (ParentJob.ProxyUsername.Length > 0)
                     {
-                        LogLogMessage2(LogLevel.Diagnostic, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
+                        LogLogMessage2(LogLevel.Debug, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
                         config.ProxyCredentials = new NetworkCredential(parentJob.ProxyUsername, ParentJob.ProxyPassword);
                     }
                 }
@@ -95,7 +95,7 @@ namespace AlreTor
                     if (endpoint != null)
                     {
                         config.RegionEndpoint = endpoint;
-                        LogLogMessage2(LogLevel.Info, string.Format("Connecting to endpoint {0}/{1}", endpoint.SystemName, endpoint.DisplayName));
+                        LogLogMessage2(LogLevel.Normal, string.Format("Connecting to endpoint {0}/{1}", endpoint.SystemName, endpoint.DisplayName));
                     }
                     else
                     {
@@ -152,7 +152,7 @@ namespace AlreTor
 
                         if (keynameArray.Count == 0)
                         {
-                            LogLogMessage2(LogLevel.Info, $"No storagekey matches patern {pattern} for get.");
+                            LogLogMessage2(LogLevel.Normal, $"No storagekey matches patern {pattern} for get.");
                         }
 
                         DeleteObjectsRequest deleteObjectsRequest = new DeleteObjectsRequest();
@@ -180,7 +180,7 @@ namespace AlreTor
                                 }
                                 try
                                 {
-                                    LogLogMessage2(LogLevel.Info, string.Format("Retieving data for key {0}", keyname));
+                                    LogLogMessage2(LogLevel.Normal, string.Format("Retieving data for key {0}", keyname));
                                     GetObjectResponse getObjectResponse = amazonS3.GetObject(getObjectRequest);
                                     if (File.Exists(pathname)) File.Delete(pathname);
                                     getObjectResponse.WriteResponseStreamToFile(pathname);
@@ -207,9 +207,9 @@ namespace AlreTor
                         {
                             try
                             {
-                                LogLogMessage2(LogLevel.Info, "Deleting retrieved files from Bucket");
+                                LogLogMessage2(LogLevel.Normal, "Deleting retrieved files from Bucket");
                                 DeleteObjectsResponse response = amazonS3.DeleteObjects(deleteObjectsRequest);
-                                LogLogMessage2(LogLevel.Info, $"Successfully removed all the {response.DeletedObjects.Count} transferd Items");
+                                LogLogMessage2(LogLevel.Normal, $"Successfully removed all the {response.DeletedObjects.Count} transferd Items");
                             }
                             // Catch error
                             catch (DeleteObjectsException e)
@@ -240,7 +240,7 @@ namespace AlreTor
                 catch (Exception e)
                 {
                     bRetVal = false;
-                    LogLogMessage3(LogLevel.Info, "Directory Exception: " + e.Message, e);
+                    LogLogMessage3(LogLevel.Normal, "Directory Exception: " + e.Message, e);
                 }
 
                 if (bRetVal)
@@ -253,13 +253,13 @@ namespace AlreTor
 
                         if (parentJob.UseProxy)
                         {
-                            LogLogMessage2(LogLevel.Diagnostic, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
+                            LogLogMessage2(LogLevel.Debug, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
 
                             config.ProxyHost = ParentJob.ProxyAddress;
                             config.ProxyPort = ParentJob.ProxyPort;
                             if (ParentJob.ProxyUsername.Length > 0)
                             {
-                                LogLogMessage2(LogLevel.Diagnostic, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
+                                LogLogMessage2(LogLevel.Debug, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
                                 config.ProxyCredentials = new NetworkCredential(parentJob.ProxyUsername, ParentJob.ProxyPassword);
                             }
                         }
@@ -270,7 +270,7 @@ namespace AlreTor
                             if (endpoint != null)
                             {
                                 config.RegionEndpoint = endpoint;
-                                LogLogMessage2(LogLevel.Info, string.Format("Connecting to endpoint {0}/{1}", endpoint.SystemName, endpoint.DisplayName));
+                                LogLogMessage2(LogLevel.Normal, string.Format("Connecting to endpoint {0}/{1}", endpoint.SystemName, endpoint.DisplayName));
                             }
                             else
                             {
@@ -299,7 +299,7 @@ namespace AlreTor
                                 string bucketName = TransferGroup.BucketName;
                                 string keyName = ConstructKeyname(TransferGroup.RemoteDir, file.Name);
                                 string filePath = file.FullName;
-                                LogLogMessage2(LogLevel.Info, string.Format("Put {0} to bucket {1} key {2}", filePath, bucketName, keyName));
+                                LogLogMessage2(LogLevel.Normal, string.Format("Put {0} to bucket {1} key {2}", filePath, bucketName, keyName));
 
                                 Amazon.S3.Model.PutObjectRequest putObjectRequest = new Amazon.S3.Model.PutObjectRequest();
                                 putObjectRequest.FilePath = filePath;
@@ -319,11 +319,11 @@ namespace AlreTor
                                 try
                                 {
                                     amazonS3.PutObject(putObjectRequest);
-                                    LogLogMessage2(LogLevel.Info, "Succeeded");
+                                    LogLogMessage2(LogLevel.Normal, "Succeeded");
 
                                     if (TransferGroup.Delete)
                                     {
-                                        LogLogMessage2(LogLevel.Info, string.Format("Deleting local file {0}", filePath));
+                                        LogLogMessage2(LogLevel.Normal, string.Format("Deleting local file {0}", filePath));
                                         try
                                         {
                                             File.Delete(file.FullName);

@@ -26,7 +26,7 @@ namespace AlreTor
             StatusFile sfLogger = StatusFile.GetInstance();
             if (TransferGroup.Direction == Common.Core.Data.TransferDirection.Incoming)
             {
-                LogLogMessage(FileLogging.LogLevel.INFO, "Azure Storage Blob Jobstep incoming (receiving) started.");
+                LogLogMessage(FileLogging.LogLevel.Verbose, "Azure Storage Blob Jobstep incoming (receiving) started.");
 
                 string bucketName = TransferGroup.BucketName;
 
@@ -42,13 +42,13 @@ namespace AlreTor
                 }
                 catch (System.Exception exc)
                 {
-                    LogLogMessage(FileLogging.LogLevel.ERROR, "Azure BlobServiceClient error:", exc);
+                    LogLogMessage(FileLogging.LogLevel.Error, "Azure BlobServiceClient error:", exc);
                     bSuccess = false;
                 }
                 if (this.parentJob.UseProxy)
                 {
 
-                    LogLogMessage(FileLogging.LogLevel.ERROR, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
+                    LogLogMessage(FileLogging.LogLevel.Error, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
                 }
 
                 if (s3Client == null)
@@ -74,7 +74,7 @@ namespace AlreTor
                 }
                 catch (System.Exception exc)
                 {
-                    LogLogMessage(FileLogging.LogLevel.ERROR, "Azure BlobServiceClient error:", exc);
+                    LogLogMessage(FileLogging.LogLevel.Error, "Azure BlobServiceClient error:", exc);
                     bSuccess = false;
                 }
                 if (bExists == false)
@@ -100,7 +100,7 @@ namespace AlreTor
 
                     string key = item.Name;
 
-                    LogLogMessage(FileLogging.LogLevel.VERBOSE, String.Format("Checking if {0} matches mask {1} in folder {2}", key, TransferGroup.Mask, TransferGroup.RemoteDir));
+                    LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Checking if {0} matches mask {1} in folder {2}", key, TransferGroup.Mask, TransferGroup.RemoteDir));
 
                     bool isMatch = false;
 
@@ -115,11 +115,11 @@ namespace AlreTor
 
                         if (count == count2)
                         {
-                            LogLogMessage(FileLogging.LogLevel.VERBOSE, "We have a match");
+                            LogLogMessage(FileLogging.LogLevel.Verbose, "We have a match");
                             isMatch = true;
                         } else
                         {
-                            LogLogMessage(FileLogging.LogLevel.VERBOSE, "We do not have a real match. It's a subfolder. Lets Skip this.");
+                            LogLogMessage(FileLogging.LogLevel.Verbose, "We do not have a real match. It's a subfolder. Lets Skip this.");
                             isMatch = false;
                         }
 
@@ -132,11 +132,11 @@ namespace AlreTor
                         long ? size = item.Properties.ContentLength;
                         if (size.HasValue)
                         {
-                            LogLogMessage(FileLogging.LogLevel.VERBOSE, string.Format("Blobsize = {0} bytes", size.Value));
+                            LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Blobsize = {0} bytes", size.Value));
                         }
                         else
                         {
-                            LogLogMessage(FileLogging.LogLevel.VERBOSE, "Blobsize unknown");
+                            LogLogMessage(FileLogging.LogLevel.Verbose, "Blobsize unknown");
                         }
 
 
@@ -149,7 +149,7 @@ namespace AlreTor
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure GetBlobClient error:", exc);
+                            LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
                             bSuccess = false;
                         }
                         if (bSuccess == false)
@@ -162,21 +162,21 @@ namespace AlreTor
 
                         if (File.Exists(localFile))
                         {
-                            LogLogMessage(FileLogging.LogLevel.VERBOSE, "Deleting already existing local file");
+                            LogLogMessage(FileLogging.LogLevel.Verbose, "Deleting already existing local file");
                             File.Delete(localFile);
                         }
 
-                        LogLogMessage(FileLogging.LogLevel.INFO, String.Format("Downloading to {0}", localFile));
+                        LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Downloading to {0}", localFile));
 
                         try
                         {
                             Azure.Response response = blobclient.DownloadTo(localFile);
-                            LogLogMessage(FileLogging.LogLevel.VERBOSE, String.Format("Status: {0}", response.Status));
-                            LogLogMessage(FileLogging.LogLevel.VERBOSE, String.Format("Status: {0}", response.ReasonPhrase));
+                            LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Status: {0}", response.Status));
+                            LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Status: {0}", response.ReasonPhrase));
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure DownloadTo error:", exc);
+                            LogLogMessage(FileLogging.LogLevel.Error, "Azure DownloadTo error:", exc);
                             bSuccess = false;
                         }
                         if (bSuccess == false || this.transferGroup.Delete == false)
@@ -185,7 +185,7 @@ namespace AlreTor
                         }
                         // DELETE FILE FROM REMOTE CONTAINER
 
-                        LogLogMessage(FileLogging.LogLevel.INFO, String.Format("Delete file {1} from Container {0}", bucketName, file));
+                        LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Delete file {1} from Container {0}", bucketName, file));
 
                         try
                         {
@@ -194,7 +194,7 @@ namespace AlreTor
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure GetBlobClient error:", exc);
+                            LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
                             bSuccess = false;
                             continue;
                         }
@@ -206,7 +206,7 @@ namespace AlreTor
                     }
                     else
                     {
-                        LogLogMessage(FileLogging.LogLevel.VERBOSE, "Not Matching");
+                        LogLogMessage(FileLogging.LogLevel.Verbose, "Not Matching");
                     }
 
 
@@ -217,7 +217,7 @@ namespace AlreTor
                 return bSuccess;
             } else
             {
-                LogLogMessage(FileLogging.LogLevel.INFO, "Azure Storage Blob Jobstep outgoing (sending) started.");
+                LogLogMessage(FileLogging.LogLevel.Verbose, "Azure Storage Blob Jobstep outgoing (sending) started.");
 
                 DirectoryInfo dirInfo = new DirectoryInfo(TransferGroup.LocalDir);
                 FileInfo[] files = null;
@@ -232,7 +232,7 @@ namespace AlreTor
                 {
 
                     bSuccess = false;
-                    LogLogMessage(FileLogging.LogLevel.INFO, "Directory Exception: " + exc.Message, exc);
+                    LogLogMessage(FileLogging.LogLevel.Verbose, "Directory Exception: " + exc.Message, exc);
 
                 }
 
@@ -240,7 +240,7 @@ namespace AlreTor
                 if (bSuccess)
                 {
 
-                    LogLogMessage(FileLogging.LogLevel.VERBOSE, string.Format("{0} files selected for transfer.", files.Length));
+                    LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("{0} files selected for transfer.", files.Length));
 
 
 
@@ -250,13 +250,13 @@ namespace AlreTor
 
                         if (this.parentJob.UseProxy)
                         {
-                            LogLogMessage(FileLogging.LogLevel.INFO, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
+                            LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
                             if (ParentJob.ProxyUsername.Length > 0)
                             {
-                                LogLogMessage(FileLogging.LogLevel.INFO, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
+                                LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
                             }
 
-                            LogLogMessage(FileLogging.LogLevel.ERROR, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
+                            LogLogMessage(FileLogging.LogLevel.Error, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
 
                         }
 
@@ -270,7 +270,7 @@ namespace AlreTor
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure error:", exc);
+                            LogLogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
                             bSuccess = false;
                         }
 
@@ -298,7 +298,7 @@ namespace AlreTor
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.ERROR, "Azure error:", exc);
+                            LogLogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
                             bSuccess = false;
                         }
 
@@ -316,7 +316,7 @@ namespace AlreTor
                             catch (System.Exception exc)
                             {
                                 bSuccess = false;
-                                LogLogMessage(FileLogging.LogLevel.ERROR, "Azure CreateBlobContainer error:", exc);
+                                LogLogMessage(FileLogging.LogLevel.Error, "Azure CreateBlobContainer error:", exc);
                             }
 
                         }
@@ -330,7 +330,7 @@ namespace AlreTor
                             catch (System.Exception exc)
                             {
                                 bSuccess = false;
-                                LogLogMessage(FileLogging.LogLevel.ERROR, "Azure GetBlobContainerClient error:", exc);
+                                LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobContainerClient error:", exc);
                             }
 
                         }
@@ -343,7 +343,7 @@ namespace AlreTor
 
                                 string keyName = ConstructKeyname(TransferGroup.RemoteDir, file.Name);
 
-                                LogLogMessage(FileLogging.LogLevel.INFO, string.Format("Uploading {0}", file.Name));
+                                LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Uploading {0}", file.Name));
 
 
 
@@ -356,7 +356,7 @@ namespace AlreTor
                                     }
                                     catch (System.Exception exc)
                                     {
-                                        LogLogMessage(FileLogging.LogLevel.ERROR, "Azure GetBlobClient error:", exc);
+                                        LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
                                         bSuccess = false;
                                     }
                                     if (bSuccess)
@@ -369,18 +369,18 @@ namespace AlreTor
                                                 {
                                                     String contentType = GetContentType(file.Name);
 
-                                                    LogLogMessage(FileLogging.LogLevel.VERBOSE, string.Format("Content type is: {0}", contentType));
+                                                    LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Content type is: {0}", contentType));
                                                     blobclient.Upload(uploadFileStream, new BlobHttpHeaders { ContentType = contentType }, null);
                                                     long sizetotal = blobclient.GetProperties().Value.ContentLength;
 
-                                                    LogLogMessage(FileLogging.LogLevel.INFO, String.Format("Original file size: {0}",  file.Length));
-                                                    LogLogMessage(FileLogging.LogLevel.INFO, String.Format("Uploaded {0} bytes.", sizetotal));
+                                                    LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Original file size: {0}",  file.Length));
+                                                    LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Uploaded {0} bytes.", sizetotal));
 
-                                                    LogLogMessage(FileLogging.LogLevel.VERBOSE, "File uploaded ");
+                                                    LogLogMessage(FileLogging.LogLevel.Verbose, "File uploaded ");
                                                 }
                                                 catch (System.Exception exc)
                                                 {
-                                                    LogLogMessage(FileLogging.LogLevel.ERROR, "Azure Upload error:", exc);
+                                                    LogLogMessage(FileLogging.LogLevel.Error, "Azure Upload error:", exc);
                                                     bSuccess = false;
                                                 }
                                             }
@@ -389,21 +389,21 @@ namespace AlreTor
 
                                             if (bSuccess && TransferGroup.Delete)
                                             {
-                                                LogLogMessage(FileLogging.LogLevel.INFO, string.Format("Deleting {0} ", file.FullName));
+                                                LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Deleting {0} ", file.FullName));
                                                 try
                                                 {
                                                     File.Delete(file.FullName);
                                                 }
                                                 catch (System.Exception e)
                                                 {
-                                                    LogLogMessage(FileLogging.LogLevel.ERROR, string.Format("Delete of {0} failed: {1}", file.FullName, e.Message));
+                                                    LogLogMessage(FileLogging.LogLevel.Error, string.Format("Delete of {0} failed: {1}", file.FullName, e.Message));
                                                     bSuccess = false;
                                                 }
                                             }
                                         }
                                         catch (System.Exception exc)
                                         {
-                                            LogLogMessage(FileLogging.LogLevel.ERROR, "File read error", exc);
+                                            LogLogMessage(FileLogging.LogLevel.Error, "File read error", exc);
                                         }
                                     }
 
@@ -412,7 +412,7 @@ namespace AlreTor
                                 catch (System.Exception exc)
                                 {
                                     bSuccess = false;
-                                    LogLogMessage(FileLogging.LogLevel.ERROR, "Azure error:", exc);
+                                    LogLogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
                                 }
 
                             }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using FileLogging;
+using static AlreTor.FileLogging;
 
 namespace AlreTor
 {
@@ -25,12 +25,12 @@ namespace AlreTor
                 return false;
             }
 
-            if (TransferGroup.Direction == Common.Core.Data.TransferDirection.Incoming)
+            if (TransferGroup.Direction == TransferDirection.Incoming)
             {
                 localPath = ParentJob.Url + "\\" + TransferGroup.RemoteDir ;
                 remotePath = TransferGroup.LocalDir;
             }
-            else if (TransferGroup.Direction == Common.Core.Data.TransferDirection.Outgoing)
+            else if (TransferGroup.Direction == TransferDirection.Outgoing)
             {
                 localPath = TransferGroup.LocalDir;
                 remotePath = ParentJob.Url + "\\" + TransferGroup.RemoteDir;

@@ -5,7 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
-using FileLogging;
+using static AlreTor.FileLogging;
 
 using Xceed.Ftp;
 
@@ -34,16 +34,16 @@ namespace AlreTor
             Certificate certificate = null;
             StatusFile stf = StatusFile.GetInstance();
 
-            if (TransferGroup.Direction == AlreTorGroup.TransferGroupDirection.Incoming)
+            if (TransferGroup.Direction == TransferDirection.Incoming)
             {
-                LogLogMessage(LogLevel.INFORM, "FTP Jobstep incoming (receiving) started.");
+                LogLogMessage(LogLevel.Normal, "FTP Jobstep incoming (receiving) started.");
             }
             else
             {
-                LogLogMessage(LogLevel.INFORM, "FTP Jobstep outgoing (sending) started.");
+                LogLogMessage(LogLevel.Normal, "FTP Jobstep outgoing (sending) started.");
             }
 
-            if (TransferGroup.Direction == AlreTorGroup.TransferGroupDirection.Incoming)
+            if (TransferGroup.Direction == TransferDirection.Incoming)
             {
                 ftp = new FtpClient();
 
@@ -65,7 +65,7 @@ namespace AlreTor
                     ProxyClient proxy = null;
                     if (this.ParentJob.ProxyType == "HTTP" || this.ParentJob.ProxyType == string.Empty)
                     {
-                        LogLogMessage(LogLevel.INFORM, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
+                        LogLogMessage(LogLevel.Normal, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
                         if (this.ParentJob.ProxyUsername.Length == 0)
                         {
                             if (this.ParentJob.ProxyPort == 0)
@@ -74,7 +74,7 @@ namespace AlreTor
                             }
                             else
                             {
-                                LogLogMessage(LogLevel.INFORM, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
+                                LogLogMessage(LogLevel.Normal, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
                                 proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort);
                             }
                         }
@@ -86,13 +86,13 @@ namespace AlreTor
                                 pport = 80;
                             }
                             proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
-                            LogLogMessage(LogLevel.INFORM, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
+                            LogLogMessage(LogLevel.Normal, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
                         }
                         ftp.Proxy = proxy;
                     }
                     if (this.ParentJob.ProxyType == "SOCKS4" || this.ParentJob.ProxyType == "SOCKS5")
                     {
-                        LogLogMessage(LogLevel.INFORM, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
+                        LogLogMessage(LogLevel.Normal, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
                     }
                 }
 
@@ -101,11 +101,11 @@ namespace AlreTor
                     ftp.PassiveTransfer = !this.ParentJob.PassiveTransfer;
                     if (ftp.PassiveTransfer)
                     {
-                        LogLogMessage(LogLevel.DEBUG, "Retry Modus: Passive transfermode used.");
+                        LogLogMessage(LogLevel.Debug, "Retry Modus: Passive transfermode used.");
                     }
                     else
                     {
-                        LogLogMessage(LogLevel.DEBUG, "Retry Modus: Active transfermode used.");
+                        LogLogMessage(LogLevel.Debug, "Retry Modus: Active transfermode used.");
                     }
                 }
                 else
@@ -115,14 +115,14 @@ namespace AlreTor
 
                 if (ftp.PassiveTransfer)
                 {
-                    LogLogMessage(LogLevel.INFORM, "Passive transfermode used.");
+                    LogLogMessage(LogLevel.Normal, "Passive transfermode used.");
                 }
                 else
                 {
-                    LogLogMessage(LogLevel.INFORM, "Active transfermode used.");
+                    LogLogMessage(LogLevel.Normal, "Active transfermode used.");
                 }
 
-                LogLogMessage(LogLevel.INFORM, string.Format("Port: {0}", parentJob.Port));
+                LogLogMessage(LogLevel.Normal, string.Format("Port: {0}", parentJob.Port));
 
                 if (parentJob.CertificateFilename != string.Empty)
                 {
@@ -133,7 +133,7 @@ namespace AlreTor
                     }
                     catch (Exception e)
                     {
-                        LogLogMessage(LogLevel.INFORM, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
+                        LogLogMessage(LogLevel.Normal, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
                         certificate = null;
                     }
                 }
@@ -148,7 +148,7 @@ namespace AlreTor
                             break;
                         case AlreTorJob.LogInModes.ImplicitSSL:
                             if (parentJob.Port != 990)
-                                LogLogMessage(LogLevel.INFORM, "port should be 990 for Implicit SSL");
+                                LogLogMessage(LogLevel.Normal, "port should be 990 for Implicit SSL");
                             ftp.Connect(this.parentJob.Url, this.parentJob.Port, AuthenticationMethod.ImplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate);
                             break;
                         case AlreTorJob.LogInModes.ExplicitSSL30:
@@ -186,27 +186,27 @@ namespace AlreTor
                 catch (FtpInvalidStateException fise)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.INFORM, fise);
+                    LogLogMessage(LogLevel.Normal, fise);
                 }
                 catch (FtpReplyException fre)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.INFORM, fre);
+                    LogLogMessage(LogLevel.Normal, fre);
                 }
                 catch (FtpIOException fioe)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.INFORM, fioe);
+                    LogLogMessage(LogLevel.Normal, fioe);
                 }
                 catch (FtpInternalException fie)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.INFORM, fie);
+                    LogLogMessage(LogLevel.Normal, fie);
                 }
                 catch (Exception e)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.INFORM, e);
+                    LogLogMessage(LogLevel.Normal, e);
                 }
 
                 if (bSuccess)
@@ -218,27 +218,27 @@ namespace AlreTor
                     catch (FtpInvalidStateException fise)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fise);
+                        LogLogMessage(LogLevel.Normal, fise);
                     }
                     catch (FtpReplyException fre)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fre);
+                        LogLogMessage(LogLevel.Normal, fre);
                     }
                     catch (FtpIOException fioe)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fioe);
+                        LogLogMessage(LogLevel.Normal, fioe);
                     }
                     catch (FtpInternalException fie)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fie);
+                        LogLogMessage(LogLevel.Normal, fie);
                     }
                     catch (Exception e)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, e);
+                        LogLogMessage(LogLevel.Normal, e);
                     }
                 }
                  
@@ -247,14 +247,14 @@ namespace AlreTor
                     //Change Ftp-Server Folder based on Settings
                     try
                     {
-                        LogLogMessage(LogLevel.TRACE, string.Format("Directory before change is: {0}", ftp.GetCurrentFolder()));
+                        LogLogMessage(LogLevel.Debug, string.Format("Directory before change is: {0}", ftp.GetCurrentFolder()));
                         ftp.ChangeCurrentFolder(TransferGroup.RemoteDir);
-                        LogLogMessage(LogLevel.TRACE, string.Format("Directory after change is: {0}", ftp.GetCurrentFolder()));
+                        LogLogMessage(LogLevel.Debug, string.Format("Directory after change is: {0}", ftp.GetCurrentFolder()));
                     }
                     catch (Exception e)
                     {
-                        LogLogMessage(LogLevel.FATAL, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
-                        LogLogMessage(LogLevel.FATAL, string.Format("Message: {0}", e.Message));
+                        LogLogMessage(LogLevel.Fatal, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
+                        LogLogMessage(LogLevel.Fatal, string.Format("Message: {0}", e.Message));
                         if (ftp.Connected)
                         {
                             ftp.Disconnect();
@@ -268,11 +268,11 @@ namespace AlreTor
                     ftp.RepresentationType = TransferGroup.RepresentationType;
                     if (ftp.RepresentationType == Xceed.Ftp.RepresentationType.Binary)
                     {
-                        LogLogMessage(LogLevel.INFORM, "Binary transfer.");
+                        LogLogMessage(LogLevel.Normal, "Binary transfer.");
                     }
                     else
                     {
-                        LogLogMessage(LogLevel.INFORM, "ASCII transfer.");
+                        LogLogMessage(LogLevel.Normal, "ASCII transfer.");
                     }
 
                     if (ParentJob.TryStreamingMode)
@@ -283,7 +283,7 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.DEBUG, "Warning: could not use streamingmode for this server: " + e.Message, e);
+                            LogLogMessage(LogLevel.Debug, "Warning: could not use streamingmode for this server: " + e.Message, e);
                         }
                     }
                 }
@@ -297,8 +297,8 @@ namespace AlreTor
                     }
                     catch (Exception e)
                     {
-                        LogLogMessage(LogLevel.INFORM, "Warning: Could not create lock file. Proceding without lock.");
-                        LogLogMessage(LogLevel.INFORM, string.Format("Warning: Message {0}.", e.Message), e);
+                        LogLogMessage(LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
+                        LogLogMessage(LogLevel.Normal, string.Format("Warning: Message {0}.", e.Message), e);
                         everyPutFileSucceded = false;
                     }
                 }
@@ -312,42 +312,42 @@ namespace AlreTor
                         ftpItemInfos = RemoveFilesFromListNotMatchingMask(ftpDirectoryInfo, TransferGroup.Mask);
                         if (ftpItemInfos != null)
                         {
-                            LogLogMessage(LogLevel.TRACE, string.Format("{0} number of files are selected for the mask {1} in folder {2}", ftpItemInfos.Count, TransferGroup.Mask, ftp.GetCurrentFolder()));
+                            LogLogMessage(LogLevel.Debug, string.Format("{0} number of files are selected for the mask {1} in folder {2}", ftpItemInfos.Count, TransferGroup.Mask, ftp.GetCurrentFolder()));
                         }
                         else
                         {
-                            LogLogMessage(LogLevel.TRACE, string.Format("No files are selected for the mask {0} in folder {1}", TransferGroup.Mask, ftp.GetCurrentFolder()));
+                            LogLogMessage(LogLevel.Debug, string.Format("No files are selected for the mask {0} in folder {1}", TransferGroup.Mask, ftp.GetCurrentFolder()));
                         }
                     }
                     catch (FtpTimeoutException fte)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fte);
+                        LogLogMessage(LogLevel.Normal, fte);
                     }
                     catch (FtpInvalidStateException fise)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fise);
+                        LogLogMessage(LogLevel.Normal, fise);
                     }
                     catch (FtpReplyException fre)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fre);
+                        LogLogMessage(LogLevel.Normal, fre);
                     }
                     catch (FtpIOException fioe)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fioe);
+                        LogLogMessage(LogLevel.Normal, fioe);
                     }
                     catch (FtpInternalException fie)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fie);
+                        LogLogMessage(LogLevel.Normal, fie);
                     }
                     catch (Exception e)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, e);
+                        LogLogMessage(LogLevel.Normal, e);
                     }
                 }
                 
@@ -357,19 +357,19 @@ namespace AlreTor
                     {
                         foreach (FtpItemInfo fi in ftpItemInfos) // foreach File/directory in current Ftp-Server directory!
                         {
-                            LogLogMessage(LogLevel.DEBUG, string.Format("Retrieving file {0}, Size {1}, Created {2}", fi.Name, fi.Size, fi.DateTime.ToString()));
+                            LogLogMessage(LogLevel.Debug, string.Format("Retrieving file {0}, Size {1}, Created {2}", fi.Name, fi.Size, fi.DateTime.ToString()));
 
                             bSuccess = true;
                             if (fi.Size == 0)
                             {
                                 if (transferGroup.SkipZeroBytes)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", fi.Name));
+                                    LogLogMessage(LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", fi.Name));
                                     bSuccess = false;
                                 }
                                 else
                                 {
-                                    LogLogMessage(LogLevel.INFORM, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", fi.Name));
+                                    LogLogMessage(LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", fi.Name));
                                 }
                             }
 
@@ -377,37 +377,37 @@ namespace AlreTor
                             {
                                 try
                                 {
-                                    LogLogMessage(LogLevel.INFORM, string.Format("GET {0} to {1}, Size: {2}", fi.Name, TransferGroup.LocalDir + @"\" + fi.Name, fi.Size));
+                                    LogLogMessage(LogLevel.Normal, string.Format("GET {0} to {1}, Size: {2}", fi.Name, TransferGroup.LocalDir + @"\" + fi.Name, fi.Size));
                                     ftp.ReceiveFile(fi.Name, TransferGroup.LocalDir + @"\" + fi.Name, false);
                                 }
                                 catch (FtpInvalidStateException fise)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fise);
+                                    LogLogMessage(LogLevel.Normal, fise);
                                     bSuccess = false;
                                 }
                                 catch (FtpReplyException fre)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fre);
+                                    LogLogMessage(LogLevel.Normal, fre);
                                     bSuccess = false;
                                 }
                                 catch (FtpIOException fioe)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fioe);
+                                    LogLogMessage(LogLevel.Normal, fioe);
                                     bSuccess = false;
                                 }
                                 catch (FtpInternalException fie)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fie);
+                                    LogLogMessage(LogLevel.Normal, fie);
                                     bSuccess = false;
                                 }
                                 catch (FtpTimeoutException fte)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fte);
+                                    LogLogMessage(LogLevel.Normal, fte);
                                     bSuccess = false;
                                 }
                                 catch (Exception e)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, e);
+                                    LogLogMessage(LogLevel.Normal, e);
                                     bSuccess = false;
                                 }
                             }
@@ -423,18 +423,18 @@ namespace AlreTor
                                     {
                                         if (ftp.RepresentationType == Xceed.Ftp.RepresentationType.Binary)
                                         {
-                                            LogLogMessage(LogLevel.ERROR, string.Format("File retrieved does not have the same length. {0} On Server {1}, Local {2}", fi.Name, fi.Size, fiLocal.Length));
+                                            LogLogMessage(LogLevel.Error, string.Format("File retrieved does not have the same length. {0} On Server {1}, Local {2}", fi.Name, fi.Size, fiLocal.Length));
                                             bSuccess = false;
                                         }
                                     }
                                     else
                                     {
-                                        LogLogMessage(LogLevel.DEBUG, "SizeCheck: Local Size and Server Size are equal.");
+                                        LogLogMessage(LogLevel.Debug, "SizeCheck: Local Size and Server Size are equal.");
                                     }
                                 }
                                 else
                                 {
-                                    LogLogMessage(LogLevel.DEBUG, "Sizecheck Skipped. WithCheck = false");
+                                    LogLogMessage(LogLevel.Debug, "Sizecheck Skipped. WithCheck = false");
                                 }
                             }
 
@@ -443,43 +443,43 @@ namespace AlreTor
                             {
                                 try
                                 {
-                                    LogLogMessage(LogLevel.INFORM, string.Format("Delete {0} from server", fi.Name));
+                                    LogLogMessage(LogLevel.Normal, string.Format("Delete {0} from server", fi.Name));
                                     ftp.DeleteFile(fi.Name);
                                 }
                                 catch (FtpInvalidStateException fise)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fise);
+                                    LogLogMessage(LogLevel.Normal, fise);
                                     bSuccess = false;
                                 }
                                 catch (FtpReplyException fre)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fre);
+                                    LogLogMessage(LogLevel.Normal, fre);
                                     bSuccess = false;
                                 }
                                 catch (FtpIOException fioe)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fioe);
+                                    LogLogMessage(LogLevel.Normal, fioe);
                                     bSuccess = false;
                                 }
                                 catch (FtpInternalException fie)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, fie);
+                                    LogLogMessage(LogLevel.Normal, fie);
                                     bSuccess = false;
                                 }
                                 catch (Exception e)
                                 {
-                                    LogLogMessage(LogLevel.INFORM, e);
+                                    LogLogMessage(LogLevel.Normal, e);
                                     bSuccess = false;
                                 }
                             }
 
                             if (bSuccess)
                             {
-                                stf.LogStatus(fi.Name, StatusFile.Status.Okay, StatusFile.Direction.Receiving);
+                                stf.LogStatus(fi.Name, 0, StatusFile.Direction.Get);
                             }
                             else
                             {
-                                stf.LogStatus(fi.Name, StatusFile.Status.Error, StatusFile.Direction.Receiving);
+                                stf.LogStatus(fi.Name, 1, StatusFile.Direction.Get);
                             }
                         }
                         ResetStats();
@@ -488,7 +488,7 @@ namespace AlreTor
                 }
                 else
                 {
-                    stf.LogStatus("ALL", StatusFile.Status.CouldNotListDirectory, StatusFile.Direction.Receiving);
+                    stf.LogStatus("ALL", 2, StatusFile.Direction.Get);
                 }
 
                 if (everyPutFileSucceded)
@@ -500,8 +500,8 @@ namespace AlreTor
                     }
                     catch (Exception e)
                     {
-                        LogLogMessage(LogLevel.FATAL, "Could not remove lockfile." + e.Message);
-                        stf.LogStatus("ALL", StatusFile.Status.CouldNotRemoveLockFile, StatusFile.Direction.Receiving);
+                        LogLogMessage(LogLevel.Fatal, "Could not remove lockfile." + e.Message);
+                        stf.LogStatus("ALL", 4, StatusFile.Direction.Get);
                     }
                 }
                 
@@ -540,7 +540,7 @@ namespace AlreTor
                 catch (Exception e)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.INFORM, "Directory Exception: " + e.Message, e);
+                    LogLogMessage(LogLevel.Normal, "Directory Exception: " + e.Message, e);
                 }
 
                 if (bSuccess && fisLocal.Length != 0)
@@ -564,7 +564,7 @@ namespace AlreTor
                         ProxyClient proxy = null;
                         if (this.ParentJob.ProxyType == "HTTP" || this.ParentJob.ProxyType == string.Empty)
                         {
-                            LogLogMessage(LogLevel.INFORM, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
+                            LogLogMessage(LogLevel.Normal, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
                             if (this.ParentJob.ProxyUsername.Length == 0)
                             {
                                 if (this.ParentJob.ProxyPort == 0)
@@ -573,7 +573,7 @@ namespace AlreTor
                                 }
                                 else
                                 {
-                                    LogLogMessage(LogLevel.INFORM, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
+                                    LogLogMessage(LogLevel.Normal, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
                                     proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort);
                                 }
                             }
@@ -585,13 +585,13 @@ namespace AlreTor
                                     pport = 80;
                                 }
                                 proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
-                                LogLogMessage(LogLevel.INFORM, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
+                                LogLogMessage(LogLevel.Normal, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
                             }
                             ftp.Proxy = proxy;
                         }
                         if (this.ParentJob.ProxyType == "SOCKS4" || this.ParentJob.ProxyType == "SOCKS5")
                         {
-                            LogLogMessage(LogLevel.INFORM, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
+                            LogLogMessage(LogLevel.Normal, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
                         }
                     }
 
@@ -602,11 +602,11 @@ namespace AlreTor
                         ftp.PassiveTransfer = !this.ParentJob.PassiveTransfer;
                         if (ftp.PassiveTransfer)
                         {
-                            LogLogMessage(LogLevel.DEBUG, "Retry Modus: Passive transfermode used.");
+                            LogLogMessage(LogLevel.Debug, "Retry Modus: Passive transfermode used.");
                         }
                         else
                         {
-                            LogLogMessage(LogLevel.DEBUG, "Retry Modus: Active transfermode used.");
+                            LogLogMessage(LogLevel.Debug, "Retry Modus: Active transfermode used.");
                         }
                     }
                     else
@@ -616,14 +616,14 @@ namespace AlreTor
 
                     if (ftp.PassiveTransfer)
                     {
-                        LogLogMessage(LogLevel.INFORM, "Passive transfermode used.");
+                        LogLogMessage(LogLevel.Normal, "Passive transfermode used.");
                     }
                     else
                     {
-                        LogLogMessage(LogLevel.INFORM, "Active transfermode used.");
+                        LogLogMessage(LogLevel.Normal, "Active transfermode used.");
                     }
 
-                    LogLogMessage(LogLevel.INFORM, string.Format("Port: {0}", parentJob.Port));
+                    LogLogMessage(LogLevel.Normal, string.Format("Port: {0}", parentJob.Port));
 
 
                     if (certificate != null)
@@ -639,7 +639,7 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.INFORM, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
+                            LogLogMessage(LogLevel.Normal, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
                             certificate = null;
                         }
                     }
@@ -656,7 +656,7 @@ namespace AlreTor
                                 break;
                             case AlreTorJob.LogInModes.ImplicitSSL:
                                 if (parentJob.Port != 990)
-                                    LogLogMessage(LogLevel.INFORM, "port should be 990 for Implicit SSL");
+                                    LogLogMessage(LogLevel.Normal, "port should be 990 for Implicit SSL");
                                 ftp.Connect(this.parentJob.Url, this.parentJob.Port, AuthenticationMethod.ImplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate);
                                 break;
                             case AlreTorJob.LogInModes.ExplicitSSL30:            
@@ -693,27 +693,27 @@ namespace AlreTor
                     catch (FtpInvalidStateException fise)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fise);
+                        LogLogMessage(LogLevel.Normal, fise);
                     }
                     catch (FtpReplyException fre)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fre);
+                        LogLogMessage(LogLevel.Normal, fre);
                     }
                     catch (FtpIOException fioe)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fioe);
+                        LogLogMessage(LogLevel.Normal, fioe);
                     }
                     catch (FtpInternalException fie)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, fie);
+                        LogLogMessage(LogLevel.Normal, fie);
                     }
                     catch (Exception e)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.INFORM, e);
+                        LogLogMessage(LogLevel.Normal, e);
                     }
 
                     if (bSuccess)
@@ -724,8 +724,8 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.ERROR, "Could not login for user " + ParentJob.User);
-                            LogLogMessage(LogLevel.ERROR, e);
+                            LogLogMessage(LogLevel.Error, "Could not login for user " + ParentJob.User);
+                            LogLogMessage(LogLevel.Error, e);
                             if (ftp.Connected)
                             {
                                 ftp.Disconnect();
@@ -744,8 +744,8 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.FATAL, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
-                            LogLogMessage(LogLevel.FATAL, string.Format("Message: {0}", e.Message), e);
+                            LogLogMessage(LogLevel.Fatal, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
+                            LogLogMessage(LogLevel.Fatal, string.Format("Message: {0}", e.Message), e);
                             if (ftp.Connected)
                             {
                                 ftp.Disconnect();
@@ -767,7 +767,7 @@ namespace AlreTor
                             }
                             catch (Exception e)
                             {
-                                LogLogMessage(LogLevel.DEBUG, "Warning: can not use streamingmode (ZLib Compression) on this ftp server: " + e.Message, e);
+                                LogLogMessage(LogLevel.Debug, "Warning: can not use streamingmode (ZLib Compression) on this ftp server: " + e.Message, e);
                             }
                         }
                     }
@@ -782,8 +782,8 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.INFORM, "Warning: Could not create lock file. Proceding without lock.");
-                            LogLogMessage(LogLevel.INFORM, string.Format("Warning: Message {0}", e.Message), e);
+                            LogLogMessage(LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
+                            LogLogMessage(LogLevel.Normal, string.Format("Warning: Message {0}", e.Message), e);
                             everyPutFileSucceded = false;
                         }
                     }
@@ -799,7 +799,7 @@ namespace AlreTor
                             //PUT File
                             try
                             {
-                                LogLogMessage(LogLevel.INFORM, string.Format("PUT {0} to {1}, Size: {2}", fi.FullName, fi.Name, fi.Length));
+                                LogLogMessage(LogLevel.Normal, string.Format("PUT {0} to {1}, Size: {2}", fi.FullName, fi.Name, fi.Length));
                                 if (ParentJob.Timeout > 0)
                                 {
                                     ftp.Timeout = ParentJob.Timeout;
@@ -812,7 +812,7 @@ namespace AlreTor
                             }
                             catch (Exception e)
                             {
-                                LogLogMessage(LogLevel.ERROR, e);
+                                LogLogMessage(LogLevel.Error, e);
                                 bSuccess = false;
                             }
 
@@ -831,7 +831,7 @@ namespace AlreTor
                                     }
                                     catch (Exception e)
                                     {
-                                        LogLogMessage(LogLevel.ERROR, e);
+                                        LogLogMessage(LogLevel.Error, e);
                                         bSuccess = false;
                                     }
                                     if (bSuccess)
@@ -844,25 +844,25 @@ namespace AlreTor
                                                 {
                                                     if (f.Size == fiLocal.Length)
                                                     {
-                                                        LogLogMessage(LogLevel.DEBUG, "Filesize on server and local are equal. Transfer OK!");
+                                                        LogLogMessage(LogLevel.Debug, "Filesize on server and local are equal. Transfer OK!");
                                                     }
                                                     else
                                                     {
                                                         bSuccess = false;
-                                                        LogLogMessage(LogLevel.ERROR, "Filesize on server and local differs. This should not be for a binary file.");
+                                                        LogLogMessage(LogLevel.Error, "Filesize on server and local differs. This should not be for a binary file.");
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            LogLogMessage(LogLevel.DEBUG, "Sizecheck skipped. WithCheck = false");
+                                            LogLogMessage(LogLevel.Debug, "Sizecheck skipped. WithCheck = false");
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    LogLogMessage(LogLevel.DEBUG, "Filesize check skipped - WithCheck=false");
+                                    LogLogMessage(LogLevel.Debug, "Filesize check skipped - WithCheck=false");
                                 }
                             }
                             
@@ -870,14 +870,14 @@ namespace AlreTor
                             //Delete local Files
                             if (bSuccess && TransferGroup.Delete)
                             {
-                              LogLogMessage(LogLevel.INFORM, string.Format("Deleting {0} ", fi.FullName));
+                              LogLogMessage(LogLevel.Normal, string.Format("Deleting {0} ", fi.FullName));
                                 try
                                 {
                                     File.Delete(fi.FullName);
                                 }
                                 catch (Exception e)
                                 {
-                                    LogLogMessage(LogLevel.ERROR, string.Format("Delete of {0} failed: {1}", fi.FullName, e.Message));
+                                    LogLogMessage(LogLevel.Error, string.Format("Delete of {0} failed: {1}", fi.FullName, e.Message));
                                     bSuccess = false;
                                 }
                             }
@@ -893,11 +893,11 @@ namespace AlreTor
 
                             if (bSuccess)
                             {
-                                stf.LogStatus(fi.Name, StatusFile.Status.Okay, StatusFile.Direction.Sending);
+                                stf.LogStatus(fi.Name, 0, StatusFile.Direction.Put);
                             }
                             else
                             {
-                                stf.LogStatus(fi.Name, StatusFile.Status.Error, StatusFile.Direction.Sending);
+                                stf.LogStatus(fi.Name, 1, StatusFile.Direction.Put);
                             }
                             if (!bSuccess)
                                 Putloop = Putloop + 1;
@@ -906,7 +906,7 @@ namespace AlreTor
                     }
                     else
                     {
-                        stf.LogStatus("ALL", StatusFile.Status.CouldNotListDirectory, StatusFile.Direction.Sending);
+                        stf.LogStatus("ALL", 2, StatusFile.Direction.Put);
                     }
 
                     // delete Lockfile if exists
@@ -918,8 +918,8 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.FATAL, "Could not remove lockfile." + e.Message, e);
-                            stf.LogStatus("ALL", StatusFile.Status.CouldNotRemoveLockFile, StatusFile.Direction.Sending);
+                            LogLogMessage(LogLevel.Fatal, "Could not remove lockfile." + e.Message, e);
+                            stf.LogStatus("ALL", 4, StatusFile.Direction.Put);
                         }
                     }
                     
@@ -950,7 +950,7 @@ namespace AlreTor
                     }
                 }
             }
-            LogLogMessage(LogLevel.INFORM, "FTP Job(step) execution ended.");
+            LogLogMessage(LogLevel.Normal, "FTP Job(step) execution ended.");
             return bSuccess;
         }
 
@@ -962,13 +962,13 @@ namespace AlreTor
                 {
                     if (e.ServerCertificate != null)
                     {
-                        LogLogMessage(LogLevel.ERROR, string.Format("The FTPS server you are connected to uses an untrusted server certificate. It's identity is not guaranteed. (rejected) - {0}", e.Status.ToString()));
+                        LogLogMessage(LogLevel.Error, string.Format("The FTPS server you are connected to uses an untrusted server certificate. It's identity is not guaranteed. (rejected) - {0}", e.Status.ToString()));
                     }
 
                 }
                 else
                 {
-                    LogLogMessage(LogLevel.ERROR,(string.Format("(rejected:) Server Certificate invalid: {0}", e.Status.ToString())));
+                    LogLogMessage(LogLevel.Error,(string.Format("(rejected:) Server Certificate invalid: {0}", e.Status.ToString())));
                 }
                 e.Action = VerificationAction.Reject;
             }
@@ -979,23 +979,23 @@ namespace AlreTor
 
             if (e.ServerCertificate != null)
             {
-                LogLogMessage(LogLevel.ERROR, "Server Certficate information: ");
+                LogLogMessage(LogLevel.Error, "Server Certficate information: ");
 
                 if (((X509Certificate2)e.ServerCertificate).SerialNumber != null)
                 {
-                    LogLogMessage(LogLevel.ERROR,string.Format("    Serial number: {0}", ((X509Certificate2)e.ServerCertificate).SerialNumber));
+                    LogLogMessage(LogLevel.Error,string.Format("    Serial number: {0}", ((X509Certificate2)e.ServerCertificate).SerialNumber));
                 }
                 if (e.ServerCertificate.Issuer != null)
                 {
-                    LogLogMessage(LogLevel.ERROR, string.Format("    Issuer       : {0}", e.ServerCertificate.Issuer));
+                    LogLogMessage(LogLevel.Error, string.Format("    Issuer       : {0}", e.ServerCertificate.Issuer));
                 }
                 if (e.ServerCertificate.Subject != null )
                 {
-                    LogLogMessage(LogLevel.ERROR, string.Format("    Subject      : {0}", e.ServerCertificate.Subject));
+                    LogLogMessage(LogLevel.Error, string.Format("    Subject      : {0}", e.ServerCertificate.Subject));
                 }
                 if (((X509Certificate2)e.ServerCertificate).Thumbprint != null)
                 {
-                    LogLogMessage(LogLevel.ERROR,string.Format("    Thumbprint   : {0}", ((X509Certificate2)e.ServerCertificate).Thumbprint.ToString()));
+                    LogLogMessage(LogLevel.Error,string.Format("    Thumbprint   : {0}", ((X509Certificate2)e.ServerCertificate).Thumbprint.ToString()));
                 }
             }
         }
@@ -1012,7 +1012,7 @@ namespace AlreTor
             }
             catch (Exception e)
             {
-                LogLogMessage(LogLevel.ERROR, "Locking rename failed:" + e.Message,e);
+                LogLogMessage(LogLevel.Error, "Locking rename failed:" + e.Message,e);
                 bSuccess = false;
             }
 
@@ -1029,7 +1029,7 @@ namespace AlreTor
         
         private void ftp_ReceivingFile(object sender, TransferringFileEventArgs e)
         {
-            FileLogging.FileLogging.GetInstance().LogMessage(LogLevel.INFORM, string.Format("Receiving {0} from {1}", e.LocalFilename, e.RemoteFilename));
+            FileLogging.GetInstance().LogMessage(LogLevel.Normal, string.Format("Receiving {0} from {1}", e.LocalFilename, e.RemoteFilename));
         }
         
         private void ftp_FileTransferStatus(object sender, FileTransferStatusEventArgs e)
@@ -1038,11 +1038,11 @@ namespace AlreTor
             if (percent == currentPercent)
                 return;
             currentPercent = percent;
-            FileLogging.FileLogging Log = FileLogging.FileLogging.GetInstance();
+            FileLogging Log = FileLogging.GetInstance();
             if ((percent % 25 == 0) && (percent > 0))
             {
-                Log.LogMessage(LogLevel.DEBUG, string.Format("Status: {0}/{1}", e.FilesTransferred, e.FilesTotal));
-                Log.LogMessage(LogLevel.DEBUG, string.Format("Status: {0}% of current, {1}% of total", percent, e.AllBytesPercent));
+                Log.LogMessage(LogLevel.Debug, string.Format("Status: {0}/{1}", e.FilesTransferred, e.FilesTotal));
+                Log.LogMessage(LogLevel.Debug, string.Format("Status: {0}% of current, {1}% of total", percent, e.AllBytesPercent));
             }
 
             if (SetPercentHandler != null)
@@ -1057,17 +1057,17 @@ namespace AlreTor
 
         private void ftp_StateChanged(object sender, EventArgs e)
         {
-            FileLogging.FileLogging.GetInstance().LogMessage(LogLevel.DEBUG, string.Format("FTP Status: {0}", ((FtpClient)sender).State.ToString()));
+            FileLogging.GetInstance().LogMessage(LogLevel.Debug, string.Format("FTP Status: {0}", ((FtpClient)sender).State.ToString()));
         }
 
         private void ftp_SendingFile(object sender, TransferringFileEventArgs e)
         {
-            FileLogging.FileLogging.GetInstance().LogMessage(LogLevel.INFORM, string.Format("Sending {0} to {1}", e.LocalFilename, e.RemoteFilename));
+            FileLogging.GetInstance().LogMessage(LogLevel.Normal, string.Format("Sending {0} to {1}", e.LocalFilename, e.RemoteFilename));
         }
         
         private void ftp_MultipleFileTransferError(object sender, MultipleFileTransferErrorEventArgs e)
         {
-            FileLogging.FileLogging.GetInstance().LogMessage(LogLevel.INFORM, string.Format("File transfer error: {0}-{1}-{2}", e.Action.ToString(), e.LocalItemName, e.RemoteItemName));
+            FileLogging.GetInstance().LogMessage(LogLevel.Normal, string.Format("File transfer error: {0}-{1}-{2}", e.Action.ToString(), e.LocalItemName, e.RemoteItemName));
 
             e.Action = MultipleFileTransferErrorAction.SkipItem;
         }

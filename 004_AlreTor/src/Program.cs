@@ -8,7 +8,6 @@
 using System;
 using System.Windows.Forms;
 using System.Configuration;
-using LORROLIO.Library;
 using Xceed.Ftp;
 
 namespace AlreTor
@@ -107,26 +106,26 @@ namespace AlreTor
                         switch (nLogLevel)
                         {
                             case 1:
-                                log.CurrentLevel = FileLogging.LogLevel.DEBUG;
+                                log.CurrentLevel = FileLogging.LogLevel.Debug;
                                 break;
                             case 2:
-                                log.CurrentLevel = FileLogging.LogLevel.INFO;
+                                log.CurrentLevel = FileLogging.LogLevel.Verbose;
                                 break;
                             case 3:
-                                log.CurrentLevel = FileLogging.LogLevel.WARN;
+                                log.CurrentLevel = FileLogging.LogLevel.Normal;
                                 break;
                             case 4:
-                                log.CurrentLevel = FileLogging.LogLevel.ERROR;
+                                log.CurrentLevel = FileLogging.LogLevel.Error;
                                 break;
                             case 5:
-                                log.CurrentLevel = FileLogging.LogLevel.FATAL;
+                                log.CurrentLevel = FileLogging.LogLevel.Fatal;
                                 break;
                         }
                     }
                 }
             }
             else
-                FileLogging.GetInstance().CurrentLevel = FileLogging.LogLevel.WARN;
+                FileLogging.GetInstance().CurrentLevel = FileLogging.LogLevel.Normal;
 
             if (myArgs["UI"] != null)
                 sUserinterface = myArgs["UI"];
