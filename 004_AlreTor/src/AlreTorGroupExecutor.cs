@@ -47,6 +47,17 @@ namespace AlreTor
             }
         }
 
+        // zum Loggen, in the form the FTP and Azure executors call
+        public void LogLogMessage(FileLogging.LogLevel theLevel, string theMessage)
+        {
+            LogLogMessage2(theLevel, theMessage);
+        }
+
+        public void LogLogMessage(FileLogging.LogLevel theLevel, string message, Exception ee)
+        {
+            LogLogMessage3(theLevel, message, ee);
+        }
+
         public void LogLogInnerExceptionOf(FileLogging.LogLevel theLevel, Exception ee)
         {
             // da sind vielleicht inner exceptions

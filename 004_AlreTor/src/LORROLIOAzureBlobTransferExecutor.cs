@@ -24,7 +24,7 @@ namespace AlreTor
             bool bSuccess = true;
 
             StatusFile sfLogger = StatusFile.GetInstance();
-            if (TransferGroup.Direction == Common.Core.Data.TransferDirection.Incoming)
+            if (TransferGroup.Direction == TransferDirection.Incoming)
             {
                 LogLogMessage(FileLogging.LogLevel.Verbose, "Azure Storage Blob Jobstep incoming (receiving) started.");
 
