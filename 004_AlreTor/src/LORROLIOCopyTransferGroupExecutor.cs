@@ -27,13 +27,13 @@ namespace AlreTor
 
             if (TransferGroup.Direction == TransferDirection.Incoming)
             {
-                localPath = ParentJob.Url + "\\" + TransferGroup.RemoteDir ;
+                localPath = ParentJob.Url + Path.DirectorySeparatorChar + TransferGroup.RemoteDir ;
                 remotePath = TransferGroup.LocalDir;
             }
             else if (TransferGroup.Direction == TransferDirection.Outgoing)
             {
                 localPath = TransferGroup.LocalDir;
-                remotePath = ParentJob.Url + "\\" + TransferGroup.RemoteDir;
+                remotePath = ParentJob.Url + Path.DirectorySeparatorChar + TransferGroup.RemoteDir;
 
             }
             if(localPath == string.Empty || remotePath  == string.Empty)
@@ -50,7 +50,7 @@ namespace AlreTor
                 {
                     FileInfo fInfo = new FileInfo(fPath);
 
-                    fInfo.CopyTo(remotePath + "\\" + fInfo.Name, true);
+                    fInfo.CopyTo(remotePath + Path.DirectorySeparatorChar + fInfo.Name, true);
 
                 }
             }
