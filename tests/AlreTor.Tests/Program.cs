@@ -1,0 +1,205 @@
+/*
+ * Test runner for AlreTor: each test prints PASS or FAIL and the exit code is the number of
+ * failures. The COPY job test starts alretor.exe itself, so it needs a display (xvfb-run).
+ */
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using AlreTor;
+
+static class Program
+{
+   static int failures;
+
+   static int Main()
+   {
+      Run( "CopyJobMovesFilesAndRenewsStatusFile", CopyJobMovesFilesAndRenewsStatusFile );
+      Run( "StatusFileKeepsOrRenewsAndLogsEntries", StatusFileKeepsOrRenewsAndLogsEntries );
+      Run( "JobListParsingAppliesDefaults", JobListParsingAppliesDefaults );
+      Run( "ArgumentsParseSwitchForms", ArgumentsParseSwitchForms );
+      Run( "ProxyClientTakesEmbeddedPortAndChecksRange", ProxyClientTakesEmbeddedPortAndChecksRange );
+      Console.WriteLine( failures == 0 ? "All tests passed." : failures + " test(s) failed." );
+      return failures;
+   }
+
+   static void Run( string name, Action test )
+   {
+      try
+      {
+         test();
+         Console.WriteLine( "PASS " + name );
+      }
+      catch( Exception ex )
+      {
+         failures++;
+         Console.WriteLine( "FAIL " + name + ": " + ex );
+      }
+   }
+
+   static void Check( bool condition, string what )
+   {
+      if( !condition )
+         throw new Exception( "expected " + what );
+   }
+
+   static string NewFolder()
+   {
+      string folder = Path.Combine( Path.GetTempPath(), "alretor-test-" + Guid.NewGuid().ToString( "N" ) );
+      Directory.CreateDirectory( folder );
+      return folder;
+   }
+
+   const string JobList = @"<config>
+  <configuration>
+    <defaultlogfile name='{0}/alretor.log' />
+    <statusfile name='{0}/status.txt' deleteprevious='{1}' />
+    <userinterface show='{2}' />
+  </configuration>
+  <joblist>
+    <job name='copyjob' type='COPY' url='{0}/remote'>
+      <incoming><transfergroups>
+        <transfergroup remotedir='in' localdir='{0}/local' mask='*.txt' />
+      </transfergroups></incoming>
+      <outgoing><transfergroups>
+        <transfergroup remotedir='out' localdir='{0}/send' mask='*.txt' representationtype='BINARY' skipzerobytes='no' bucketname='b1' />
+      </transfergroups></outgoing>
+    </job>
+    <job name='plain' type='SCP' url='host' />
+  </joblist>
+</config>";
+
+   static string WriteJobList( string folder, string deletePrevious, string showUserInterface )
+   {
+      string file = Path.Combine( folder, "jobs.xml" );
+      File.WriteAllText( file, string.Format( JobList, folder, deletePrevious, showUserInterface ) );
+      return file;
+   }
+
+   // The job through the program as it starts: alretor.exe without a user interface, which exits
+   // once the job has run.
+   static void CopyJobMovesFilesAndRenewsStatusFile()
+   {
+      string folder = NewFolder();
+      foreach( string sub in new[] { "remote/in", "remote/out", "local", "send" } )
+         Directory.CreateDirectory( Path.Combine( folder, sub ) );
+      File.WriteAllText( Path.Combine( folder, "remote/in/a.txt" ), "incoming" );
+      File.WriteAllText( Path.Combine( folder, "remote/in/b.dat" ), "not matched" );
+      File.WriteAllText( Path.Combine( folder, "send/c.txt" ), "outgoing" );
+      File.WriteAllText( Path.Combine( folder, "status.txt" ), "old entry" );
+      string jobList = WriteJobList( folder, "true", "true" );
+
+      string exe = typeof( GlobalData ).Assembly.Location;
+      bool onMono = Type.GetType( "Mono.Runtime" ) != null;
+      string arguments = string.Format( "/xml={0} /job=copyjob /UI=false", jobList );
+      var start = new ProcessStartInfo( onMono ? "mono" : exe, onMono ? "\"" + exe + "\" " + arguments : arguments )
+      {
+         UseShellExecute = false,
+         WorkingDirectory = folder,
+      };
+      using( Process process = Process.Start( start ) )
+      {
+         Check( process.WaitForExit( 60000 ), "alretor.exe to end within 60 s" );
+         Check( process.ExitCode == 0, "exit code 0, got " + process.ExitCode );
+      }
+
+      Check( File.ReadAllText( Path.Combine( folder, "local/a.txt" ) ) == "incoming", "a.txt copied into localdir" );
+      Check( !File.Exists( Path.Combine( folder, "local/b.dat" ) ), "b.dat left out by the mask" );
+      Check( File.ReadAllText( Path.Combine( folder, "remote/out/c.txt" ) ) == "outgoing", "c.txt copied to url/remotedir" );
+      Check( File.ReadAllText( Path.Combine( folder, "status.txt" ) ) == string.Empty, "status file renewed empty" );
+   }
+
+   static void StatusFileKeepsOrRenewsAndLogsEntries()
+   {
+      string folder = NewFolder();
+      string status = Path.Combine( folder, "status.txt" );
+      File.WriteAllText( status, "old entry" + Environment.NewLine );
+
+      GlobalData data = GlobalData.GetInstance();
+      data.LoadFromXml( WriteJobList( folder, "FALSE", "False" ) );
+      Check( !data.HasUserInterface, "show='False' to hide the user interface" );
+      Check( data.KeepLogHistory, "keeploghistory to default to true" );
+      Check( File.ReadAllText( status ).StartsWith( "old entry" ), "deleteprevious='FALSE' to keep the old entries" );
+
+      StatusFile statusFile = StatusFile.GetInstance();
+      statusFile.LogStatus( "a.txt", 0, StatusFile.Direction.Get );
+      statusFile.LogStatus( "ALL", 2, StatusFile.Direction.Put );
+      string[] lines = File.ReadAllLines( status );
+      Check( lines.Length == 3, "two entries after the old one, got " + lines.Length );
+      Check( lines[ 1 ].EndsWith( ",a.txt,0,2" ) && lines[ 2 ].EndsWith( ",ALL,2,1" ), "name,code,direction with Get=2 and Put=1: " + string.Join( " | ", lines ) );
+      Check( DateTime.TryParse( lines[ 1 ].Split( ',' )[ 0 ], out _ ), "a sortable time stamp first" );
+
+      // A second list without a name disables the status file; nothing more is written.
+      File.WriteAllText( Path.Combine( folder, "empty.xml" ), "<config><configuration><statusfile name='' /></configuration></config>" );
+      data.LoadFromXml( Path.Combine( folder, "empty.xml" ) );
+      statusFile.LogStatus( "b.txt", 1, StatusFile.Direction.Get );
+      Check( File.ReadAllLines( status ).Length == 3, "no entry while the status file is disabled" );
+      Check( data.HasUserInterface, "a missing userinterface element to show the interface" );
+   }
+
+   static void JobListParsingAppliesDefaults()
+   {
+      string jobList = WriteJobList( NewFolder(), "true", "true" );
+
+      var job = new AlreTorJob { Name = "copyjob" };
+      Check( job.FillFromXml( jobList ), "copyjob to be found" );
+      Check( job.TransferType == AlreTorJob.AlreTorType.COPY && job.Port == 21, "type COPY and port 21 when none is given" );
+      Check( job.PassiveTransfer && job.WithCheck && !job.WithLock, "passive transfer and size check on, lock off by default" );
+
+      AlreTorGroup incoming = job.IncomingTransferCollection.Single();
+      Check( incoming.Direction == TransferDirection.Incoming && incoming.RemoteDir == "in" && incoming.Mask == "*.txt", "incoming group read" );
+      Check( incoming.SkipZeroBytes && !incoming.Delete && incoming.BucketName == string.Empty, "skipzerobytes true, delete false, bucket empty by default" );
+      Check( incoming.RepresentationType == Xceed.Ftp.RepresentationType.Ascii, "ascii when no representation type is given" );
+
+      AlreTorGroup outgoing = job.OutgoingTransferCollection.Single();
+      Check( outgoing.Direction == TransferDirection.Outgoing, "outgoing group direction" );
+      Check( outgoing.RepresentationType == Xceed.Ftp.RepresentationType.Binary, "BINARY in any case to give binary" );
+      Check( !outgoing.SkipZeroBytes && outgoing.BucketName == "b1", "skipzerobytes='no' to turn it off" );
+
+      var plain = new AlreTorJob { Name = "plain" };
+      plain.FillFromXml( jobList );
+      Check( plain.TransferType == AlreTorJob.AlreTorType.UNKNOWN, "an unknown type to read as UNKNOWN" );
+      Check( plain.IncomingTransferCollection.Count == 0 && plain.OutgoingTransferCollection.Count == 0, "no groups for a job without any" );
+      Check( !new AlreTorJob { Name = "missing" }.FillFromXml( jobList ), "false for a job name not in the list" );
+   }
+
+   static void ArgumentsParseSwitchForms()
+   {
+      var arguments = new Arguments( new[] { "/xml=jobs.xml", "-job:'copy job'", "--keeplog", "/UI", "false" } );
+      Check( arguments[ "xml" ] == "jobs.xml", "/xml=value" );
+      Check( arguments[ "job" ] == "copy job", "-job:'value' without the quotes" );
+      Check( arguments[ "keeplog" ] == "true", "a bare switch followed by another switch to read true" );
+      Check( arguments[ "UI" ] == "false", "a value after a space" );
+      Check( arguments[ "loglevel" ] == null, "null for a switch not given" );
+   }
+
+   class TestProxy : Xceed.SSH.Core.ProxyClient
+   {
+      public TestProxy( string hostName, int port ) : base( hostName, port ) { }
+
+      public override byte[] Handshake( Stream socketStream, string hostName, int port ) => null;
+   }
+
+   static void ProxyClientTakesEmbeddedPortAndChecksRange()
+   {
+      var proxy = new TestProxy( "proxy.local:8080", 1080 );
+      Check( proxy.HostName == "proxy.local" && proxy.Port == 8080, "the port after the colon to win" );
+      Check( new TestProxy( "127.0.0.1", 3128 ).Address.Port == 3128, "a literal address kept with its port" );
+      Check( Throws<ArgumentException>( () => new TestProxy( "host:+80", 80 ) ), "a signed embedded port to be refused" );
+      Check( Throws<ArgumentOutOfRangeException>( () => new TestProxy( "host", 70000 ) ), "a port above 65535 to be refused" );
+      Check( Throws<ArgumentException>( () => new TestProxy( "", 80 ) ), "an empty host name to be refused" );
+   }
+
+   static bool Throws<T>( Action action ) where T : Exception
+   {
+      try
+      {
+         action();
+      }
+      catch( T )
+      {
+         return true;
+      }
+      return false;
+   }
+}
