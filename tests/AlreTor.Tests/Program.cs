@@ -15,6 +15,8 @@ static class Program
    static int Main()
    {
       Run( "CopyJobMovesFilesAndRenewsStatusFile", CopyJobMovesFilesAndRenewsStatusFile );
+      Run( "AzureBlobJobUploadsThenDownloads", AzureBlobJobUploadsThenDownloads );
+      Run( "AmazonS3JobDownloadsMatchingKeysAndDeletesThem", AmazonS3JobDownloadsMatchingKeysAndDeletesThem );
       Run( "StatusFileKeepsOrRenewsAndLogsEntries", StatusFileKeepsOrRenewsAndLogsEntries );
       Run( "JobListParsingAppliesDefaults", JobListParsingAppliesDefaults );
       Run( "ArgumentsParseSwitchForms", ArgumentsParseSwitchForms );
@@ -89,9 +91,20 @@ static class Program
       File.WriteAllText( Path.Combine( folder, "status.txt" ), "old entry" );
       string jobList = WriteJobList( folder, "true", "true" );
 
+      RunAlreTor( folder, jobList, "copyjob" );
+
+      Check( File.ReadAllText( Path.Combine( folder, "local/a.txt" ) ) == "incoming", "a.txt copied into localdir" );
+      Check( !File.Exists( Path.Combine( folder, "local/b.dat" ) ), "b.dat left out by the mask" );
+      Check( File.ReadAllText( Path.Combine( folder, "remote/out/c.txt" ) ) == "outgoing", "c.txt copied to url/remotedir" );
+      Check( File.ReadAllText( Path.Combine( folder, "status.txt" ) ) == string.Empty, "status file renewed empty" );
+   }
+
+   // Starts alretor.exe as a user would, without a user interface, so it exits once the job ran.
+   static void RunAlreTor( string folder, string jobList, string job )
+   {
       string exe = typeof( GlobalData ).Assembly.Location;
       bool onMono = Type.GetType( "Mono.Runtime" ) != null;
-      string arguments = string.Format( "/xml={0} /job=copyjob /UI=false", jobList );
+      string arguments = string.Format( "/xml={0} /job={1} /UI=false", jobList, job );
       var start = new ProcessStartInfo( onMono ? "mono" : exe, onMono ? "\"" + exe + "\" " + arguments : arguments )
       {
          UseShellExecute = false,
@@ -102,11 +115,66 @@ static class Program
          Check( process.WaitForExit( 60000 ), "alretor.exe to end within 60 s" );
          Check( process.ExitCode == 0, "exit code 0, got " + process.ExitCode );
       }
+   }
 
-      Check( File.ReadAllText( Path.Combine( folder, "local/a.txt" ) ) == "incoming", "a.txt copied into localdir" );
-      Check( !File.Exists( Path.Combine( folder, "local/b.dat" ) ), "b.dat left out by the mask" );
-      Check( File.ReadAllText( Path.Combine( folder, "remote/out/c.txt" ) ) == "outgoing", "c.txt copied to url/remotedir" );
-      Check( File.ReadAllText( Path.Combine( folder, "status.txt" ) ) == string.Empty, "status file renewed empty" );
+   const string CloudJobList = @"<config>
+  <joblist>
+    <job name='cloud' type='{1}' accesskey='{2}' secretkey='S3RVER' regionendpoint='us-east-1'>
+      <incoming><transfergroups>
+        <transfergroup remotedir='box' localdir='{0}/local' mask='*.txt' bucketname='{3}' delete='true' />
+      </transfergroups></incoming>
+      <outgoing><transfergroups>
+        <transfergroup remotedir='box' localdir='{0}/send' mask='*.txt' bucketname='{3}' />
+      </transfergroups></outgoing>
+    </job>
+  </joblist>
+</config>";
+
+   static string WriteCloudJobList( string folder, string type, string accessKey, string bucket )
+   {
+      Directory.CreateDirectory( Path.Combine( folder, "local" ) );
+      Directory.CreateDirectory( Path.Combine( folder, "send" ) );
+      string file = Path.Combine( folder, "jobs.xml" );
+      File.WriteAllText( file, string.Format( CloudJobList, folder, type, accessKey, bucket ) );
+      return file;
+   }
+
+   // Against Azurite on 127.0.0.1:10000. The first run finds no container for the incoming group
+   // and uploads into a new one; the second run downloads what the first sent.
+   static void AzureBlobJobUploadsThenDownloads()
+   {
+      string folder = NewFolder();
+      string bucket = "alretor" + Guid.NewGuid().ToString( "N" ).Substring( 0, 8 );
+      string jobList = WriteCloudJobList( folder, "AZBS", "UseDevelopmentStorage=true", bucket );
+      File.WriteAllText( Path.Combine( folder, "send/c.txt" ), "to azure" );
+      File.WriteAllText( Path.Combine( folder, "send/skip.dat" ), "not matched" );
+
+      RunAlreTor( folder, jobList, "cloud" );
+      var container = new Azure.Storage.Blobs.BlobServiceClient( "UseDevelopmentStorage=true" ).GetBlobContainerClient( bucket );
+      Check( container.GetBlobs().Select( b => b.Name ).SequenceEqual( new[] { "box/c.txt" } ), "only box/c.txt uploaded" );
+      Check( container.GetBlobClient( "box/c.txt" ).GetProperties().Value.ContentType == "text/plain", "the content type from the file name" );
+      Check( !File.Exists( Path.Combine( folder, "local/c.txt" ) ), "nothing downloaded before the container existed" );
+
+      RunAlreTor( folder, jobList, "cloud" );
+      Check( File.ReadAllText( Path.Combine( folder, "local/c.txt" ) ) == "to azure", "c.txt downloaded into localdir" );
+   }
+
+   // Against s3rver on 127.0.0.1:4568 (AWS_ENDPOINT_URL_S3 points the job there). s3rver keeps
+   // aws-chunked uploads as they arrive, so the keys are put here with chunk encoding off.
+   static void AmazonS3JobDownloadsMatchingKeysAndDeletesThem()
+   {
+      string folder = NewFolder();
+      string jobList = WriteCloudJobList( folder, "AWS3", "S3RVER", "alretor" );
+      var config = new Amazon.S3.AmazonS3Config { ServiceURL = Environment.GetEnvironmentVariable( "AWS_ENDPOINT_URL_S3" ), ForcePathStyle = true };
+      var s3 = new Amazon.S3.AmazonS3Client( "S3RVER", "S3RVER", config );
+      foreach( string key in new[] { "box/d.txt", "box/x.dat" } )
+         s3.PutObject( new Amazon.S3.Model.PutObjectRequest { BucketName = "alretor", Key = key, ContentBody = "from " + key, UseChunkEncoding = false } );
+
+      RunAlreTor( folder, jobList, "cloud" );
+      Check( File.ReadAllText( Path.Combine( folder, "local/d.txt" ) ) == "from box/d.txt", "d.txt downloaded into localdir" );
+      Check( !File.Exists( Path.Combine( folder, "local/x.dat" ) ), "x.dat left out by the mask" );
+      var keys = s3.ListObjectsV2( new Amazon.S3.Model.ListObjectsV2Request { BucketName = "alretor", Prefix = "box/" } ).S3Objects.Select( o => o.Key ).ToArray();
+      Check( keys.SequenceEqual( new[] { "box/x.dat" } ), "d.txt deleted from the bucket after download, x.dat kept: " + string.Join( ",", keys ) );
    }
 
    static void StatusFileKeepsOrRenewsAndLogsEntries()
