@@ -17,6 +17,7 @@ static class Program
       Run( "CopyJobMovesFilesAndRenewsStatusFile", CopyJobMovesFilesAndRenewsStatusFile );
       Run( "AzureBlobJobUploadsThenDownloads", AzureBlobJobUploadsThenDownloads );
       Run( "AmazonS3JobDownloadsMatchingKeysAndDeletesThem", AmazonS3JobDownloadsMatchingKeysAndDeletesThem );
+      Run( "FtpAndSftpJobsStopAtTheLicenceCheck", FtpAndSftpJobsStopAtTheLicenceCheck );
       Run( "StatusFileKeepsOrRenewsAndLogsEntries", StatusFileKeepsOrRenewsAndLogsEntries );
       Run( "JobListParsingAppliesDefaults", JobListParsingAppliesDefaults );
       Run( "ArgumentsParseSwitchForms", ArgumentsParseSwitchForms );
@@ -100,7 +101,7 @@ static class Program
    }
 
    // Starts alretor.exe as a user would, without a user interface, so it exits once the job ran.
-   static void RunAlreTor( string folder, string jobList, string job )
+   static void RunAlreTor( string folder, string jobList, string job, int exitCode = 0, string error = "" )
    {
       string exe = typeof( GlobalData ).Assembly.Location;
       bool onMono = Type.GetType( "Mono.Runtime" ) != null;
@@ -108,12 +109,14 @@ static class Program
       var start = new ProcessStartInfo( onMono ? "mono" : exe, onMono ? "\"" + exe + "\" " + arguments : arguments )
       {
          UseShellExecute = false,
+         RedirectStandardError = true,
          WorkingDirectory = folder,
       };
       using( Process process = Process.Start( start ) )
       {
+         string errors = process.StandardError.ReadToEnd();
          Check( process.WaitForExit( 60000 ), "alretor.exe to end within 60 s" );
-         Check( process.ExitCode == 0, "exit code 0, got " + process.ExitCode );
+         Check( process.ExitCode == exitCode && errors.Contains( error ), "exit code " + exitCode + ", got " + process.ExitCode + ": " + errors );
       }
    }
 
@@ -175,6 +178,20 @@ static class Program
       Check( !File.Exists( Path.Combine( folder, "local/x.dat" ) ), "x.dat left out by the mask" );
       var keys = s3.ListObjectsV2( new Amazon.S3.Model.ListObjectsV2Request { BucketName = "alretor", Prefix = "box/" } ).S3Objects.Select( o => o.Key ).ToArray();
       Check( keys.SequenceEqual( new[] { "box/x.dat" } ), "d.txt deleted from the bucket after download, x.dat kept: " + string.Join( ",", keys ) );
+   }
+
+   // The vendor licence check of the FTP and SFTP components stays in force: no key is valid, so
+   // each job ends at the first component it creates, before any connection, and moves nothing.
+   static void FtpAndSftpJobsStopAtTheLicenceCheck()
+   {
+      foreach( string type in new[] { "FTP", "SFTP" } )
+      {
+         string folder = NewFolder();
+         string jobList = WriteCloudJobList( folder, type, "", "" );
+         File.WriteAllText( Path.Combine( folder, "send/e.txt" ), "stays" );
+         RunAlreTor( folder, jobList, "cloud", 1, "LicenseException" );
+         Check( Directory.GetFiles( Path.Combine( folder, "local" ) ).Length == 0, type + " to bring nothing" );
+      }
    }
 
    static void StatusFileKeepsOrRenewsAndLogsEntries()
