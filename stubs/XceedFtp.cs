@@ -18,14 +18,14 @@ namespace Xceed.Ftp
    }
 
    public enum RepresentationType { Ascii, Binary }
-   public enum TransferMode { Stream, ZlibStreamMode }
+   public enum TransferMode { ZlibStreamMode }
    public enum AuthenticationMethod { ImplicitAllowSSLV3SessionReuse, ExplicitSSL3, ExplicitAllowSSLV3SessionReuse, ExplicitSSL2, AutoDetectSSL }
    public enum VerificationFlags { None }
-   public enum DataChannelProtection { Clear, Private }
-   public enum VerificationStatus { None, Untrusted, Invalid }
+   public enum DataChannelProtection { Private }
+   public enum VerificationStatus { None, Untrusted }
    public enum VerificationAction { Reject, AcceptOnce }
-   public enum MultipleFileTransferErrorAction { Abort, SkipItem }
-   public enum FtpClientState { NotConnected, Connected }
+   public enum MultipleFileTransferErrorAction { SkipItem }
+   public enum FtpClientState { NotConnected }
 
    public class Certificate
    {
