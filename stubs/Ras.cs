@@ -1,7 +1,11 @@
 // Stand-in for the outside LORROLIO.Support.Tools.Ras dial-up (RAS) component, a device this
-// machine does not have: no entry exists, no connection is open, and dialing reports an error.
+// machine does not have. Its entries are the [EntryName] sections, each with a PhoneNumber= line,
+// of rasphone.pbk in the folder the program starts in; dialing one opens a connection at once.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
+using System.Threading;
 
 namespace LORROLIO.Support.Tools.Ras
 {
@@ -16,7 +20,19 @@ namespace LORROLIO.Support.Tools.Ras
 
     public static RasEntry GetEntry( string name )
     {
-      throw new RasException( "No dial-up device: entry " + name + " does not exist." );
+      string section = null;
+      if( File.Exists( "rasphone.pbk" ) )
+      {
+        foreach( string line in File.ReadAllLines( "rasphone.pbk" ) )
+        {
+          string text = line.Trim();
+          if( text.StartsWith( "[" ) && text.EndsWith( "]" ) )
+            section = text.Substring( 1, text.Length - 2 );
+          else if( section == name && text.StartsWith( "PhoneNumber=" ) )
+            return new RasEntry { LocalPhoneNumber = text.Substring( "PhoneNumber=".Length ) };
+        }
+      }
+      throw new RasException( "Entry " + name + " is not in rasphone.pbk." );
     }
   }
 
@@ -37,6 +53,8 @@ namespace LORROLIO.Support.Tools.Ras
 
   public class RasConnection : Component, ISupportInitialize
   {
+    internal static readonly List<RasConnection> Open = new List<RasConnection>();
+
     public RasConnection( IContainer container ) { container?.Add( this ); }
 
     public string CallbackNumber { get; set; }
@@ -53,12 +71,46 @@ namespace LORROLIO.Support.Tools.Ras
     public event EventHandler Connected;
     public event EventHandler Disconnected;
 
+    // Dials on another thread, as a device does, and reports back through SynchronizingObject.
     public void DialEntry( string entryName )
     {
-      Error?.Invoke( this, new RasErrorEventArgs( "No dial-up device to dial " + entryName + "." ) );
+      ThreadPool.QueueUserWorkItem( delegate
+      {
+        try
+        {
+          RasEntry.GetEntry( entryName );
+        }
+        catch( RasException ex )
+        {
+          Raise( Error, new RasErrorEventArgs( ex.Message ) );
+          return;
+        }
+        Raise( DialNotify1, new RasDialNotify1EventArgs( "Dialing " + entryName + " at " + PhoneNumber + "." ) );
+        lock( Open )
+          Open.Add( this );
+        Raise( Connected, EventArgs.Empty );
+      } );
     }
 
-    public void HangUp() { }
+    public void HangUp()
+    {
+      bool wasOpen;
+      lock( Open )
+        wasOpen = Open.Remove( this );
+      if( wasOpen )
+        Raise( Disconnected, EventArgs.Empty );
+    }
+
+    private void Raise( Delegate handler, EventArgs e )
+    {
+      if( handler == null )
+        return;
+      if( SynchronizingObject != null && SynchronizingObject.InvokeRequired )
+        SynchronizingObject.Invoke( handler, new object[] { this, e } );
+      else
+        handler.DynamicInvoke( this, e );
+    }
+
     public void KillThreads() { }
     public void BeginInit() { }
     public void EndInit() { }
@@ -68,7 +120,8 @@ namespace LORROLIO.Support.Tools.Ras
   {
     public static RasConnection[] GetConnections()
     {
-      return new RasConnection[ 0 ];
+      lock( RasConnection.Open )
+        return RasConnection.Open.ToArray();
     }
   }
 }

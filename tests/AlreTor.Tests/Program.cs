@@ -15,6 +15,8 @@ static class Program
    static int Main()
    {
       Run( "CopyJobMovesFilesAndRenewsStatusFile", CopyJobMovesFilesAndRenewsStatusFile );
+      Run( "DialUpJobDialsRunsAndHangsUp", DialUpJobDialsRunsAndHangsUp );
+      Run( "DialUpJobWithUnknownEntryMovesNothing", DialUpJobWithUnknownEntryMovesNothing );
       Run( "AzureBlobJobUploadsThenDownloads", AzureBlobJobUploadsThenDownloads );
       Run( "AmazonS3JobDownloadsMatchingKeysAndDeletesThem", AmazonS3JobDownloadsMatchingKeysAndDeletesThem );
       Run( "FtpAndSftpJobsStopAtTheLicenceCheck", FtpAndSftpJobsStopAtTheLicenceCheck );
@@ -98,6 +100,41 @@ static class Program
       Check( !File.Exists( Path.Combine( folder, "local/b.dat" ) ), "b.dat left out by the mask" );
       Check( File.ReadAllText( Path.Combine( folder, "remote/out/c.txt" ) ) == "outgoing", "c.txt copied to url/remotedir" );
       Check( File.ReadAllText( Path.Combine( folder, "status.txt" ) ) == string.Empty, "status file renewed empty" );
+   }
+
+   // The COPY job behind initialconnection='office', with the stand-in device's phonebook
+   // rasphone.pbk in the folder the program starts in. The jobs run with /loglevel=2, as the
+   // dial's messages are verbose ones.
+   static string WriteDialUpJob( string folder, string phonebook )
+   {
+      foreach( string sub in new[] { "remote/in", "remote/out", "local", "send" } )
+         Directory.CreateDirectory( Path.Combine( folder, sub ) );
+      File.WriteAllText( Path.Combine( folder, "remote/in/a.txt" ), "dialled" );
+      File.WriteAllText( Path.Combine( folder, "rasphone.pbk" ), phonebook );
+      string jobList = WriteJobList( folder, "true", "true" );
+      File.WriteAllText( jobList, File.ReadAllText( jobList ).Replace( "type='COPY'", "type='COPY' initialconnection='office'" ) );
+      return jobList;
+   }
+
+   static void DialUpJobDialsRunsAndHangsUp()
+   {
+      string folder = NewFolder();
+      RunAlreTor( folder, WriteDialUpJob( folder, "[home]\r\nPhoneNumber=111\r\n[office]\r\nPhoneNumber=555 0100\r\n" ), "copyjob /loglevel=2" );
+
+      Check( File.ReadAllText( Path.Combine( folder, "local/a.txt" ) ) == "dialled", "a.txt copied once connected" );
+      string log = string.Concat( Directory.GetFiles( folder, "*.log" ).Select( File.ReadAllText ) );
+      int dial = log.IndexOf( "Dialing office at 555 0100." ), open = log.IndexOf( "Dialup connection now open" ), closed = log.IndexOf( "Dialup connection clossed." );
+      Check( dial >= 0 && dial < open && open < closed, "the dial, the connection and the hang-up logged in turn: " + log );
+   }
+
+   static void DialUpJobWithUnknownEntryMovesNothing()
+   {
+      string folder = NewFolder();
+      RunAlreTor( folder, WriteDialUpJob( folder, "[home]\r\nPhoneNumber=111\r\n" ), "copyjob /loglevel=2" );
+
+      Check( Directory.GetFiles( Path.Combine( folder, "local" ) ).Length == 0, "nothing copied without the entry" );
+      string log = string.Concat( Directory.GetFiles( folder, "*.log" ).Select( File.ReadAllText ) );
+      Check( log.Contains( "The RasEntry office for job copyjob could not be found." ) && !log.Contains( "Dialing" ), "the missing entry logged and nothing dialled" );
    }
 
    // Starts alretor.exe as a user would, without a user interface, so it exits once the job ran.
