@@ -865,7 +865,9 @@ namespace Xceed.SSH.Core
 					if( trace )
 						this.TraceWriterInternal.WriteLine( "...{0}.ReceivePayload() waits for packet using selector {1:X}", traceString, packetSelector.Topic );
 
-					if( !this.WaitForPackets( timeout, cancelReceive, trace, packetSelector ) )
+					// A packet handed to the selector just as the wait ended, cancelled or timed out,
+					// is still taken below.
+					if( !this.WaitForPackets( timeout, cancelReceive, trace, packetSelector ) && !this.UnlinkPacketSelector( packetSelectorNode ) )
 					{
 						// WaitForPackets has timed out or has been cancelled.
 						bool cancelled = false;
@@ -927,6 +929,19 @@ namespace Xceed.SSH.Core
 			while( needPacketSelector );
 
 			return payload;
+		}
+
+		// Takes the selector out of the list, so no packet reaches it any more, and tells whether one
+		// already has.
+		protected bool UnlinkPacketSelector( LinkedListNode<PacketSelector> packetSelectorNode )
+		{
+			lock( m_packetReceiveLock )
+			{
+				if( packetSelectorNode.List != null )
+					packetSelectorNode.List.Remove( packetSelectorNode );
+			}
+
+			return packetSelectorNode.Value.Packet != null;
 		}
 
 		protected void ReleasePacketSelectorNode( LinkedListNode<PacketSelector> packetSelectorNode )

@@ -17,7 +17,7 @@ namespace Xceed.SSH.Protocols
     // Protected/Internal instance methods 
     protected override int DoGetCurrentSize()
     {
-      return SSHUInt32.SIZE;
+      return SSHUInt32.Size;
     }
 
     protected override void DoRead(Stream stream, ref int count)

@@ -27,9 +27,9 @@ namespace Xceed.SSH.Protocols
     // Protected/Internal instance methods 
     protected override int DoGetCurrentSize()
     {
-      int size = SSHUInt32.SIZE
+      int size = SSHUInt32.Size
         + SSHString.GetSize(RequestType, Encoding.ASCII)
-        + SSHBool.SIZE
+        + SSHBool.Size
         + SSHString.GetSize(VariableName, Encoding.ASCII)
         + SSHString.GetSize(VariableValue, Encoding.ASCII)
         ;

@@ -19,7 +19,7 @@ namespace Xceed.SSH.Protocols
     protected override int DoGetCurrentSize()
     {
       return 0
-        + SSHUInt32.SIZE
+        + SSHUInt32.Size
         ;
     }
 

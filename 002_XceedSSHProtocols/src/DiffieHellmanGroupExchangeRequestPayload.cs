@@ -23,9 +23,9 @@ namespace Xceed.SSH.Protocols
     protected override int DoGetCurrentSize()
     {
       return 0
-        + SSHUInt32.SIZE
-        + SSHUInt32.SIZE
-        + SSHUInt32.SIZE
+        + SSHUInt32.Size
+        + SSHUInt32.Size
+        + SSHUInt32.Size
         ;
     }
 

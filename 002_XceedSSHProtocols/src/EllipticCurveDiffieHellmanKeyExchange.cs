@@ -93,7 +93,7 @@ namespace Xceed.SSH.Protocols
       int[] coefficientB,
       int[] groupOrder )
     {
-      EllipticCurvePoint p = new EllipticCurvePoint( null, null );
+      EllipticCurvePoint p = new EllipticCurvePoint( ( BigInteger )null, null );
 
       if( octetString == null || octetStringLength == 0
         || ( octetStringLength == 1 && octetString[ octetStringOffset ] == 0 ) )

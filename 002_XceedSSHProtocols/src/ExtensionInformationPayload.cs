@@ -28,7 +28,7 @@ namespace Xceed.SSH.Protocols
       uint size = 0;
 
       // Extensions count
-      size += SSHUInt32.SIZE;
+      size += SSHUInt32.Size;
 
       for (int i = 0; i < NumExtensions; i++)
       {

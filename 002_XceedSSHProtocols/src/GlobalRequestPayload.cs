@@ -25,7 +25,7 @@ namespace Xceed.SSH.Protocols
     {
       return 0
         + SSHString.GetSize(RequestName, Encoding.ASCII)
-        + SSHBool.SIZE
+        + SSHBool.Size
         ;
     }
 

@@ -540,7 +540,7 @@ namespace Xceed.SSH.Protocols
       if( channel == null )
         return false;
 
-      SSHChannelState state = channel.State;
+      SSHConnectionProtocolChannelState state = channel.State;
 
       bool isClosed = channel.OnClosed( );
 

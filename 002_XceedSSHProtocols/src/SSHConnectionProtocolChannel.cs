@@ -802,7 +802,7 @@ namespace Xceed.SSH.Protocols
 				throw new SSHChannelClosedException( this, state );
 			}
 			else if( ( state == SSHConnectionProtocolChannelState.EofTransmit )
-				&& ( id != SSHConnectionProtocol.SSH_MSG_CHANNEL_CLOSE ) )
+				&& ( id != SSHConstants.SSH_MSG_CHANNEL_CLOSE ) )
 			{
 				throw new SSHChannelClosedException( this, state );
 			}
@@ -1042,7 +1042,7 @@ namespace Xceed.SSH.Protocols
 				throw new SSHChannelClosedException( this, state );
 			}
 			else if( ( state == SSHConnectionProtocolChannelState.EofReceive )
-				&& ( id != SSHConnectionProtocol.SSH_MSG_CHANNEL_CLOSE ) )
+				&& ( id != SSHConstants.SSH_MSG_CHANNEL_CLOSE ) )
 			{
 				throw new SSHChannelClosedException( this, state );
 			}

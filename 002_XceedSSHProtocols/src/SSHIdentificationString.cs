@@ -667,19 +667,19 @@ namespace Xceed.SSH.Protocols
 			Int64 byteReadPosition = 0;
 			int byteRead;
 
-			this.TraceWriterInternal.Write( SSHTraceLevel.Verbose, "ProcessStream() receives the next byte..." );
+			this.TraceWriterInternal.Write( SSHTraceLevel.Diagnostic, "ProcessStream() receives the next byte..." );
 			byteRead = stream.ReadByte();
 
 			while( byteRead >= 0 )
 			{
 				if( byteRead >= 32 )
-					this.TraceWriterInternal.WriteLine( SSHTraceLevel.Verbose, "'{0}'", (Char)byteRead );
+					this.TraceWriterInternal.WriteLine( SSHTraceLevel.Diagnostic, "'{0}'", (Char)byteRead );
 				else if( byteRead == (Int32)'\n' )
-					this.TraceWriterInternal.WriteLine( SSHTraceLevel.Verbose, @"\n" );
+					this.TraceWriterInternal.WriteLine( SSHTraceLevel.Diagnostic, @"\n" );
 				else if( byteRead == (Int32)'\r' )
-					this.TraceWriterInternal.WriteLine( SSHTraceLevel.Verbose, @"\r" );
+					this.TraceWriterInternal.WriteLine( SSHTraceLevel.Diagnostic, @"\r" );
 				else
-					this.TraceWriterInternal.WriteLine( SSHTraceLevel.Verbose, "0x{0:X}", (Char)byteRead );
+					this.TraceWriterInternal.WriteLine( SSHTraceLevel.Diagnostic, "0x{0:X}", (Char)byteRead );
 
 				if( streamCanSeek )
 					byteReadPosition = stream.Position;
@@ -688,7 +688,7 @@ namespace Xceed.SSH.Protocols
 				if( byteRead < 0 )
 					break;
 
-				this.TraceWriterInternal.Write( SSHTraceLevel.Verbose, "ProcessStream() receives the next byte..." );
+				this.TraceWriterInternal.Write( SSHTraceLevel.Diagnostic, "ProcessStream() receives the next byte..." );
 				byteRead = stream.ReadByte();
 				byteReadPosition++;
 			}

@@ -8,7 +8,7 @@ using Xceed.SSH.Core;
 
 namespace Xceed.SSH.Protocols
 {
-  public partial class SSHTransportLayerProtocol : SSHProtocol, ISSHTransportLayerProtocol, ISSHSequenceNumberGenerator
+  public partial class SSHTransportLayerProtocol : SSHProtocol, ISSHTransportLayerProtocol, ISSHSequenceNumberGenerator, ISSHPacketSender, ISSHPacketReceiver
   {
     #region delegates definitions
 
@@ -445,25 +445,25 @@ namespace Xceed.SSH.Protocols
       this.PacketIOManagerInternal.AddPacketSender( this );
       this.PacketIOManagerInternal.AddPacketReceiver( this );
 
-      this.PacketIOManagerInternal.AddPacketPayloadType<DisconnectPayload>( DisconnectPayload.MessageNumber,
+      this.PacketIOManagerInternal.AddPacketPayloadType<DisconnectPayload>( DisconnectPayload.PacketID,
         this.OnDisconnectPacketReceived, 5 );
-      this.PacketIOManagerInternal.AddPacketPayloadType<IgnorePayload>( IgnorePayload.MessageNumber,
+      this.PacketIOManagerInternal.AddPacketPayloadType<IgnorePayload>( IgnorePayload.PacketID,
         this.OnIgnorePacketReceived, 5 );
 
-      this.PacketIOManagerInternal.AddPacketPayloadType<UnimplementedPayload>( UnimplementedPayload.MessageNumber );
+      this.PacketIOManagerInternal.AddPacketPayloadType<UnimplementedPayload>( UnimplementedPayload.PacketID );
 
-      this.PacketIOManagerInternal.AddPacketPayloadType<DebugPayload>( DebugPayload.MessageNumber,
+      this.PacketIOManagerInternal.AddPacketPayloadType<DebugPayload>( DebugPayload.PacketID,
       this.OnDebugPacketReceived, 5 );
 
       this.PacketIOManagerInternal.AddPacketPayloadType<ExtensionInformationPayload>(
-        ExtensionInformationPayload.MessageNumber, this.OnExtensionInformationPacketReceived, 5 );
+        ExtensionInformationPayload.PacketID, this.OnExtensionInformationPacketReceived, 5 );
 
-      this.PacketIOManagerInternal.AddPacketPayloadType<KeyExchangeInitializationPayload>( KeyExchangeInitializationPayload.MessageNumber );
-      this.PacketIOManagerInternal.AddPacketPayloadType<NewKeysPayload>( NewKeysPayload.MessageNumber,
+      this.PacketIOManagerInternal.AddPacketPayloadType<KeyExchangeInitializationPayload>( KeyExchangeInitializationPayload.PacketID );
+      this.PacketIOManagerInternal.AddPacketPayloadType<NewKeysPayload>( NewKeysPayload.PacketID,
         this.OnNewKeysPacketReceived, 5 );
 
-      this.PacketIOManagerInternal.AddPacketPayloadType<ServiceRequestPayload>( ServiceRequestPayload.MessageNumber );
-      this.PacketIOManagerInternal.AddPacketPayloadType<ServiceAcceptPayload>( ServiceAcceptPayload.MessageNumber );
+      this.PacketIOManagerInternal.AddPacketPayloadType<ServiceRequestPayload>( ServiceRequestPayload.PacketID );
+      this.PacketIOManagerInternal.AddPacketPayloadType<ServiceAcceptPayload>( ServiceAcceptPayload.PacketID );
 
       this.PacketIOManagerInternal.AddPacketHandler( ( byte )0, this.OnUnknownPacketReceived, 10 );
 
@@ -503,11 +503,11 @@ namespace Xceed.SSH.Protocols
                                                                                     this.OnIgnorePacketReceived, 
                                                                                     this.OnDisconnectPacketReceived });
 
-      byte[] payloadIDs = new byte[] { DisconnectPayload.MessageNumber,
-                                       IgnorePayload.MessageNumber,
-                                       UnimplementedPayload.MessageNumber,
-                                       DebugPayload.MessageNumber,
-                                       KeyExchangeInitializationPayload.MessageNumber,
+      byte[] payloadIDs = new byte[] { DisconnectPayload.PacketID,
+                                       IgnorePayload.PacketID,
+                                       UnimplementedPayload.PacketID,
+                                       DebugPayload.PacketID,
+                                       KeyExchangeInitializationPayload.PacketID,
                                        30,
                                        31 };
 
@@ -874,7 +874,7 @@ namespace Xceed.SSH.Protocols
       // State safe exchange
       lock( this.StateLockInternal )
       {
-        this.PacketIOManagerInternal.AddPacketHandler( KeyExchangeInitializationPayload.MessageNumber, this.OnKeyReExchangeReceived, 10 );
+        this.PacketIOManagerInternal.AddPacketHandler( KeyExchangeInitializationPayload.PacketID, this.OnKeyReExchangeReceived, 10 );
         this.PerformingKeyExchangeInternal = false;
         this.ReleaseKeyExchangeLock( );
       }

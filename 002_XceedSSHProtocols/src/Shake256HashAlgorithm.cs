@@ -209,8 +209,7 @@ namespace Xceed.SSH.Protocols
 
       for( int i = 0; i < numberOfWordsInBlock; i++ )
       {
-        var decodedByteArray = MontgomeryEllipticCurve.DecodeLittleEndian( b, offset + 8 * i, 8 );
-        ulong x = (ulong)decodedByteArray.LongValue();
+        ulong x = BitConverter.ToUInt64( b, offset + 8 * i );
 
         s[ i ] ^= x;
       }

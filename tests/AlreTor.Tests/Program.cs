@@ -24,6 +24,10 @@ static class Program
       Run( "JobListParsingAppliesDefaults", JobListParsingAppliesDefaults );
       Run( "ArgumentsParseSwitchForms", ArgumentsParseSwitchForms );
       Run( "ProxyClientTakesEmbeddedPortAndChecksRange", ProxyClientTakesEmbeddedPortAndChecksRange );
+      Run( "SshExampleRunsCommandOnLocalServer", SshExampleRunsCommandOnLocalServer );
+      Run( "SshCiphersMacsAndKeyExchangesWorkWithTheServer", SshCiphersMacsAndKeyExchangesWorkWithTheServer );
+      Run( "SshConnectionEndsAtRejectedHostKeyWrongPasswordOrNoSshServer", SshConnectionEndsAtRejectedHostKeyWrongPasswordOrNoSshServer );
+      Run( "ArcFourGivesTheRc4Keystream", ArcFourGivesTheRc4Keystream );
       Console.WriteLine( failures == 0 ? "All tests passed." : failures + " test(s) failed." );
       return failures;
    }
@@ -310,6 +314,104 @@ static class Program
       Check( Throws<ArgumentException>( () => new TestProxy( "host:+80", 80 ) ), "a signed embedded port to be refused" );
       Check( Throws<ArgumentOutOfRangeException>( () => new TestProxy( "host", 70000 ) ), "a port above 65535 to be refused" );
       Check( Throws<ArgumentException>( () => new TestProxy( "", 80 ) ), "an empty host name to be refused" );
+   }
+
+   static readonly string SshUser = Environment.GetEnvironmentVariable( "ALRETOR_SSH_USER" );
+   static readonly string SshPassword = Environment.GetEnvironmentVariable( "ALRETOR_SSH_PASSWORD" );
+   static int SshPort => int.Parse( Environment.GetEnvironmentVariable( "ALRETOR_SSH_PORT" ) );
+
+   // The example as its README command runs it, against the OpenSSH server tests/run.sh starts.
+   static void SshExampleRunsCommandOnLocalServer()
+   {
+      string exe = typeof( SshExec ).Assembly.Location;
+      var start = new ProcessStartInfo( "mono", string.Format( "\"{0}\" 127.0.0.1 {1} {2} {3} \"echo from-ssh; id -un\"", exe, SshPort, SshUser, SshPassword ) )
+      {
+         UseShellExecute = false,
+         RedirectStandardOutput = true,
+      };
+      using( Process process = Process.Start( start ) )
+      {
+         string output = process.StandardOutput.ReadToEnd();
+         Check( process.WaitForExit( 60000 ) && process.ExitCode == 0, "SshExec to end with exit code 0: " + output );
+         Check( output.StartsWith( "Host key ecdsa-sha2-nistp256 " + Environment.GetEnvironmentVariable( "ALRETOR_SSH_FINGERPRINT" ) + Environment.NewLine ), "the host key's fingerprint first: " + output );
+         Check( output.EndsWith( "from-ssh\n" + SshUser + "\n" ), "the command's output, as the test user: " + output );
+      }
+   }
+
+   // Each a server restricted to algorithms the default server choice does not reach: AES-GCM,
+   // AES-CBC with encrypt-then-MAC, 3DES with HMAC-SHA2-512, Diffie-Hellman group exchange with
+   // an RSA host key.
+   static void SshCiphersMacsAndKeyExchangesWorkWithTheServer()
+   {
+      string config = Environment.GetEnvironmentVariable( "ALRETOR_SSHD_CONFIG" );
+      string rsaKey = Path.Combine( NewFolder(), "host_rsa" );
+      Process.Start( new ProcessStartInfo( "ssh-keygen", "-q -t rsa -b 2048 -N \"\" -f " + rsaKey ) { UseShellExecute = false } ).WaitForExit();
+      foreach( string options in new[] { "-o Ciphers=aes256-gcm@openssh.com", "-o Ciphers=aes192-cbc -o MACs=hmac-sha2-256-etm@openssh.com",
+         "-o Ciphers=3des-cbc -o MACs=hmac-sha2-512", "-o KexAlgorithms=diffie-hellman-group-exchange-sha256 -o HostKeyAlgorithms=rsa-sha2-512 -o HostKey=" + rsaKey } )
+      {
+         var listener = new System.Net.Sockets.TcpListener( System.Net.IPAddress.Loopback, 0 );
+         listener.Start();
+         int port = ( (System.Net.IPEndPoint)listener.LocalEndpoint ).Port;
+         listener.Stop();
+         using( Process sshd = Process.Start( new ProcessStartInfo( "/usr/sbin/sshd", string.Format( "-D -f {0} -o Port={1} -o PidFile=none {2}", config, port, options ) ) { UseShellExecute = false } ) )
+         {
+            try
+            {
+               var output = new StringWriter();
+               for( int tries = 0; ; tries++ )
+               {
+                  try
+                  {
+                     SshExec.Run( "127.0.0.1", port, SshUser, SshPassword, "echo ok", output, fingerprint => true );
+                     break;
+                  }
+                  catch( System.Net.Sockets.SocketException ) when( tries < 20 )
+                  {
+                     System.Threading.Thread.Sleep( 100 );
+                  }
+               }
+               Check( output.ToString().EndsWith( "ok\n" ), options + " to run the command: " + output );
+            }
+            finally
+            {
+               sshd.Kill();
+            }
+         }
+      }
+   }
+
+   static void SshConnectionEndsAtRejectedHostKeyWrongPasswordOrNoSshServer()
+   {
+      var output = new StringWriter();
+      Check( Throws<Xceed.SSH.Protocols.RejectedSSHHostKeyException>( () => SshExec.Run( "127.0.0.1", SshPort, SshUser, SshPassword, "echo no", output, fingerprint => false ) ),
+         "a host key the caller rejects to end the connection" );
+      Check( Throws<Xceed.SSH.Protocols.SSHAuthenticationFailedException>( () => SshExec.Run( "127.0.0.1", SshPort, SshUser, "wrong", "echo no", output, fingerprint => true ) ),
+         "a wrong password to fail authentication" );
+      Check( !output.ToString().Contains( "no" + Environment.NewLine ), "no command run: " + output );
+
+      // A server that answers with something other than an SSH identification string.
+      var listener = new System.Net.Sockets.TcpListener( System.Net.IPAddress.Loopback, 0 );
+      listener.Start();
+      listener.BeginAcceptTcpClient( result =>
+      {
+         using( var client = listener.EndAcceptTcpClient( result ) )
+         {
+            byte[] greeting = System.Text.Encoding.ASCII.GetBytes( "220 FTP server ready\r\n" );
+            client.GetStream().Write( greeting, 0, greeting.Length );
+         }
+      }, null );
+      int port = ( (System.Net.IPEndPoint)listener.LocalEndpoint ).Port;
+      Check( Throws<Xceed.SSH.Protocols.SSHIdentificationStringException>( () => SshExec.Run( "127.0.0.1", port, SshUser, SshPassword, "echo no", output, fingerprint => true ) ),
+         "a server without an SSH identification string to be refused" );
+      listener.Stop();
+   }
+
+   // RC4's published test vector: key "Key", plaintext "Plaintext".
+   static void ArcFourGivesTheRc4Keystream()
+   {
+      var cipher = new Xceed.SSH.Protocols.ArcFourEncryptionAlgorithm().EncryptionAlgorithm.CreateEncryptor( System.Text.Encoding.ASCII.GetBytes( "Key" ), new byte[ 8 ] );
+      byte[] plain = System.Text.Encoding.ASCII.GetBytes( "Plaintext" );
+      Check( BitConverter.ToString( cipher.TransformFinalBlock( plain, 0, plain.Length ) ) == "BB-F3-16-E8-D9-40-AF-0A-D3", "the RC4 ciphertext" );
    }
 
    static bool Throws<T>( Action action ) where T : Exception

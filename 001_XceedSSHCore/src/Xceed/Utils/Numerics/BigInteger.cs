@@ -135,6 +135,16 @@ namespace Xceed.Utils.Numerics
       return new BigInteger( System.Numerics.BigInteger.ModPow( Mod( m_value, modulus ), exponent.m_value, modulus.m_value ) );
     }
 
+    public int getBit( int index )
+    {
+      return ( m_value >> index ).IsEven ? 0 : 1;
+    }
+
+    public BigInteger modAdd( BigInteger other, BigInteger modulus )
+    {
+      return new BigInteger( Mod( m_value + other.m_value, modulus ) );
+    }
+
     public BigInteger modMul( BigInteger other, BigInteger modulus )
     {
       return new BigInteger( Mod( m_value * other.m_value, modulus ) );
