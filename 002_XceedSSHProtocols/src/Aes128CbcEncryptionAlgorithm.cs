@@ -1,3 +1,4 @@
+using System;
 using System.Security.Cryptography;
 
 namespace Xceed.SSH.Protocols
@@ -6,11 +7,17 @@ namespace Xceed.SSH.Protocols
   {
     #region Constructors
     public Aes128CbcEncryptionAlgorithm()
+    : this( 128 )
+    {
+    }
+
+    // Aes192CbcEncryptionAlgorithm and Aes256CbcEncryptionAlgorithm differ only in key size.
+    protected Aes128CbcEncryptionAlgorithm( Int32 keySize )
     {
       this.SymmetricAlgorithmInternal = new AesManaged();
       this.SymmetricAlgorithmInternal.Mode = CipherMode.CBC;
       this.SymmetricAlgorithmInternal.Padding = PaddingMode.None;
-      this.SymmetricAlgorithmInternal.KeySize = 128;
+      this.SymmetricAlgorithmInternal.KeySize = keySize;
       this.SymmetricAlgorithmInternal.BlockSize = 128;
       this.CipherBlockSizeInternal = ( this.SymmetricAlgorithmInternal.BlockSize / 8 );
     }
@@ -19,7 +26,7 @@ namespace Xceed.SSH.Protocols
     #region Object Overrides
     public override string ToString()
     {
-      return "aes128-cbc";
+      return "aes" + this.SymmetricAlgorithmInternal.KeySize + "-cbc";
     }
     #endregion
 

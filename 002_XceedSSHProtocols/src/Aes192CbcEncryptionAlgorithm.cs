@@ -1,27 +1,10 @@
-using System.Security.Cryptography;
-
 namespace Xceed.SSH.Protocols
 {
-  public class Aes192CbcEncryptionAlgorithm : SymmetricEncryptionAlgorithm
+  public class Aes192CbcEncryptionAlgorithm : Aes128CbcEncryptionAlgorithm
   {
-    #region Constructors
     public Aes192CbcEncryptionAlgorithm()
+    : base( 192 )
     {
-      this.SymmetricAlgorithmInternal = new AesManaged();
-      this.SymmetricAlgorithmInternal.Mode = CipherMode.CBC;
-      this.SymmetricAlgorithmInternal.Padding = PaddingMode.None;
-      this.SymmetricAlgorithmInternal.KeySize = 192;
-      this.SymmetricAlgorithmInternal.BlockSize = 128;
-      this.CipherBlockSizeInternal = ( this.SymmetricAlgorithmInternal.BlockSize / 8 );
     }
-    #endregion
-
-    #region Object Overrides
-    public override string ToString()
-    {
-      return "aes192-cbc";
-    }
-    #endregion
-
   }
 } // namespace Xceed.SSH.Protocols
