@@ -1027,9 +1027,9 @@ namespace Xceed.SSH.Protocols
 		}
 
 		/// <summary>
-		/// Throws if the channel is below Closed, or if EOF was received and the payload is not a
-		/// channel close. For window-consuming payloads it charges the local window, and with
-		/// autoAdjustLocalWindow it may send a window adjust.
+		/// Throws if the channel is below Closed. Data the server sent before its EOF is still
+		/// handed out after the EOF has been received. For window-consuming payloads it charges the
+		/// local window, and with autoAdjustLocalWindow it may send a window adjust.
 		/// </summary>
 		protected void ProcessPayloadForReceive( SSHPacketPayload payload, bool autoAdjustLocalWindow )
 		{
@@ -1038,11 +1038,6 @@ namespace Xceed.SSH.Protocols
 			SSHConnectionProtocolChannelState state = this.State;
 
 			if( state < SSHConnectionProtocolChannelState.Closed )
-			{
-				throw new SSHChannelClosedException( this, state );
-			}
-			else if( ( state == SSHConnectionProtocolChannelState.EofReceive )
-				&& ( id != SSHConstants.SSH_MSG_CHANNEL_CLOSE ) )
 			{
 				throw new SSHChannelClosedException( this, state );
 			}
