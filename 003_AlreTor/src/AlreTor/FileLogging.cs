@@ -95,7 +95,7 @@ namespace AlreTor
 					// aan de bestaande logname.
 					if (sLogName != null)
 					{
-						if (sLogName.Equals(value))
+						if (sLogName.Equals(value.IncludeDate()))
 						{
 							jawel = false;
 						}
@@ -104,6 +104,7 @@ namespace AlreTor
                     if (jawel)
                     {
                         // wel toekennen.
+                        string sPreviousLogName = sLogName;
                         sLogName = value.IncludeDate();
                         try
                         {
@@ -121,8 +122,11 @@ namespace AlreTor
                             OpenLogFile(true);
 
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            // the new file cannot be opened: keep logging to the previous one and say why
+                            sLogName = sPreviousLogName;
+                            LogMessage(LogLevel.Error, string.Format("Log file {0} could not be opened: {1}", value.IncludeDate(), ex.Message));
                             return;
                         }
                         finally
