@@ -28,7 +28,7 @@ namespace AlreTor
 	    /// <summary>
 	    /// Transfer failures are caught and folded into bstatus rather than thrown, so control
 	    /// normally reaches the cleanup at the end. The returned value is whatever the last stage
-	    /// or file left in bstatus.
+	    /// or file left in bstatus, and false when any file failed.
 	    /// </summary>
 	    public override bool Execute(bool bInvertDefaultMode)
 	    {
@@ -41,6 +41,7 @@ namespace AlreTor
 			// The single success flag for the whole step; it starts true and any failing stage
 			// sets it false.
 			bool bstatus=true;
+			bool bAnyFileFailed=false;
 
 			mySshClient = new SSHClient();
 
@@ -53,7 +54,7 @@ namespace AlreTor
 	      }
 	      // A second trace switch read from the application settings. A missing setting counts as
 	      // "FALSE", and "true" in any case turns it on; when both switches are on, this writer
-	      // replaces the one opened above.
+	      // closes and replaces the one opened above. Without a TraceFile setting it is not opened.
 	      string strTraceSFtp = LORROLIO.Support.Tools.RetException.UnhandledExceptionManager.GetAppSetting("TraceSFPInternals");
 	      if ( strTraceSFtp == null ) { 
 		strTraceSFtp = "FALSE";
@@ -61,7 +62,12 @@ namespace AlreTor
 	      strTraceSFtp = strTraceSFtp.ToUpper();
 	      if ( strTraceSFtp == "TRUE") {
 		string xc_logfile = LORROLIO.Support.Tools.RetException.UnhandledExceptionManager.GetAppSetting("TraceFile");
-		mySshClient.TraceWriter = new StreamWriter(xc_logfile ,true) ;
+		if ( !string.IsNullOrEmpty( xc_logfile ) ) {
+		    if ( mySshClient.TraceWriter != null ) {
+			mySshClient.TraceWriter.Close();
+		    }
+		    mySshClient.TraceWriter = new StreamWriter(xc_logfile ,true) ;
+		}
 	      }
 
 
@@ -92,15 +98,13 @@ namespace AlreTor
 			      objProxyClient = new HttpProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
-			  // i_port comes from the server Port, not from ProxyPort, and appears only in the log
-			  // line; the proxy itself is built with ProxyPort. Example: with Port 0 the log shows
-			  // 80, whatever ProxyPort is.
-			  int i_port = ParentJob.Port;
+			  // A ProxyPort of 0 gives the proxy port 80, which the log line shows too.
+			  int i_port = ParentJob.ProxyPort;
 			  if (i_port == 0) {
 			      i_port = 80;
 			  }
 			  objProxyClient = new HttpProxyClient(ParentJob.ProxyAddress, 
-							       ParentJob.ProxyPort,
+							       i_port,
 							       ParentJob.ProxyUsername,
 							       ParentJob.ProxyPassword);
 			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
@@ -117,13 +121,14 @@ namespace AlreTor
 			      objProxyClient = new SOCKS4ProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
-			  int i_port = ParentJob.Port;
+			  // A zero ProxyPort gives the SOCKS port 1080, as in the SOCKS5 branch.
+			  int i_port = ParentJob.ProxyPort;
 			  if (i_port == 0) {
-			      i_port = 80;
+			      i_port = 1080;
 			  }
 			  // The SOCKS4 client is given only the user name; ProxyPassword is not passed.
 			  objProxyClient = new SOCKS4ProxyClient(ParentJob.ProxyAddress, 
-								 ParentJob.ProxyPort,
+								 i_port,
 								 ParentJob.ProxyUsername);
 			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
 		      }
@@ -139,13 +144,13 @@ namespace AlreTor
 			      objProxyClient = new SOCKS5ProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
-			  // Same as the HTTP branch, except that a zero server Port is logged as 1080.
-			  int i_port = ParentJob.Port;
+			  // Same as the HTTP branch, except that a zero ProxyPort gives 1080.
+			  int i_port = ParentJob.ProxyPort;
 			  if (i_port == 0) {
 			      i_port = 1080;
 			  }
 			  objProxyClient = new SOCKS5ProxyClient(ParentJob.ProxyAddress, 
-								 ParentJob.ProxyPort,
+								 i_port,
 								 ParentJob.ProxyUsername,
 								 ParentJob.ProxyPassword);
 			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
@@ -350,7 +355,7 @@ namespace AlreTor
 		if (files != null) {
 		foreach( Xceed.FileSystem.AbstractFile item in files ) {
 				// Resets the flag for each file, so a failed file does not stop the next one.
-				// Execute returns the value left by the last file.
+				// A failed file is remembered in bAnyFileFailed for the result of Execute.
 				bstatus=true;
 				// A size of 0 reported by the server skips the file when SkipZeroBytes is set,
 				// which is its default. The skipped file is still recorded with status 1.
@@ -435,6 +440,7 @@ namespace AlreTor
 					objStatusFile.LogStatus(item.Name, 0, StatusFile.Direction.Get);
 				} else {
 					objStatusFile.LogStatus(item.Name, 1, StatusFile.Direction.Get);
+					bAnyFileFailed = true;
 				}
 
 		      } // for each file
@@ -562,6 +568,7 @@ namespace AlreTor
 					objStatusFile.LogStatus(item.Name, 0 , StatusFile.Direction.Put);
 				    } else {
 					objStatusFile.LogStatus(item.Name, 1 , StatusFile.Direction.Put);
+					bAnyFileFailed = true;
 				    }
 				    //
 				    if (!bstatus) {
@@ -612,7 +619,7 @@ namespace AlreTor
 	      } else {
 			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep outgoing (sending) finished.");
 	      }
-	      return bstatus;
+	      return bstatus && !bAnyFileFailed;
 
 	    }
 
@@ -642,12 +649,12 @@ namespace AlreTor
 	      string lockname;
 	      bool bstatus = true;
 
-	      // Joins folder and names with a backslash. Example: folder /in and file a.txt rename
-	      // /in\a.txt to /in\a.txt.LORROLIO. Returns false after logging when the server rejects
-	      // the rename.
+	      // Joins folder and names with a slash, as the upload does. Example: folder /in and file
+	      // a.txt rename /in/a.txt to /in/a.txt.LORROLIO. Returns false after logging when the
+	      // server rejects the rename.
 	      lockname = sfName + ".LORROLIO";
-	      string from_name = sRemoteDir + @"\" + sfName;
-	      string to_name   = sRemoteDir + @"\" + lockname;
+	      string from_name = sRemoteDir + @"/" + sfName;
+	      string to_name   = sRemoteDir + @"/" + lockname;
 	      
 	      try {
 		sftpClient.RenameItem( from_name, to_name );

@@ -459,7 +459,7 @@ namespace AlreTor
                 sValue = nodeIterator.Current.GetAttribute("proxyaddress", string.Empty);
                 this.proxyAddress = sValue;
 
-                sValue = nodeIterator.Current.GetAttribute("proxyport", "0");
+                sValue = nodeIterator.Current.GetAttribute("proxyport", string.Empty);
                 if (!Int32.TryParse(sValue, out this.proxyPort))
                 {
                     this.proxyPort = 0;

@@ -305,6 +305,7 @@ namespace AlreTor
 			catch (Exception) 
 			{
 				HandleEnd();
+				return;
 			}
 			// An empty LogFileName leaves the FileLogging configuration untouched.
 			if (o.LogFileName != string.Empty) 
@@ -667,8 +668,8 @@ namespace AlreTor
 		}
 
 		/// <summary>
-		/// Reports the failed dial and the error text both to the log file and to the message list;
-		/// the program does not end here.
+		/// Reports the failed dial and the error text both to the log file and to the message list,
+		/// then ends as a missing entry does, since the job cannot run.
 		/// </summary>
 		private void rasConnection1_Error(object sender, RasErrorEventArgs e)
 		{
@@ -677,6 +678,7 @@ namespace AlreTor
 			AddMessage(string.Format("Rasconnection to {0} could not be established.",theJob.InitialConnection));
 			fl.LogMessage(FileLogging.LogLevel.Error,"code: " + e.ErrorMessage);
 			AddMessage("code: " + e.ErrorMessage);
+			HandleEnd();
 
 		}
 

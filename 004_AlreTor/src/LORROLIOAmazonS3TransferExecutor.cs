@@ -181,10 +181,11 @@ namespace AlreTor
                                 try
                                 {
                                     LogLogMessage2(LogLevel.Normal, string.Format("Retieving data for key {0}", keyname));
-                                    GetObjectResponse getObjectResponse = amazonS3.GetObject(getObjectRequest);
-                                    if (File.Exists(pathname)) File.Delete(pathname);
-                                    getObjectResponse.WriteResponseStreamToFile(pathname);
-                                    getObjectResponse.Dispose();
+                                    using (GetObjectResponse getObjectResponse = amazonS3.GetObject(getObjectRequest))
+                                    {
+                                        if (File.Exists(pathname)) File.Delete(pathname);
+                                        getObjectResponse.WriteResponseStreamToFile(pathname);
+                                    }
                                     LogLogMessage2(LogLevel.Debug, string.Format("Data retrieved and stored to {0}", pathname));
 
                                     if (TransferGroup.Delete)
@@ -192,19 +193,23 @@ namespace AlreTor
                                         deleteObjectsRequest.AddKey(keyname);
                                     }
                                 }
-                                catch (AmazonS3Exception ex)
+                                catch (Exception ex)
                                 {
                                     LogLogMessage3(LogLevel.Error, string.Format("Amazon S3 error while retrieving key {0}", keyname), ex);
+                                    bRetVal = false;
                                 }
                             }
                             else
                             {
-                                LogLogMessage2(LogLevel.Error, $"Key {keyname} is not compliant to the rules of LORROLIO. It should not be empty or end with /");
+                                LogLogMessage2(LogLevel.Error, $"Key {keyname} is not compliant to the rules of LORROLIO. It should not be empty, end with / or name a parent folder");
                             }
                         }
 
-                        if (deleteObjectsRequest.Objects.Count > 0)
+                        // One DeleteObjects request takes at most 1000 keys, so the retrieved keys go in batches.
+                        List<KeyVersion> retrievedKeys = deleteObjectsRequest.Objects;
+                        for (int first = 0; first < retrievedKeys.Count; first += 1000)
                         {
+                            deleteObjectsRequest.Objects = retrievedKeys.GetRange(first, Math.Min(1000, retrievedKeys.Count - first));
                             try
                             {
                                 LogLogMessage2(LogLevel.Normal, "Deleting retrieved files from Bucket");
@@ -227,6 +232,7 @@ namespace AlreTor
                         LogLogMessage3(LogLevel.Error, "Amazon error:", amazonS3Exception);
                         bRetVal = false;
                     }
+                    amazonS3.Dispose();
                 }
             }
             else
@@ -341,6 +347,7 @@ namespace AlreTor
                                     bRetVal = false;
                                 }
                             }
+                            amazonS3.Dispose();
                         }
                     }
                 }
@@ -350,7 +357,8 @@ namespace AlreTor
 
         /// <summary>
         /// Removes pathinformation, assumes that each amazon object is a file and not a directory.
-        /// Keys ending with / do not match this rule and will be filtered out.
+        /// Keys ending with / or a local path separator, or whose name is only dots, do not match
+        /// this rule and will be filtered out, so the file stays inside the local directory.
         /// </summary>
         /// <param name="keyname">Input S3 keyname</param>
         /// <returns></returns>
@@ -360,7 +368,11 @@ namespace AlreTor
             {
                 return null;
             }
-            int pos = keyname.LastIndexOf('/');
+            int pos = keyname.LastIndexOfAny(new[] { '/', Path.DirectorySeparatorChar, Path.VolumeSeparatorChar });
+            if (keyname.Substring(pos + 1).Trim('.', ' ').Length == 0)
+            {
+                return null;
+            }
             if (pos < 0)
             {
                 return keyname;

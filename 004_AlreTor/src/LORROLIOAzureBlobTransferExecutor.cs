@@ -152,11 +152,16 @@ namespace AlreTor
                             LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
                             bSuccess = false;
                         }
-                        if (bSuccess == false)
+                        if (blobclient == null)
                         {
                             continue;
                         }
                         string file = NormalizeKey(item.Name);
+                        if (file == null)
+                        {
+                            LogLogMessage(FileLogging.LogLevel.Error, String.Format("Blob {0} is no file: it ends with / or names a parent folder.", item.Name));
+                            continue;
+                        }
                         string localFile = Path.Combine(TransferGroup.LocalDir, file);
 
 
@@ -178,8 +183,9 @@ namespace AlreTor
                         {
                             LogLogMessage(FileLogging.LogLevel.Error, "Azure DownloadTo error:", exc);
                             bSuccess = false;
+                            continue;
                         }
-                        if (bSuccess == false || this.transferGroup.Delete == false)
+                        if (this.transferGroup.Delete == false)
                         {
                             continue;
                         }
@@ -359,7 +365,7 @@ namespace AlreTor
                                         LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
                                         bSuccess = false;
                                     }
-                                    if (bSuccess)
+                                    if (blobclient != null)
                                     {
                                         try
                                         {
@@ -382,12 +388,13 @@ namespace AlreTor
                                                 {
                                                     LogLogMessage(FileLogging.LogLevel.Error, "Azure Upload error:", exc);
                                                     bSuccess = false;
+                                                    continue;
                                                 }
                                             }
 
 
 
-                                            if (bSuccess && TransferGroup.Delete)
+                                            if (TransferGroup.Delete)
                                             {
                                                 LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Deleting {0} ", file.FullName));
                                                 try
@@ -404,6 +411,7 @@ namespace AlreTor
                                         catch (System.Exception exc)
                                         {
                                             LogLogMessage(FileLogging.LogLevel.Error, "File read error", exc);
+                                            bSuccess = false;
                                         }
                                     }
 
@@ -455,7 +463,11 @@ namespace AlreTor
             {
                 return null;
             }
-            int d = keyname.LastIndexOf('/');
+            int d = keyname.LastIndexOfAny(new[] { '/', Path.DirectorySeparatorChar, Path.VolumeSeparatorChar });
+            if (keyname.Substring(d + 1).Trim('.', ' ').Length == 0)
+            {
+                return null;
+            }
             if (d < 0)
                 return keyname;
             return keyname.Substring(d + 1);

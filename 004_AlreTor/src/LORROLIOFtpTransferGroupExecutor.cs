@@ -28,6 +28,7 @@ namespace AlreTor
         public override bool Execute( bool bInvertDefaultMode)
         {
             bool everyPutFileSucceded = false;
+            bool bAnyFileFailed = false;
             FtpClient ftp;
             bool bSuccess = true;
             FtpItemInfoList ftpDirectoryInfo = null;
@@ -80,12 +81,12 @@ namespace AlreTor
                         }
                         else
                         {
-                            int pport = this.ParentJob.Port;
+                            int pport = this.ParentJob.ProxyPort;
                             if (pport == 0)
                             {
                                 pport = 80;
                             }
-                            proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
+                            proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, pport, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
                             LogLogMessage(LogLevel.Normal, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
                         }
                         ftp.Proxy = proxy;
@@ -360,7 +361,12 @@ namespace AlreTor
                             LogLogMessage(LogLevel.Debug, string.Format("Retrieving file {0}, Size {1}, Created {2}", fi.Name, fi.Size, fi.DateTime.ToString()));
 
                             bSuccess = true;
-                            if (fi.Size == 0)
+                            if (fi.Name.IndexOfAny(new[] { '/', '\\', Path.VolumeSeparatorChar }) >= 0 || fi.Name.Trim('.', ' ').Length == 0)
+                            {
+                                LogLogMessage(LogLevel.Error, string.Format("Retrieving file {0}. The name holds a path or names a parent folder. Skipping.", fi.Name));
+                                bSuccess = false;
+                            }
+                            else if (fi.Size == 0)
                             {
                                 if (transferGroup.SkipZeroBytes)
                                 {
@@ -480,6 +486,7 @@ namespace AlreTor
                             else
                             {
                                 stf.LogStatus(fi.Name, 1, StatusFile.Direction.Get);
+                                bAnyFileFailed = true;
                             }
                         }
                         ResetStats();
@@ -579,12 +586,12 @@ namespace AlreTor
                             }
                             else
                             {
-                                int pport = this.ParentJob.Port;
+                                int pport = this.ParentJob.ProxyPort;
                                 if (pport == 0)
                                 {
                                     pport = 80;
                                 }
-                                proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
+                                proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, pport, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
                                 LogLogMessage(LogLevel.Normal, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
                             }
                             ftp.Proxy = proxy;
@@ -660,11 +667,12 @@ namespace AlreTor
                                 ftp.Connect(this.parentJob.Url, this.parentJob.Port, AuthenticationMethod.ImplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate);
                                 break;
                             case AlreTorJob.LogInModes.ExplicitSSL30:            
-                            case AlreTorJob.LogInModes.TlsSSL:
+                            case AlreTorJob.LogInModes.SSL3:
                                 ftp.Connect(this.parentJob.Url, this.parentJob.Port);
                                 ftp.Authenticate(AuthenticationMethod.ExplicitSSL3, VerificationFlags.None, certificate, DataChannelProtection.Private);
                                 break;
                             case AlreTorJob.LogInModes.ExplicitSSL31:
+                            case AlreTorJob.LogInModes.TlsSSL:
                                 ftp.Connect(this.parentJob.Url, this.parentJob.Port);
                                 ftp.Authenticate(AuthenticationMethod.ExplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate, DataChannelProtection.Private);
                                 break;
@@ -752,7 +760,6 @@ namespace AlreTor
                             }
                             ResetStats();
                             bSuccess = false;
-                            return false;
                         }
                     }
                     if (bSuccess)
@@ -898,6 +905,7 @@ namespace AlreTor
                             else
                             {
                                 stf.LogStatus(fi.Name, 1, StatusFile.Direction.Put);
+                                bAnyFileFailed = true;
                             }
                             if (!bSuccess)
                                 Putloop = Putloop + 1;
@@ -951,7 +959,7 @@ namespace AlreTor
                 }
             }
             LogLogMessage(LogLevel.Normal, "FTP Job(step) execution ended.");
-            return bSuccess;
+            return bSuccess && !bAnyFileFailed;
         }
 
         private void ftp_CertificateReceived(object sender, CertificateReceivedEventArgs e)

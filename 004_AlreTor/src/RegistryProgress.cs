@@ -47,7 +47,7 @@ namespace AlreTor
         private int it = 0;
         /// <summary>
         /// Writable mode creates each key in the chain if it is missing. Read-only mode opens the
-        /// existing keys without write access.
+        /// existing keys without write access; a key that no writer has created yet stays null.
         /// </summary>
         private RegistryProgress(bool bWritable)
         {
@@ -66,7 +66,7 @@ namespace AlreTor
             {
                 HkSoftware = Hklm.OpenSubKey("Software");
                 HkLorrolio = HkSoftware.OpenSubKey("LORROLIO");
-                HKAlreTor = HkLorrolio.OpenSubKey("AlreTor");
+                HKAlreTor = HkLorrolio?.OpenSubKey("AlreTor");
                 isWritable = false;
             }
         }
@@ -160,13 +160,13 @@ namespace AlreTor
 
         /// <summary>
         /// Numbers are stored as decimal strings and parsed back on read, so a value written by
-        /// another process is seen on the next get.
+        /// another process is seen on the next get. A value never stored reads as 0.
         /// </summary>
         public int FilePercentCompleet
         {
             get 
             {
-                nFilePercentCompleet = int.Parse(LoadSetting("FilePercentCompleet"));
+                int.TryParse(LoadSetting("FilePercentCompleet"), out nFilePercentCompleet);
                 return nFilePercentCompleet;
             }
             set 
@@ -180,7 +180,7 @@ namespace AlreTor
         {
             get
             {
-                nTotalFiles = int.Parse(LoadSetting("TotalFiles"));
+                long.TryParse(LoadSetting("TotalFiles"), out nTotalFiles);
                 return nTotalFiles;
             }
             set
@@ -194,7 +194,7 @@ namespace AlreTor
         {
             get
             {
-                nCurrentFile = int.Parse(LoadSetting("CurrentFile"));
+                long.TryParse(LoadSetting("CurrentFile"), out nCurrentFile);
                 return nCurrentFile;
             }
             set
@@ -205,11 +205,11 @@ namespace AlreTor
         }
 
         /// <summary>
-        /// A missing value reads as an empty string rather than null.
+        /// A missing value, or a missing key, reads as an empty string rather than null.
         /// </summary>
         private String LoadSetting(String p)
         {
-            return HKAlreTor.GetValue(p, string.Empty).ToString();
+            return HKAlreTor?.GetValue(p, string.Empty).ToString() ?? string.Empty;
         }
 
         /// <summary>

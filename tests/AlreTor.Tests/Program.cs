@@ -17,6 +17,7 @@ static class Program
       Run( "CopyJobMovesFilesAndRenewsStatusFile", CopyJobMovesFilesAndRenewsStatusFile );
       Run( "DialUpJobDialsRunsAndHangsUp", DialUpJobDialsRunsAndHangsUp );
       Run( "DialUpJobWithUnknownEntryMovesNothing", DialUpJobWithUnknownEntryMovesNothing );
+      Run( "BrokenJobListEndsBeforeAnyJob", BrokenJobListEndsBeforeAnyJob );
       Run( "AzureBlobJobUploadsThenDownloads", AzureBlobJobUploadsThenDownloads );
       Run( "AmazonS3JobDownloadsMatchingKeysAndDeletesThem", AmazonS3JobDownloadsMatchingKeysAndDeletesThem );
       Run( "FtpAndSftpJobsStopAtTheLicenceCheck", FtpAndSftpJobsStopAtTheLicenceCheck );
@@ -74,7 +75,7 @@ static class Program
         <transfergroup remotedir='out' localdir='{0}/send' mask='*.txt' representationtype='BINARY' skipzerobytes='no' bucketname='b1' />
       </transfergroups></outgoing>
     </job>
-    <job name='plain' type='SCP' url='host' />
+    <job name='plain' type='SCP' url='host' proxyport='3128' />
   </joblist>
 </config>";
 
@@ -141,8 +142,20 @@ static class Program
       Check( log.Contains( "The RasEntry office for job copyjob could not be found." ) && !log.Contains( "Dialing" ), "the missing entry logged and nothing dialled" );
    }
 
+   // A job list that cannot be read ends the start with the window's countdown, before the job
+   // timer would load a job from it.
+   static void BrokenJobListEndsBeforeAnyJob()
+   {
+      string folder = NewFolder();
+      string jobList = Path.Combine( folder, "jobs.xml" );
+      File.WriteAllText( jobList, "<config><configuration>" );
+      string errors = RunAlreTor( folder, jobList, "copyjob /UI=true" );
+      Check( !errors.Contains( "Unhandled exception" ), "no job loaded from the broken list: " + errors );
+   }
+
    // Starts alretor.exe as a user would, without a user interface, so it exits once the job ran.
-   static void RunAlreTor( string folder, string jobList, string job, int exitCode = 0, string error = "" )
+   // Returns what it wrote to standard error.
+   static string RunAlreTor( string folder, string jobList, string job, int exitCode = 0, string error = "" )
    {
       string exe = typeof( GlobalData ).Assembly.Location;
       bool onMono = Type.GetType( "Mono.Runtime" ) != null;
@@ -158,6 +171,7 @@ static class Program
          string errors = process.StandardError.ReadToEnd();
          Check( process.WaitForExit( 60000 ), "alretor.exe to end within 60 s" );
          Check( process.ExitCode == exitCode && errors.Contains( error ), "exit code " + exitCode + ", got " + process.ExitCode + ": " + errors );
+         return errors;
       }
    }
 
@@ -190,17 +204,20 @@ static class Program
       string folder = NewFolder();
       string bucket = "alretor" + Guid.NewGuid().ToString( "N" ).Substring( 0, 8 );
       string jobList = WriteCloudJobList( folder, "AZBS", "UseDevelopmentStorage=true", bucket );
+      File.WriteAllText( Path.Combine( folder, "send/a.txt" ), "blocked" );
       File.WriteAllText( Path.Combine( folder, "send/c.txt" ), "to azure" );
       File.WriteAllText( Path.Combine( folder, "send/skip.dat" ), "not matched" );
 
       RunAlreTor( folder, jobList, "cloud" );
       var container = new Azure.Storage.Blobs.BlobServiceClient( "UseDevelopmentStorage=true" ).GetBlobContainerClient( bucket );
-      Check( container.GetBlobs().Select( b => b.Name ).SequenceEqual( new[] { "box/c.txt" } ), "only box/c.txt uploaded" );
+      Check( container.GetBlobs().Select( b => b.Name ).SequenceEqual( new[] { "box/a.txt", "box/c.txt" } ), "only the *.txt files uploaded" );
       Check( container.GetBlobClient( "box/c.txt" ).GetProperties().Value.ContentType == "text/plain", "the content type from the file name" );
       Check( !File.Exists( Path.Combine( folder, "local/c.txt" ) ), "nothing downloaded before the container existed" );
 
+      // A folder in the way of a.txt fails that download alone.
+      Directory.CreateDirectory( Path.Combine( folder, "local/a.txt" ) );
       RunAlreTor( folder, jobList, "cloud" );
-      Check( File.ReadAllText( Path.Combine( folder, "local/c.txt" ) ) == "to azure", "c.txt downloaded into localdir" );
+      Check( File.ReadAllText( Path.Combine( folder, "local/c.txt" ) ) == "to azure", "c.txt downloaded into localdir after a.txt failed" );
    }
 
    // Against s3rver on 127.0.0.1:4568 (AWS_ENDPOINT_URL_S3 points the job there). s3rver keeps
@@ -211,14 +228,16 @@ static class Program
       string jobList = WriteCloudJobList( folder, "AWS3", "S3RVER", "alretor" );
       var config = new Amazon.S3.AmazonS3Config { ServiceURL = Environment.GetEnvironmentVariable( "AWS_ENDPOINT_URL_S3" ), ForcePathStyle = true };
       var s3 = new Amazon.S3.AmazonS3Client( "S3RVER", "S3RVER", config );
-      foreach( string key in new[] { "box/d.txt", "box/x.dat" } )
+      // A folder in the way of e.txt fails that download alone; e.txt stays in the bucket.
+      Directory.CreateDirectory( Path.Combine( folder, "local/e.txt" ) );
+      foreach( string key in new[] { "box/d.txt", "box/e.txt", "box/x.dat" } )
          s3.PutObject( new Amazon.S3.Model.PutObjectRequest { BucketName = "alretor", Key = key, ContentBody = "from " + key, UseChunkEncoding = false } );
 
       RunAlreTor( folder, jobList, "cloud" );
       Check( File.ReadAllText( Path.Combine( folder, "local/d.txt" ) ) == "from box/d.txt", "d.txt downloaded into localdir" );
       Check( !File.Exists( Path.Combine( folder, "local/x.dat" ) ), "x.dat left out by the mask" );
       var keys = s3.ListObjectsV2( new Amazon.S3.Model.ListObjectsV2Request { BucketName = "alretor", Prefix = "box/" } ).S3Objects.Select( o => o.Key ).ToArray();
-      Check( keys.SequenceEqual( new[] { "box/x.dat" } ), "d.txt deleted from the bucket after download, x.dat kept: " + string.Join( ",", keys ) );
+      Check( keys.SequenceEqual( new[] { "box/e.txt", "box/x.dat" } ), "d.txt deleted from the bucket after download, e.txt and x.dat kept: " + string.Join( ",", keys ) );
    }
 
    // The vendor licence check of the FTP and SFTP components stays in force: no key is valid, so
@@ -285,6 +304,7 @@ static class Program
       var plain = new AlreTorJob { Name = "plain" };
       plain.FillFromXml( jobList );
       Check( plain.TransferType == AlreTorJob.AlreTorType.UNKNOWN, "an unknown type to read as UNKNOWN" );
+      Check( plain.ProxyPort == 3128 && job.ProxyPort == 0, "the proxy port as given, 0 when none is" );
       Check( plain.IncomingTransferCollection.Count == 0 && plain.OutgoingTransferCollection.Count == 0, "no groups for a job without any" );
       Check( !new AlreTorJob { Name = "missing" }.FillFromXml( jobList ), "false for a job name not in the list" );
    }
