@@ -247,6 +247,19 @@ namespace Xceed.SSH.Core
       }
 
       /// <summary>
+      /// MoveToIndex within one write target, at that target's own index of the name, so targets
+      /// whose contents differ each move their own entry.
+      /// </summary>
+      private static void MoveInTarget ( IList<string> target, string algorithm, int index, int targetIndex )
+      {
+         if( index != targetIndex )
+         {
+            target.Insert( targetIndex, algorithm );
+            target.RemoveAt( ( index > targetIndex ) ? index + 1 : index );
+         }
+      }
+
+      /// <summary>
       /// Unlike Insert, adds the name to every write target without checking for an existing copy,
       /// which MoveToIndex needs for its temporary duplicate.
       /// </summary>
@@ -277,7 +290,7 @@ namespace Xceed.SSH.Core
 
             // if it is currently in the list, move it.
             if( currentIndex >= 0 )
-               this.MoveToIndex( item, currentIndex, index );
+               SSHAlgorithmList.MoveInTarget( target, item, currentIndex, index );
             else
                target.Insert( index, item );
          }
@@ -307,7 +320,7 @@ namespace Xceed.SSH.Core
 
                // if it is currently in the list, move it.
                if( currentIndex >= 0 )
-                  this.MoveToIndex( value, currentIndex, index );
+                  SSHAlgorithmList.MoveInTarget( target, value, currentIndex, index );
                else
                   target[ index ] = value;
             }

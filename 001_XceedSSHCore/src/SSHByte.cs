@@ -37,10 +37,16 @@ namespace Xceed.SSH.Core
 
     public static int Read( Stream stream, byte[] data, int dataOffset, int dataCount )
     {
-      int numRead = dataCount;
+      int numRead = 0;
 
-      if( stream.Read( data, dataOffset, numRead ) < numRead )
-        throw new EndOfStreamException();
+      // A stream may hand the bytes over in several reads; only a read of none is its end.
+      while( numRead < dataCount )
+      {
+        int read = stream.Read( data, dataOffset + numRead, dataCount - numRead );
+        if( read <= 0 )
+          throw new EndOfStreamException();
+        numRead += read;
+      }
 
       return numRead;
     }

@@ -47,8 +47,6 @@ namespace Xceed.SSH.Core
             SshEcDsaNistP521PublicKeyAlgorithm,
             SshRsaSha512PublicKeyAlgorithm,
             SshRsaSha256PublicKeyAlgorithm,
-            SshRsaPublicKeyAlgorithm,
-            SshDssPublicKeyAlgorithm,
             SshEdDsa25519PublicKeyAlgorithm,
             SshEdDsa448PublicKeyAlgorithm
     };

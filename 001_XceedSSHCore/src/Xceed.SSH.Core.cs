@@ -1021,7 +1021,8 @@ namespace Xceed.SSH.Core
 								if( trace )
 									this.TraceWriterInternal.WriteLine( "{0} on ThreadPool waits for new packets...", this.GetType().Name );
 
-								if( !this.WaitForPackets( timeout, cancelReceive, trace, packetSelector ) )
+								// A packet handed to the selector just as the wait ended is still taken below.
+								if( !this.WaitForPackets( timeout, cancelReceive, trace, packetSelector ) && !this.UnlinkPacketSelector( packetSelectorNode ) )
 								{
 									if( trace )
 										this.TraceWriterInternal.WriteLine( "{0} has timed out after {1}ms waiting for {2}", "   ...SSHPacketIOManager's receivePayloadThread()", timeout, payloadTypesString );
@@ -1032,7 +1033,8 @@ namespace Xceed.SSH.Core
 								if( trace )
 									this.TraceWriterInternal.WriteLine( "{2} on ThreadPool looks for {0} packet type(s): {1}...", count, payloadTypesString, this.GetType().Name );
 
-								packet = this.ReceivePayloadCore( match, true, trace, payloadTypes, ref packetSelectorNode );
+								// The packet handed to the selector, else one that reached the list.
+								packet = packetSelector.Packet ?? this.ReceivePayloadCore( match, true, trace, payloadTypes, ref packetSelectorNode );
 								if( packet != null )
 								{
 									asyncOperation.Payload = packet.OpaquePayload;
@@ -1049,6 +1051,8 @@ namespace Xceed.SSH.Core
 						}
 						finally
 						{
+							// Always release packet selector, so no later packet is handed to it.
+							this.ReleasePacketSelectorNode( packetSelectorNode );
 							asyncOperation.OperationCompleted();
 						}
 					} );
