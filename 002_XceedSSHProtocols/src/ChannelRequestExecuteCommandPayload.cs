@@ -36,7 +36,7 @@ namespace Xceed.SSH.Protocols
         + sizeof( int )
         + SSHString.GetSize( RequestType, Encoding.ASCII ) // type string
         + sizeof( bool ) // want reply
-        + SSHString.GetSize( this.Command, Encoding.ASCII ); // command string
+        + SSHString.GetSize( this.Command, Encoding.UTF8 ); // command string
     }
 
     protected override void DoRead( Stream stream, ref int count )
@@ -44,7 +44,7 @@ namespace Xceed.SSH.Protocols
       this.RecipientChannel = SSHUInt32.Read( stream, ref count );
       SSHString.Read( stream, Encoding.ASCII, ref count ); // read and discard "exec" type string
       this.WantReply = SSHBool.Read( stream, ref count );
-      this.Command = SSHString.Read( stream, Encoding.ASCII, ref count );
+      this.Command = SSHString.Read( stream, Encoding.UTF8, ref count );
     }
 
     protected override int DoWrite( Stream stream )
@@ -53,7 +53,7 @@ namespace Xceed.SSH.Protocols
         + SSHUInt32.Write( this.RecipientChannel, stream )
         + SSHString.Write( RequestType, Encoding.ASCII, stream )
         + SSHBool.Write( this.WantReply, stream )
-        + SSHString.Write( this.Command, Encoding.ASCII, stream );
+        + SSHString.Write( this.Command, Encoding.UTF8, stream );
     }
   }
 }

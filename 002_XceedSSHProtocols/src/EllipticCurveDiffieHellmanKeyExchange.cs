@@ -75,15 +75,15 @@ namespace Xceed.SSH.Protocols
       byte[] octetString,
       int[] coefficientA,
       int[] coefficientB,
-      int[] groupOrder )
+      int[] prime )
     {
-      return FromOctetString( octetString, 0, octetString.Length, coefficientA, coefficientB, groupOrder );
+      return FromOctetString( octetString, 0, octetString.Length, coefficientA, coefficientB, prime );
     }
 
     /// <summary>
     /// Parses an encoded point from a slice of a buffer. The first byte selects the form: 4 means X
-    /// then Y follow, and 2 or 3 means a compressed X whose Y is recovered. Any other header throws
-    /// InvalidDataException.
+    /// then Y follow, and 2 or 3 means a compressed X whose Y is recovered modulo the curve's prime,
+    /// with the parity the header gives. Any other header throws InvalidDataException.
     /// </summary>
     public static EllipticCurvePoint FromOctetString(
       byte[] octetString,
@@ -91,7 +91,7 @@ namespace Xceed.SSH.Protocols
       int octetStringLength,
       int[] coefficientA,
       int[] coefficientB,
-      int[] groupOrder )
+      int[] prime )
     {
       EllipticCurvePoint p = new EllipticCurvePoint( ( BigInteger )null, null );
 
@@ -124,17 +124,19 @@ namespace Xceed.SSH.Protocols
         var x = new BigInteger( octetString, octetStringOffset + 1, octetStringLength - 1 );
         var a = new BigInteger( coefficientA );
         var b = new BigInteger( coefficientB );
-        var n = new BigInteger( groupOrder );
+        var n = new BigInteger( prime );
 
         /**
-         * Deduce the y co-ordinate from h and x
+         * Deduce the y co-ordinate from h and x: the square root of x^3 + a*x + b modulo a prime
+         * p with p % 4 == 3 (as every curve here has) is that value to the power (p + 1) / 4, and
+         * h is the parity of y.
          */
         var yy = ( x ^ 3 ) + a * x + b;
-        yy = yy % n % n;
-        var y = yy.sqrt();
+        yy = yy % n;
+        var y = yy.modPow( ( n + 1 ) >> 2, n );
 
         BigInteger y2;
-        if( h == 0 )
+        if( y.getBit( 0 ) == h )
           y2 = y;
         else
           y2 = n - y;
@@ -364,7 +366,7 @@ namespace Xceed.SSH.Protocols
     internal static bool IsOnCurve( BigInteger x, BigInteger y, BigInteger a, BigInteger b, BigInteger p )
     {
       if( x == 0 )
-        return true; //point at infinity from decoded uncompressed format
+        return false; //the point at infinity (x == 0 here) is not a valid public key or shared point
 
       return ( ( ( y.modPow( 2, p ) ).modSub( x.modPow( 3, p ), p ).modSub( a.modMul( x, p ), p ).modSub( b, p ) == 0 ) );
     }
@@ -688,7 +690,7 @@ namespace Xceed.SSH.Protocols
     public void ComputeSharedSecret( byte[] publicKey, byte[] reply, int replyOffset, int replyLength, ISSHKeyExchangeData keyExchangeData, out byte[] sharedSecret )
     {
       KeyExchangeData data = (KeyExchangeData)keyExchangeData;
-      EllipticCurvePoint replyPoint = EllipticCurvePoint.FromOctetString( reply, replyOffset, replyLength, m_ellipticCurve.CoefficientA, m_ellipticCurve.CoefficientB, m_ellipticCurve.OrderN );
+      EllipticCurvePoint replyPoint = EllipticCurvePoint.FromOctetString( reply, replyOffset, replyLength, m_ellipticCurve.CoefficientA, m_ellipticCurve.CoefficientB, m_ellipticCurve.Prime );
 
       if( !replyPoint.IsOnCurve( m_ellipticCurve ) )
         throw new SSHKeyExchangeException( "The server public key is invalid (not on the elliptic curve)" );

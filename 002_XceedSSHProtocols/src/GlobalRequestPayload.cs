@@ -26,6 +26,7 @@ namespace Xceed.SSH.Protocols
       return 0
         + SSHString.GetSize(RequestName, Encoding.ASCII)
         + SSHBool.Size
+        + (int)Data.Length
         ;
     }
 

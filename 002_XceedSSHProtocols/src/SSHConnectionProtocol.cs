@@ -544,11 +544,14 @@ namespace Xceed.SSH.Protocols
 
       bool isClosed = channel.OnClosed( );
 
-      TraceWriterInternal.WriteLine( "SSHConnectionProtocol.CloseChannel() for {0}/{1}. Remote: {2}.{3}",
-                                     channel.SenderChannel,
-                                     channel.RecipientChannel,
-                                     closedRemotely,
-                                     ( ( !isClosed ) ? " Ignored. Already closed" : String.Empty ) );
+      if( TraceWriterInternal != null )
+      {
+        TraceWriterInternal.WriteLine( "SSHConnectionProtocol.CloseChannel() for {0}/{1}. Remote: {2}.{3}",
+                                       channel.SenderChannel,
+                                       channel.RecipientChannel,
+                                       closedRemotely,
+                                       ( ( !isClosed ) ? " Ignored. Already closed" : String.Empty ) );
+      }
 
       try
       {

@@ -701,10 +701,16 @@ namespace Xceed.SSH.Protocols
 					// Make sure we have some room in the window before proceeding.
 					channelCurrentRemoteWindowSize = this.CurrentRemoteWindowSizeClamped;
 					// An empty window resets the event and blocks for up to ReceivePayloadTimeout.
-					// A timeout throws SSHTimeoutException out of SendPayload.
+					// A timeout throws SSHTimeoutException out of SendPayload. The reset happens under
+					// the lock AddToRemoteWindow sets the event under, and only while the window is
+					// still empty, so an adjust that came in since the read above is not lost.
 					if( channelCurrentRemoteWindowSize <= 0 )
 					{
-						this.RemoteWindowAdjustedInternal.Reset();
+						lock( m_lock )
+						{
+							if( this.CurrentRemoteWindowSizeInternal <= 0 )
+								this.RemoteWindowAdjustedInternal.Reset();
+						}
 
 						this.WaitForRemoteWindowAdjust( true );
 						channelCurrentRemoteWindowSize = this.CurrentRemoteWindowSizeClamped;
@@ -952,7 +958,7 @@ namespace Xceed.SSH.Protocols
 
 		public SSHPacketPayload ReceivePayload( SSHPacketIOManager packetIOManager, int timeout, bool throwTimeoutException, bool trace, params Type[] payloadTypes )
 		{
-			return this.ReceivePayload( packetIOManager, timeout, true, null, trace, payloadTypes );
+			return this.ReceivePayload( packetIOManager, timeout, throwTimeoutException, null, trace, payloadTypes );
 		}
 
 		/// <summary>

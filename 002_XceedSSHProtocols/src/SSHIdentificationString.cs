@@ -231,7 +231,7 @@ namespace Xceed.SSH.Protocols
             {
                 Byte[] rawComments = new byte[Math.Max(0, m_commentsRawLength - 1)];
 
-                System.Buffer.BlockCopy(m_commentsRaw, 0, rawComments, 0, rawComments.Length);
+                System.Buffer.BlockCopy(m_commentsRaw, 1, rawComments, 0, rawComments.Length);
 
                 return rawComments;
             }
@@ -593,7 +593,7 @@ namespace Xceed.SSH.Protocols
 
 		public String SoftwareVersionAndComments
 		{
-			get { return m_idString.ToString( (int)m_softwareVersionStartPosition, (int)(m_eolStartPosition - m_softwareVersionStartPosition) ); }
+			get { return m_idString.ToString( (int)(m_softwareVersionStartPosition - m_idStringStartPosition), (int)(m_eolStartPosition - m_softwareVersionStartPosition) ); }
 		}
 
 		public String EndOfLine
@@ -713,6 +713,10 @@ namespace Xceed.SSH.Protocols
                 offset++;
                 count--;
             }
+
+            // The loop stops before counting the byte that ended the line; it was consumed too.
+            if (count > 0)
+                position++;
 
             return position;
         }

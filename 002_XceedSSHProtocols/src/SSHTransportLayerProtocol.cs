@@ -932,12 +932,13 @@ namespace Xceed.SSH.Protocols
       ISSHDataIntegrityAlgorithm dataIntegrityAlgorithm,
       ISSHCompressionAlgorithm compressionAlgorithm, byte[] iv, byte[] encryptionKey, byte[] integrityKey )
     {
-      // Both the IV and the encryption key are fitted to the key size.
+      // The IV is fitted to the IV size and the encryption key to the key size.
       ICryptoTransform encryptor;
       SymmetricAlgorithm encryptionAlgorithmType = encryptionAlgorithm.EncryptionAlgorithm;
       int encryptionKeySize = encryptionAlgorithmType.KeySize;
+      int encryptionIVSize = encryptionAlgorithm.IVSize;
 
-      byte[] fittedIV = this.FitKey( keyExchangeAlgorithm, sharedSecret, exchangeHash, iv, encryptionKeySize );
+      byte[] fittedIV = this.FitKey( keyExchangeAlgorithm, sharedSecret, exchangeHash, iv, encryptionIVSize );
 
       byte[] fittedKey = this.FitKey( keyExchangeAlgorithm, sharedSecret, exchangeHash, encryptionKey, encryptionKeySize );
 

@@ -256,13 +256,12 @@ namespace Xceed.SSH.Protocols
           }
         }
 
-        byte[] R = r.getBytes( false );
+        // r and s each take the full width of q (20 bytes for a 160-bit q), zero-padded on the left.
+        int size = ( m_Q.bitCount() + 7 ) / 8;
 
-        byte[] S = s.getBytes( false );
-
-        byte[] signature = new byte[ R.Length + S.Length ];
-        Buffer.BlockCopy( R, 0, signature, 0, R.Length );
-        Buffer.BlockCopy( S, 0, signature, R.Length, S.Length );
+        byte[] signature = new byte[ 2 * size ];
+        r.getBytes( false, signature, 0, size );
+        s.getBytes( false, signature, size, size );
 
         return signature;
       }

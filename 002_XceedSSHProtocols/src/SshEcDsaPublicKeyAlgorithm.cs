@@ -141,8 +141,8 @@ namespace Xceed.SSH.Protocols
         this.m_curve = curve;
         // The reported key size is the curve's hashing size.
         KeySizeValue = curve.HashingSize;
-        // Q is decoded from its octet-string form using the curve's coefficients and order.
-        this.m_Q = EllipticCurvePoint.FromOctetString(q, curve.CoefficientA, curve.CoefficientB, curve.OrderN);
+        // Q is decoded from its octet-string form using the curve's coefficients and prime.
+        this.m_Q = EllipticCurvePoint.FromOctetString(q, curve.CoefficientA, curve.CoefficientB, curve.Prime);
 
         // privateKey and k are optional: a public key imports neither, a private key imports the
         // scalar, and k is given only when a fixed nonce is wanted.

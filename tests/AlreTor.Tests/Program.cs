@@ -29,6 +29,9 @@ static class Program
       Run( "SshCiphersMacsAndKeyExchangesWorkWithTheServer", SshCiphersMacsAndKeyExchangesWorkWithTheServer );
       Run( "SshConnectionEndsAtRejectedHostKeyWrongPasswordOrNoSshServer", SshConnectionEndsAtRejectedHostKeyWrongPasswordOrNoSshServer );
       Run( "ArcFourGivesTheRc4Keystream", ArcFourGivesTheRc4Keystream );
+      Run( "EcdhTakesCompressedPointsAndRefusesInfinity", EcdhTakesCompressedPointsAndRefusesInfinity );
+      Run( "SshPayloadsAndIdentificationStringsKeepTheirBytes", SshPayloadsAndIdentificationStringsKeepTheirBytes );
+      Run( "CombinedAlgorithmListMovesEachListsOwnEntry", CombinedAlgorithmListMovesEachListsOwnEntry );
       Console.WriteLine( failures == 0 ? "All tests passed." : failures + " test(s) failed." );
       return failures;
    }
@@ -356,6 +359,10 @@ static class Program
          Check( output.StartsWith( "Host key ecdsa-sha2-nistp256 " + Environment.GetEnvironmentVariable( "ALRETOR_SSH_FINGERPRINT" ) + Environment.NewLine ), "the host key's fingerprint first: " + output );
          Check( output.EndsWith( "from-ssh\n" + SshUser + "\n" ), "the command's output, as the test user: " + output );
       }
+      // A command with a non-ASCII character reaches the server as written.
+      var written = new StringWriter();
+      SshExec.Run( "127.0.0.1", SshPort, SshUser, SshPassword, "echo caf\u00e9", written, fingerprint => true );
+      Check( written.ToString().EndsWith( "caf\u00e9\n" ), "the UTF-8 command echoed back: " + written );
    }
 
    // Each a server restricted to algorithms the default server choice does not reach: AES-GCM,
@@ -432,6 +439,57 @@ static class Program
       var cipher = new Xceed.SSH.Protocols.ArcFourEncryptionAlgorithm().EncryptionAlgorithm.CreateEncryptor( System.Text.Encoding.ASCII.GetBytes( "Key" ), new byte[ 8 ] );
       byte[] plain = System.Text.Encoding.ASCII.GetBytes( "Plaintext" );
       Check( BitConverter.ToString( cipher.TransformFinalBlock( plain, 0, plain.Length ) ) == "BB-F3-16-E8-D9-40-AF-0A-D3", "the RC4 ciphertext" );
+   }
+
+   // Each side of a NIST P-256 exchange reaches the same secret from the other's point, sent
+   // compressed (header 2 or 3 and X alone); the point at infinity is no public key.
+   static void EcdhTakesCompressedPointsAndRefusesInfinity()
+   {
+      var exchange = new Xceed.SSH.Protocols.EllipticCurveDiffieHellmanKeyExchange( new Xceed.SSH.Protocols.EllipticCurveNistP256() );
+      var random = new System.Security.Cryptography.RNGCryptoServiceProvider();
+      exchange.GenerateKeyPair( random, out byte[] clientPoint, out var clientData );
+      for( int tries = 0; tries < 4; tries++ )
+      {
+         exchange.GenerateKeyPair( random, out byte[] serverPoint, out var serverData );
+         byte[] compressed = new byte[ 33 ];
+         compressed[ 0 ] = (byte)( 2 + ( serverPoint[ 64 ] & 1 ) );
+         Array.Copy( serverPoint, 1, compressed, 1, 32 );
+         exchange.ComputeSharedSecret( clientPoint, compressed, 0, compressed.Length, clientData, out byte[] clientSecret );
+         exchange.ComputeSharedSecret( serverPoint, clientPoint, 0, clientPoint.Length, serverData, out byte[] serverSecret );
+         Check( clientSecret.SequenceEqual( serverSecret ), "the same secret from the compressed point" );
+      }
+      Check( Throws<Xceed.SSH.Protocols.SSHKeyExchangeException>( () => exchange.ComputeSharedSecret( clientPoint, new byte[ 1 ], 0, 1, clientData, out _ ) ),
+         "the point at infinity to be refused" );
+   }
+
+   static void SshPayloadsAndIdentificationStringsKeepTheirBytes()
+   {
+      var request = new Xceed.SSH.Protocols.GlobalRequestPayload { RequestName = "tcpip-forward", WantReply = true };
+      request.Data.Write( new byte[] { 0, 0, 0, 1, 48, 0, 0, 0, 22 }, 0, 9 );
+      var packet = new MemoryStream();
+      int count = 0;
+      request.Write( packet, ref count );
+      Check( request.GetCurrentSize() == packet.Length, "the global request's size to count its data" );
+
+      Check( System.Text.Encoding.ASCII.GetString( new Xceed.SSH.Protocols.SSHIdentificationString { Comments = "Debian" }.RawComments ) == "Debian", "the raw comments without their space" );
+
+      // A server may send other lines before its identification string.
+      byte[] received = System.Text.Encoding.ASCII.GetBytes( "Welcome\r\nSSH-2.0-OpenSSH_9.2 Debian\r\nnext packet" );
+      var reader = new Xceed.SSH.Protocols.SSHIdentificationStringByteReader( null );
+      long consumed = reader.ProcessBytes( received, 0, received.Length, 0 );
+      Check( consumed == received.Length - "next packet".Length, "the bytes up to the line's end consumed, got " + consumed );
+      Check( reader.SoftwareVersionAndComments == "OpenSSH_9.2 Debian", "software version and comments after the banner: " + reader.SoftwareVersionAndComments );
+   }
+
+   // One edit of a combined list reaches each list at that list's own position of the name.
+   static void CombinedAlgorithmListMovesEachListsOwnEntry()
+   {
+      var first = new Xceed.SSH.Core.SSHAlgorithmList( "aes128-ctr", "aes256-ctr", "3des-cbc" );
+      var second = new Xceed.SSH.Core.SSHAlgorithmList( "aes256-ctr", "3des-cbc" );
+      var both = new Xceed.SSH.Core.SSHAlgorithmList( first, first, first, second );
+      both.Insert( 0, "3des-cbc" );
+      Check( first.SequenceEqual( new[] { "3des-cbc", "aes128-ctr", "aes256-ctr" } ) && second.SequenceEqual( new[] { "3des-cbc", "aes256-ctr" } ),
+         "3des-cbc first in both lists: " + string.Join( ",", first ) + " / " + string.Join( ",", second ) );
    }
 
    static bool Throws<T>( Action action ) where T : Exception
