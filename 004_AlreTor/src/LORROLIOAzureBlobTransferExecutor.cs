@@ -164,17 +164,15 @@ namespace AlreTor
                         }
                         string localFile = Path.Combine(TransferGroup.LocalDir, file);
 
-
-                        if (File.Exists(localFile))
-                        {
-                            LogLogMessage(FileLogging.LogLevel.Verbose, "Deleting already existing local file");
-                            File.Delete(localFile);
-                        }
-
-                        LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Downloading to {0}", localFile));
-
                         try
                         {
+                            if (File.Exists(localFile))
+                            {
+                                LogLogMessage(FileLogging.LogLevel.Verbose, "Deleting already existing local file");
+                                File.Delete(localFile);
+                            }
+
+                            LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Downloading to {0}", localFile));
                             Azure.Response response = blobclient.DownloadTo(localFile);
                             LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Status: {0}", response.Status));
                             LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Status: {0}", response.ReasonPhrase));
