@@ -201,7 +201,7 @@ namespace AlreTor
                             }
                             else
                             {
-                                LogLogMessage2(LogLevel.Error, $"Key {keyname} is not compliant to the rules of LORROLIO. It should not be empty, end with / or name a parent folder");
+                                LogLogMessage2(LogLevel.Error, $"Key {keyname} is not compliant to the rules of LORROLIO. It should not be empty, end with / or name a parent folder or a drive");
                             }
                         }
 
@@ -357,8 +357,9 @@ namespace AlreTor
 
         /// <summary>
         /// Removes pathinformation, assumes that each amazon object is a file and not a directory.
-        /// Keys ending with / or a local path separator, or whose name is only dots, do not match
-        /// this rule and will be filtered out, so the file stays inside the local directory.
+        /// Keys ending with / or a local path separator, whose name is only dots or holds a drive,
+        /// do not match this rule and will be filtered out, so the file stays inside the local
+        /// directory.
         /// </summary>
         /// <param name="keyname">Input S3 keyname</param>
         /// <returns></returns>
@@ -368,8 +369,8 @@ namespace AlreTor
             {
                 return null;
             }
-            int pos = keyname.LastIndexOfAny(new[] { '/', Path.DirectorySeparatorChar, Path.VolumeSeparatorChar });
-            if (keyname.Substring(pos + 1).Trim('.', ' ').Length == 0)
+            int pos = keyname.LastIndexOfAny(new[] { '/', Path.DirectorySeparatorChar });
+            if (keyname.Substring(pos + 1).Trim('.', ' ').Length == 0 || keyname.IndexOf(Path.VolumeSeparatorChar, pos + 1) >= 0)
             {
                 return null;
             }

@@ -159,7 +159,7 @@ namespace AlreTor
                         string file = NormalizeKey(item.Name);
                         if (file == null)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Error, String.Format("Blob {0} is no file: it ends with / or names a parent folder.", item.Name));
+                            LogLogMessage(FileLogging.LogLevel.Error, String.Format("Blob {0} is no file: it ends with / or names a parent folder or a drive.", item.Name));
                             continue;
                         }
                         string localFile = Path.Combine(TransferGroup.LocalDir, file);
@@ -461,8 +461,8 @@ namespace AlreTor
             {
                 return null;
             }
-            int d = keyname.LastIndexOfAny(new[] { '/', Path.DirectorySeparatorChar, Path.VolumeSeparatorChar });
-            if (keyname.Substring(d + 1).Trim('.', ' ').Length == 0)
+            int d = keyname.LastIndexOfAny(new[] { '/', Path.DirectorySeparatorChar });
+            if (keyname.Substring(d + 1).Trim('.', ' ').Length == 0 || keyname.IndexOf(Path.VolumeSeparatorChar, d + 1) >= 0)
             {
                 return null;
             }
