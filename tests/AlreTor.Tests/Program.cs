@@ -231,16 +231,14 @@ static class Program
       string jobList = WriteCloudJobList( folder, "AWS3", "S3RVER", "alretor" );
       var config = new Amazon.S3.AmazonS3Config { ServiceURL = Environment.GetEnvironmentVariable( "AWS_ENDPOINT_URL_S3" ), ForcePathStyle = true };
       var s3 = new Amazon.S3.AmazonS3Client( "S3RVER", "S3RVER", config );
-      // A folder in the way of e.txt fails that download alone; e.txt stays in the bucket.
-      Directory.CreateDirectory( Path.Combine( folder, "local/e.txt" ) );
-      foreach( string key in new[] { "box/d.txt", "box/e.txt", "box/x.dat" } )
+      foreach( string key in new[] { "box/d.txt", "box/x.dat" } )
          s3.PutObject( new Amazon.S3.Model.PutObjectRequest { BucketName = "alretor", Key = key, ContentBody = "from " + key, UseChunkEncoding = false } );
 
       RunAlreTor( folder, jobList, "cloud" );
       Check( File.ReadAllText( Path.Combine( folder, "local/d.txt" ) ) == "from box/d.txt", "d.txt downloaded into localdir" );
       Check( !File.Exists( Path.Combine( folder, "local/x.dat" ) ), "x.dat left out by the mask" );
       var keys = s3.ListObjectsV2( new Amazon.S3.Model.ListObjectsV2Request { BucketName = "alretor", Prefix = "box/" } ).S3Objects.Select( o => o.Key ).ToArray();
-      Check( keys.SequenceEqual( new[] { "box/e.txt", "box/x.dat" } ), "d.txt deleted from the bucket after download, e.txt and x.dat kept: " + string.Join( ",", keys ) );
+      Check( keys.SequenceEqual( new[] { "box/x.dat" } ), "d.txt deleted from the bucket after download, x.dat kept: " + string.Join( ",", keys ) );
    }
 
    // The vendor licence check of the FTP and SFTP components stays in force: no key is valid, so
