@@ -77,9 +77,9 @@ namespace AlreTor
 	    StatusFile objStatusFile = StatusFile.GetInstance();
 
 	      if (TransferGroup.Direction == TransferDirection.Incoming){
-			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep incoming (receiving) started.");
+			LogMessage(FileLogging.LogLevel.Normal,"SFtp Jobstep incoming (receiving) started.");
 	      } else {
-			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep outgoing (sending) started.");
+			LogMessage(FileLogging.LogLevel.Normal,"SFtp Jobstep outgoing (sending) started.");
 	      }
 
 	      // The proxy type is matched exactly and an empty type counts as HTTP. Any value other
@@ -87,14 +87,14 @@ namespace AlreTor
 	      if (parentJob.UseProxy) {
 		  Xceed.SSH.Core.ProxyClient objProxyClient = null;
 		  if ( (ParentJob.ProxyType =="HTTP") || (ParentJob.ProxyType==string.Empty) ) {
-		      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Proxy {0}", ParentJob.ProxyAddress) );
+		      LogMessage(FileLogging.LogLevel.Normal, string.Format("Using Proxy {0}", ParentJob.ProxyAddress) );
 		      if (ParentJob.ProxyUsername.Length == 0) {
 			  // A ProxyPort of 0 uses the constructor without a port and leaves the port to the
 			  // library.
 			  if ( ParentJob.ProxyPort == 0) {
 			      objProxyClient = new HttpProxyClient(ParentJob.ProxyAddress); 
 			  } else {
-			      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
+			      LogMessage(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
 			      objProxyClient = new HttpProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
@@ -107,17 +107,17 @@ namespace AlreTor
 							       i_port,
 							       ParentJob.ProxyUsername,
 							       ParentJob.ProxyPassword);
-			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
+			  LogMessage(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
 		      }
 		      mySshClient.ProxyClient = objProxyClient;
 		  }
 		  if ( ParentJob.ProxyType =="SOCKS4" ) {
-		      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using SOCKS4 Proxy {0}", ParentJob.ProxyAddress) );
+		      LogMessage(FileLogging.LogLevel.Normal, string.Format("Using SOCKS4 Proxy {0}", ParentJob.ProxyAddress) );
 		      if (ParentJob.ProxyUsername.Length == 0) {
 			  if ( ParentJob.ProxyPort == 0) {
 			      objProxyClient = new SOCKS4ProxyClient(ParentJob.ProxyAddress); 
 			  } else {
-			      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
+			      LogMessage(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
 			      objProxyClient = new SOCKS4ProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
@@ -130,17 +130,17 @@ namespace AlreTor
 			  objProxyClient = new SOCKS4ProxyClient(ParentJob.ProxyAddress, 
 								 i_port,
 								 ParentJob.ProxyUsername);
-			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
+			  LogMessage(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
 		      }
 		      mySshClient.ProxyClient = objProxyClient;
 		  } 
 		  if ( ParentJob.ProxyType =="SOCKS5" ) {
-		      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using SOCKS5 Proxy {0}", ParentJob.ProxyAddress) );
+		      LogMessage(FileLogging.LogLevel.Normal, string.Format("Using SOCKS5 Proxy {0}", ParentJob.ProxyAddress) );
 		      if (ParentJob.ProxyUsername.Length == 0) {
 			  if ( ParentJob.ProxyPort == 0) {
 			      objProxyClient = new SOCKS5ProxyClient(ParentJob.ProxyAddress); 
 			  } else {
-			      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
+			      LogMessage(FileLogging.LogLevel.Normal, string.Format("Using Proxy Port: {0}", ParentJob.ProxyPort) );
 			      objProxyClient = new SOCKS5ProxyClient(ParentJob.ProxyAddress, ParentJob.ProxyPort); 
 			  }
 		      } else {
@@ -153,7 +153,7 @@ namespace AlreTor
 								 i_port,
 								 ParentJob.ProxyUsername,
 								 ParentJob.ProxyPassword);
-			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
+			  LogMessage(FileLogging.LogLevel.Normal, string.Format("Using Port {0} for user {1}", i_port, parentJob.ProxyUsername) );
 		      }
 		      mySshClient.ProxyClient = objProxyClient;
 		  } 
@@ -165,22 +165,22 @@ namespace AlreTor
 		    mySshClient.Connect(this.parentJob.Url, ParentJob.Port);
 		} catch (Xceed.SSH.Protocols.SSHIdentificationStringException exi) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Normal, exi );
+		    LogMessage(FileLogging.LogLevel.Normal, exi );
 		} catch (Xceed.SSH.Protocols.SSHKeyExchangeException exk) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Normal, exk );
+		    LogMessage(FileLogging.LogLevel.Normal, exk );
 		} catch (Xceed.SSH.Protocols.UnsupportedSSHProtocolException exu) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Normal, exu );
+		    LogMessage(FileLogging.LogLevel.Normal, exu );
 		} catch (Xceed.SSH.Core.SSHTimeoutException exn) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Normal, exn );
+		    LogMessage(FileLogging.LogLevel.Normal, exn );
 		} catch (System.Net.Sockets.SocketException exn) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Normal, exn );
+		    LogMessage(FileLogging.LogLevel.Normal, exn );
 		} catch (System.Exception exn) {
 		    bstatus = false;
-		    LogLogMessage(FileLogging.LogLevel.Normal, exn );
+		    LogMessage(FileLogging.LogLevel.Normal, exn );
 		}
 
 	      if (bstatus) {
@@ -206,7 +206,7 @@ namespace AlreTor
 
 		      if (privatekeyfile ==null) {
 			  // Logon with user name and password only
-			  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0} and password.", parentJob.User ));
+			  LogMessage(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0} and password.", parentJob.User ));
 			  // Asks the server which methods it offers this user. Password is preferred and
 			  // keyboard-interactive is the fallback; any other offer fails the step and logs the
 			  // returned method list.
@@ -234,15 +234,15 @@ namespace AlreTor
 				  mySshClient.Authenticate(parentJob.User, new KeyBoardInteractiveAuthenticationHandler( ACASFTPTransferGroupExecutor.KeyBoardInteractiveAuthenticationBRIVANIX));
 				  GlobPassword = string.Empty;
 			      } else {
-				  LogLogMessage2(FileLogging.LogLevel.Error, string.Format("SFTP type error.")  );
-				  LogLogMessage2(FileLogging.LogLevel.Error, string.Format("Auth results length: {0}", methods.Length) );
+				  LogMessage(FileLogging.LogLevel.Error, string.Format("SFTP type error.")  );
+				  LogMessage(FileLogging.LogLevel.Error, string.Format("Auth results length: {0}", methods.Length) );
 				  for (int irep=0; irep<methods.Length; irep++)	{
-				      LogLogMessage2(FileLogging.LogLevel.Error, string.Format("Reply[{0}]='{1}'",irep,methods[irep]) );
+				      LogMessage(FileLogging.LogLevel.Error, string.Format("Reply[{0}]='{1}'",irep,methods[irep]) );
 				  }
 				  bstatus = false;
 			      }
 			  } catch (Xceed.SSH.Protocols.SSHUnsupportedAuthenticationMethodException exu) {
-			      LogLogMessage3(FileLogging.LogLevel.Error, string.Format("SFTP authentication error: {0}", exu.Message),exu );
+			      LogMessage(FileLogging.LogLevel.Error, string.Format("SFTP authentication error: {0}", exu.Message),exu );
 			      bstatus = false;
 			  }
 		      } else {
@@ -250,19 +250,19 @@ namespace AlreTor
 			  // password and the key are sent together in one call.
 			  if (parentJob.Password.Length==0)
 			  {
-				  LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0} and PUTTY private/public key file.", parentJob.User ));
+				  LogMessage(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0} and PUTTY private/public key file.", parentJob.User ));
 				  try {
 				      mySshClient.Authenticate(parentJob.User,privatekeyfile);
 				  } catch (System.Exception exu ) {
-				      LogLogMessage3(FileLogging.LogLevel.Error, string.Format("SFTP authentication error: {0}", exu.Message),exu );
+				      LogMessage(FileLogging.LogLevel.Error, string.Format("SFTP authentication error: {0}", exu.Message),exu );
 				      bstatus = false;
 				  }
 	      } else {
-			      LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0}, password and PUTTY private/public key file.", parentJob.User ));
+			      LogMessage(FileLogging.LogLevel.Normal, string.Format("SFTP authentication using username {0}, password and PUTTY private/public key file.", parentJob.User ));
 		      try {
 			  mySshClient.Authenticate(parentJob.User, ParentJob.Password, privatekeyfile );
 		      } catch (System.Exception exu) {
-			  LogLogMessage3(FileLogging.LogLevel.Error, string.Format("SFTP authentication error: {0}", exu.Message),exu );
+			  LogMessage(FileLogging.LogLevel.Error, string.Format("SFTP authentication error: {0}", exu.Message),exu );
 			  bstatus = false;
 		      }
 	      }
@@ -271,13 +271,13 @@ namespace AlreTor
 
 		  } catch (Xceed.SSH.Protocols.SSHIdentificationStringException exi) {
 		      bstatus = false;
-		      LogLogMessage(FileLogging.LogLevel.Normal, exi );
+		      LogMessage(FileLogging.LogLevel.Normal, exi );
 		  } catch (Xceed.SSH.Core.SSHTimeoutException exn) {
 		      bstatus = false;
-		      LogLogMessage(FileLogging.LogLevel.Normal, exn );
+		      LogMessage(FileLogging.LogLevel.Normal, exn );
 		  } catch (System.Exception exn) {
 		      bstatus = false;
-		      LogLogMessage(FileLogging.LogLevel.Normal, exn );
+		      LogMessage(FileLogging.LogLevel.Normal, exn );
 		  }
 	      }
 
@@ -296,7 +296,7 @@ namespace AlreTor
 		      }
 		  } catch (System.Exception exf) {
 		      bstatus = false;
-		      LogLogMessage3(FileLogging.LogLevel.Error, "Error: Could not sftp connection over ssh: " + exf.Message,exf );
+		      LogMessage(FileLogging.LogLevel.Error, "Error: Could not sftp connection over ssh: " + exf.Message,exf );
 		  }
 		}
 
@@ -323,8 +323,8 @@ namespace AlreTor
 						PutLockFile(mySftpSession.SFtpClient, sRemoteDir );
 						bFileLocked = true;
 					} catch ( Exception ex ) {
-						LogLogMessage2(FileLogging.LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
-						LogLogMessage3(FileLogging.LogLevel.Normal, string.Format("Warning: Message {0}.", ex.Message ),ex );
+						LogMessage(FileLogging.LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
+						LogMessage(FileLogging.LogLevel.Normal, string.Format("Warning: Message {0}.", ex.Message ),ex );
 						bFileLocked = false;
 					}
 		      }
@@ -338,17 +338,17 @@ namespace AlreTor
 		if (bstatus) {
 		    try {
 			Xceed.FileSystem.AbstractFolder remoteFolder = new Xceed.SSH.Client.SFtpFolder(mySftpSession, sRemoteDir); 
-			LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Remote folder: {0}: {1}", remoteFolder.FullName, remoteFolder.HostedFullName ));
+			LogMessage(FileLogging.LogLevel.Normal, string.Format("Remote folder: {0}: {1}", remoteFolder.FullName, remoteFolder.HostedFullName ));
 			// Lists only files in RemoteDir that match Mask, without descending into subfolders.
 			files = remoteFolder.GetFiles(false, new Xceed.FileSystem.NameFilter(TransferGroup.Mask) );
 			if (files.Length == 0) {
-			    LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Remote folder {0}:  no files for mask {1}", remoteFolder.FullName, transferGroup.Mask ));
+			    LogMessage(FileLogging.LogLevel.Normal, string.Format("Remote folder {0}:  no files for mask {1}", remoteFolder.FullName, transferGroup.Mask ));
 			} else {
-			    LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Remote folder {0}:  {2} files for mask {1}", remoteFolder.FullName, transferGroup.Mask, files.Length ));
+			    LogMessage(FileLogging.LogLevel.Normal, string.Format("Remote folder {0}:  {2} files for mask {1}", remoteFolder.FullName, transferGroup.Mask, files.Length ));
 			}
 		    } catch (System.Exception exfil) {
 			bstatus = false;
-			LogLogMessage(FileLogging.LogLevel.Normal, exfil );
+			LogMessage(FileLogging.LogLevel.Normal, exfil );
 		    } 
 		}
 		if (bstatus) {
@@ -361,10 +361,10 @@ namespace AlreTor
 				// which is its default. The skipped file is still recorded with status 1.
 				if (item.Size == 0) {
 					if (transferGroup.SkipZeroBytes) {
-					LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", item.Name)); 
+					LogMessage(FileLogging.LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", item.Name)); 
 					bstatus = false;
 					} else {
-						LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", item.Name)); 
+						LogMessage(FileLogging.LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", item.Name)); 
 					}
 				}
 				
@@ -376,7 +376,7 @@ namespace AlreTor
 						// fails each file separately rather than ending the loop.
 						destFolder = new DiskFolder (TransferGroup.LocalDir);
 					} catch (System.Exception exdirh) {
-						LogLogMessage3(FileLogging.LogLevel.Normal, string.Format("Opening local dir failed: {0}", exdirh.Message),exdirh );
+						LogMessage(FileLogging.LogLevel.Normal, string.Format("Opening local dir failed: {0}", exdirh.Message),exdirh );
 						bstatus=false;
 					}
 
@@ -385,15 +385,15 @@ namespace AlreTor
 							// Overwrites any local file with the same name.
 							item.CopyTo( destFolder, true);
 						} catch (Xceed.SSH.Client.ItemAccessDeniedException exinc) { 
-							LogLogMessage2(FileLogging.LogLevel.Error, string.Format("Access Denied: {0}", exinc.Message) ); 
-							LogLogMessage(FileLogging.LogLevel.Error, exinc);
+							LogMessage(FileLogging.LogLevel.Error, string.Format("Access Denied: {0}", exinc.Message) ); 
+							LogMessage(FileLogging.LogLevel.Error, exinc);
 							bstatus=false;
 						} catch (System.Exception exe) {
-							LogLogMessage3(FileLogging.LogLevel.Error, string.Format("Exception: {0}", exe.Message),exe );
+							LogMessage(FileLogging.LogLevel.Error, string.Format("Exception: {0}", exe.Message),exe );
 							bstatus=false;
 						}
 						if (bstatus) {
-							LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Get {0} to {1}, size: {2}", item.FullName, item.Name, item.Size) );
+							LogMessage(FileLogging.LogLevel.Normal, string.Format("Get {0} to {1}, size: {2}", item.FullName, item.Name, item.Size) );
 						}
 					}
 				
@@ -408,14 +408,14 @@ namespace AlreTor
 						// the server delete.
 						System.IO.FileInfo f1 = new System.IO.FileInfo ( TransferGroup.LocalDir + "\\" + item.Name);
 						if (f1.Length != item.Size) {
-						    LogLogMessage2(FileLogging.LogLevel.Error, string.Format("File retrieved does not have the same length. {0} On Server {1}, Local {2}", 
+						    LogMessage(FileLogging.LogLevel.Error, string.Format("File retrieved does not have the same length. {0} On Server {1}, Local {2}", 
 							item.Name, item.Size, f1.Length) );
 								bstatus = false;
 					} else {
-						    LogLogMessage2(FileLogging.LogLevel.Verbose, "SizeCheck: Local Size and Server Size are equal."); 
+						    LogMessage(FileLogging.LogLevel.Verbose, "SizeCheck: Local Size and Server Size are equal."); 
 						}
 				    } else {
-					    LogLogMessage2(FileLogging.LogLevel.Verbose, "SizeCheck Skipped. WithCheck = false"); 
+					    LogMessage(FileLogging.LogLevel.Verbose, "SizeCheck Skipped. WithCheck = false"); 
 				    }
 				}
 
@@ -424,10 +424,10 @@ namespace AlreTor
 				    // check. A delete failure is logged but the file still counts as successful.
 				    if (TransferGroup.Delete == true) {
 					    try {
-						LogLogMessage2(FileLogging.LogLevel.Normal, "Delete " + item.Name + " from server"); 
+						LogMessage(FileLogging.LogLevel.Normal, "Delete " + item.Name + " from server"); 
 						item.Delete();
 					    } catch  (System.Exception exde) {
-					    LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Delete {0} from server failed: {1}", item.Name, exde.Message) ); 
+					    LogMessage(FileLogging.LogLevel.Normal, string.Format("Delete {0} from server failed: {1}", item.Name, exde.Message) ); 
 
 					    }
 				    }
@@ -465,7 +465,7 @@ namespace AlreTor
 		      try {
 			  RemoveLockFile(mySftpSession.SFtpClient, sRemoteDir );
 		      } catch (System.Exception exl ) {
-			  LogLogMessage2(FileLogging.LogLevel.Error, "Could not remove lockfile." + exl.Message );
+			  LogMessage(FileLogging.LogLevel.Error, "Could not remove lockfile." + exl.Message );
 		      }
 		      }
 
@@ -484,7 +484,7 @@ namespace AlreTor
 			filesh = dirh.GetFiles(TransferGroup.Mask);
 		    } catch (System.Exception exdir) {
 			bstatus=false;
-			LogLogMessage3(FileLogging.LogLevel.Normal, "Directory Exception: " + exdir.Message,exdir );
+			LogMessage(FileLogging.LogLevel.Normal, "Directory Exception: " + exdir.Message,exdir );
 		    }
 
 		    if (bstatus) {
@@ -495,8 +495,8 @@ namespace AlreTor
 					PutLockFile(mySftpSession.SFtpClient, transferGroup.RemoteDir );
 					bFileLocked = true;
 				} catch ( Exception ex ) {
-					LogLogMessage2(FileLogging.LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
-					LogLogMessage3(FileLogging.LogLevel.Normal, string.Format("Warning: Message {0}", ex.Message ),ex );
+					LogMessage(FileLogging.LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
+					LogMessage(FileLogging.LogLevel.Normal, string.Format("Warning: Message {0}", ex.Message ),ex );
 					bFileLocked = false;
 				}
 			    }
@@ -523,16 +523,16 @@ namespace AlreTor
 					Xceed.SSH.Client.SFtpFile remote = new Xceed.SSH.Client.SFtpFile (mySftpSession, sremotefilename); 
 					// Overwrites any remote file with the same name.
 					lokal.CopyTo (remote, true);
-					LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("PUT {0} to {1}, Size: {2}", item.FullName, item.Name, item.Length) );
+					LogMessage(FileLogging.LogLevel.Normal, string.Format("PUT {0} to {1}, Size: {2}", item.FullName, item.Name, item.Length) );
 				    } catch (System.Exception exgr ) {
-					LogLogMessage2(FileLogging.LogLevel.Error, string.Format("Error: sftp to file {0} failed: {1} ", sremotefilename, exgr.Message) ); 
+					LogMessage(FileLogging.LogLevel.Error, string.Format("Error: sftp to file {0} failed: {1} ", sremotefilename, exgr.Message) ); 
 						// Logs up to two levels of inner exceptions, each with its stack trace.
 						if (exgr.InnerException != null) {
-							LogLogMessage2(FileLogging.LogLevel.Error, exgr.InnerException.Message ); 
-							LogLogMessage2(FileLogging.LogLevel.Error, exgr.InnerException.StackTrace.ToString() ); 
+							LogMessage(FileLogging.LogLevel.Error, exgr.InnerException.Message ); 
+							LogMessage(FileLogging.LogLevel.Error, exgr.InnerException.StackTrace.ToString() ); 
 							if (exgr.InnerException.InnerException != null) {
-								LogLogMessage2(FileLogging.LogLevel.Error, exgr.InnerException.InnerException.Message ); 
-								LogLogMessage2(FileLogging.LogLevel.Error, exgr.InnerException.InnerException.StackTrace.ToString() ); 
+								LogMessage(FileLogging.LogLevel.Error, exgr.InnerException.InnerException.Message ); 
+								LogMessage(FileLogging.LogLevel.Error, exgr.InnerException.InnerException.StackTrace.ToString() ); 
 							}
 						}
 					bstatus=false;
@@ -543,11 +543,11 @@ namespace AlreTor
 					// The local source is removed only after a successful upload. Unlike the
 					// incoming direction, a failed delete fails the file here.
 					if (TransferGroup.Delete == true) {
-					    LogLogMessage2(FileLogging.LogLevel.Normal, string.Format("Deleting {0} ", item.FullName) ); 
+					    LogMessage(FileLogging.LogLevel.Normal, string.Format("Deleting {0} ", item.FullName) ); 
 					    try {
 						File.Delete(item.FullName );
 					    } catch (Exception eex) {
-					      LogLogMessage2(FileLogging.LogLevel.Error, string.Format("Delete of {0} failed: {1}", item.FullName, eex.Message) ); 
+					      LogMessage(FileLogging.LogLevel.Error, string.Format("Delete of {0} failed: {1}", item.FullName, eex.Message) ); 
 						bstatus=false;
 					    }
 					}
@@ -586,7 +586,7 @@ namespace AlreTor
 				     try {
 					 RemoveLockFile(mySftpSession.SFtpClient, sRemoteDir );
 				     } catch (System.Exception exlock ) {
-					 LogLogMessage3(FileLogging.LogLevel.Error, "Could not remove lockfile." + exlock.Message,exlock );
+					 LogMessage(FileLogging.LogLevel.Error, "Could not remove lockfile." + exlock.Message,exlock );
 					 objStatusFile.LogStatus("ALL", 4 , StatusFile.Direction.Put);
 				     }
 				 }
@@ -615,9 +615,9 @@ namespace AlreTor
 	      }
 
 	      if (TransferGroup.Direction == TransferDirection.Incoming){
-			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep incoming (receiving) finished.");
+			LogMessage(FileLogging.LogLevel.Normal,"SFtp Jobstep incoming (receiving) finished.");
 	      } else {
-			LogLogMessage2(FileLogging.LogLevel.Normal,"SFtp Jobstep outgoing (sending) finished.");
+			LogMessage(FileLogging.LogLevel.Normal,"SFtp Jobstep outgoing (sending) finished.");
 	      }
 	      return bstatus && !bAnyFileFailed;
 
@@ -659,7 +659,7 @@ namespace AlreTor
 	      try {
 		sftpClient.RenameItem( from_name, to_name );
 	      } catch (Exception ex) {
-		LogLogMessage3(FileLogging.LogLevel.Error, "Locking rename failed:" + ex.Message, ex );
+		LogMessage(FileLogging.LogLevel.Error, "Locking rename failed:" + ex.Message, ex );
 		bstatus = false;
 	      }
 	      return bstatus;

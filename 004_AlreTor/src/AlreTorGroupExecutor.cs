@@ -19,7 +19,7 @@ namespace AlreTor
         protected AlreTorJob parentJob;
 
         // zum Loggen
-        public void LogLogMessage2(FileLogging.LogLevel theLevel, string theMessage)
+        public void LogMessage(FileLogging.LogLevel theLevel, string theMessage)
         {
             FileLogging.GetInstance().LogMessage(theLevel, theMessage);
             if (AddMessageHandler != null)
@@ -31,41 +31,30 @@ namespace AlreTor
 
 
         // zum Loggen
-        public void LogLogMessage3(FileLogging.LogLevel theLevel, string message, Exception ee)
+        public void LogMessage(FileLogging.LogLevel theLevel, string message, Exception ee)
         {
-            LogLogMessage2(theLevel, message + ":" + ee.Message);
-            LogLogInnerExceptionOf(theLevel, ee);
+            LogMessage(theLevel, message + ":" + ee.Message);
+            LogInnerExceptionOf(theLevel, ee);
         }
  
         // zum Loggen
-        public void LogLogMessage(FileLogging.LogLevel theLevel, Exception ee)
+        public void LogMessage(FileLogging.LogLevel theLevel, Exception ee)
         {
             if (ee != null)
             {
-                LogLogMessage2(theLevel, ee.Message);
-                LogLogInnerExceptionOf(theLevel, ee);
+                LogMessage(theLevel, ee.Message);
+                LogInnerExceptionOf(theLevel, ee);
             }
         }
 
-        // zum Loggen, in the form the FTP and Azure executors call
-        public void LogLogMessage(FileLogging.LogLevel theLevel, string theMessage)
-        {
-            LogLogMessage2(theLevel, theMessage);
-        }
-
-        public void LogLogMessage(FileLogging.LogLevel theLevel, string message, Exception ee)
-        {
-            LogLogMessage3(theLevel, message, ee);
-        }
-
-        public void LogLogInnerExceptionOf(FileLogging.LogLevel theLevel, Exception ee)
+        public void LogInnerExceptionOf(FileLogging.LogLevel theLevel, Exception ee)
         {
             // da sind vielleicht inner exceptions
             int counter = 0;
             for (Exception inner = ee.InnerException; inner != null && counter < 10; inner = inner.InnerException)
             {
                 counter++;
-                LogLogMessage2(theLevel, inner.Message);
+                LogMessage(theLevel, inner.Message);
             }
 
         }

@@ -120,7 +120,7 @@ namespace AlreTor
             return true;
         }
         
-        public void LogLogMessage(FileLogging.LogLevel theLevel, string theMessage)
+        public void LogMessage(FileLogging.LogLevel theLevel, string theMessage)
         {
             FileLogging.GetInstance().LogMessage(theLevel, theMessage);
             if (AddMessageHandler != null)

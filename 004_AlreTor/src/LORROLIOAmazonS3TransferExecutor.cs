@@ -36,12 +36,12 @@ namespace AlreTor
             }
             else
             {
-                LogLogMessage2(LogLevel.Error, String.Format("Region {0} not in listed set below.", name));
+                LogMessage(LogLevel.Error, String.Format("Region {0} not in listed set below.", name));
                 foreach (string key in conversion.Keys)
                 {
-                    LogLogMessage2(LogLevel.Error, String.Format("{0} - {1}", key, conversion[key].DisplayName));
+                    LogMessage(LogLevel.Error, String.Format("{0} - {1}", key, conversion[key].DisplayName));
                 }
-                LogLogMessage2(LogLevel.Error, "** End of List **");
+                LogMessage(LogLevel.Error, "** End of List **");
                 return null;
             }
         }
@@ -57,7 +57,7 @@ namespace AlreTor
             // No active/passive mode here
             if (bInvertDefaultMode)
             {
-                LogLogMessage2(LogLevel.Debug, "No inverted mode (active/pasive) for Amazon S3.");
+                LogMessage(LogLevel.Debug, "No inverted mode (active/pasive) for Amazon S3.");
                 return false;
             }
 
@@ -65,11 +65,11 @@ namespace AlreTor
 
             if (0 == TransferGroup.Direction)
             {
-                LogLogMessage2(LogLevel.Normal, "Amazon S3 Jobstep incoming (receiving) started.");
+                LogMessage(LogLevel.Normal, "Amazon S3 Jobstep incoming (receiving) started.");
             }
             else
             {
-                LogLogMessage2(LogLevel.Normal, "Amazon S3 Jobstep outgoing (sending) started.");
+                LogMessage(LogLevel.Normal, "Amazon S3 Jobstep outgoing (sending) started.");
             }
 
             if (0 == TransferGroup.Direction)
@@ -78,13 +78,13 @@ namespace AlreTor
 
                 if (parentJob.UseProxy)
                 {
-                    LogLogMessage2(LogLevel.Debug, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
+                    LogMessage(LogLevel.Debug, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
 
                     config.ProxyHost = ParentJob.ProxyAddress;
                     config.ProxyPort = ParentJob.ProxyPort;
                     if (ParentJob.ProxyUsername.Length > 0)
                     {
-                        LogLogMessage2(LogLevel.Debug, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
+                        LogMessage(LogLevel.Debug, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
                         config.ProxyCredentials = new NetworkCredential(parentJob.ProxyUsername, ParentJob.ProxyPassword);
                     }
                 }
@@ -95,7 +95,7 @@ namespace AlreTor
                     if (endpoint != null)
                     {
                         config.RegionEndpoint = endpoint;
-                        LogLogMessage2(LogLevel.Normal, string.Format("Connecting to endpoint {0}/{1}", endpoint.SystemName, endpoint.DisplayName));
+                        LogMessage(LogLevel.Normal, string.Format("Connecting to endpoint {0}/{1}", endpoint.SystemName, endpoint.DisplayName));
                     }
                     else
                     {
@@ -113,7 +113,7 @@ namespace AlreTor
                     }
                     catch (AmazonS3Exception ex)
                     {
-                        LogLogMessage3(LogLevel.Error, "Amazon S3 connection failed.", ex);
+                        LogMessage(LogLevel.Error, "Amazon S3 connection failed.", ex);
                         bRetVal = false;
                         return bRetVal;
                     }
@@ -135,15 +135,15 @@ namespace AlreTor
                             pattern = ConstructKeyname(transferGroup.RemoteDir, transferGroup.Mask);
                             Wildcard wildcard = new Wildcard(pattern, RegexOptions.IgnoreCase);
 
-                            LogLogMessage2(LogLevel.Debug, string.Format("Bucket {0} contains {1} keys.", bucketName, listResponse.S3Objects.Count));
+                            LogMessage(LogLevel.Debug, string.Format("Bucket {0} contains {1} keys.", bucketName, listResponse.S3Objects.Count));
                             foreach (S3Object keyObject in listResponse.S3Objects)
                             {
                                 string keyname = keyObject.Key;
 
-                                LogLogMessage2(LogLevel.Debug, $"Checking if {keyname} matches mask {TransferGroup.Mask}");
+                                LogMessage(LogLevel.Debug, $"Checking if {keyname} matches mask {TransferGroup.Mask}");
                                 if (wildcard.IsMatch(keyname))
                                 {
-                                    LogLogMessage2(LogLevel.Debug, "We have a match");
+                                    LogMessage(LogLevel.Debug, "We have a match");
                                     keynameArray.Add(keyname);
                                 }
                             }
@@ -152,7 +152,7 @@ namespace AlreTor
 
                         if (keynameArray.Count == 0)
                         {
-                            LogLogMessage2(LogLevel.Normal, $"No storagekey matches patern {pattern} for get.");
+                            LogMessage(LogLevel.Normal, $"No storagekey matches patern {pattern} for get.");
                         }
 
                         DeleteObjectsRequest deleteObjectsRequest = new DeleteObjectsRequest();
@@ -170,23 +170,23 @@ namespace AlreTor
 
                                 if (ParentJob.EncryptionMethodAws == AlreTorJob.ServerSideEncryptionMethods.PasswordEncryption)
                                 {
-                                    LogLogMessage2(LogLevel.Debug, "Custom AES encryption with password used.");
+                                    LogMessage(LogLevel.Debug, "Custom AES encryption with password used.");
                                     getObjectRequest.ServerSideEncryptionCustomerMethod = ServerSideEncryptionCustomerMethod.AES256;
                                     getObjectRequest.ServerSideEncryptionCustomerProvidedKey = GetBase64FromPassword(ParentJob.PasswordAws, 32);
                                 }
                                 else if (ParentJob.EncryptionMethodAws == AlreTorJob.ServerSideEncryptionMethods.DefaultEncryption)
                                 {
-                                    LogLogMessage2(LogLevel.Debug, "Default Serverside AES encryption used.");
+                                    LogMessage(LogLevel.Debug, "Default Serverside AES encryption used.");
                                 }
                                 try
                                 {
-                                    LogLogMessage2(LogLevel.Normal, string.Format("Retieving data for key {0}", keyname));
+                                    LogMessage(LogLevel.Normal, string.Format("Retieving data for key {0}", keyname));
                                     using (GetObjectResponse getObjectResponse = amazonS3.GetObject(getObjectRequest))
                                     {
                                         if (File.Exists(pathname)) File.Delete(pathname);
                                         getObjectResponse.WriteResponseStreamToFile(pathname);
                                     }
-                                    LogLogMessage2(LogLevel.Debug, string.Format("Data retrieved and stored to {0}", pathname));
+                                    LogMessage(LogLevel.Debug, string.Format("Data retrieved and stored to {0}", pathname));
 
                                     if (TransferGroup.Delete)
                                     {
@@ -195,13 +195,13 @@ namespace AlreTor
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogLogMessage3(LogLevel.Error, string.Format("Amazon S3 error while retrieving key {0}", keyname), ex);
+                                    LogMessage(LogLevel.Error, string.Format("Amazon S3 error while retrieving key {0}", keyname), ex);
                                     bRetVal = false;
                                 }
                             }
                             else
                             {
-                                LogLogMessage2(LogLevel.Error, $"Key {keyname} is not compliant to the rules of LORROLIO. It should not be empty, end with / or name a parent folder or a drive");
+                                LogMessage(LogLevel.Error, $"Key {keyname} is not compliant to the rules of LORROLIO. It should not be empty, end with / or name a parent folder or a drive");
                             }
                         }
 
@@ -212,16 +212,16 @@ namespace AlreTor
                             deleteObjectsRequest.Objects = retrievedKeys.GetRange(first, Math.Min(1000, retrievedKeys.Count - first));
                             try
                             {
-                                LogLogMessage2(LogLevel.Normal, "Deleting retrieved files from Bucket");
+                                LogMessage(LogLevel.Normal, "Deleting retrieved files from Bucket");
                                 DeleteObjectsResponse response = amazonS3.DeleteObjects(deleteObjectsRequest);
-                                LogLogMessage2(LogLevel.Normal, $"Successfully removed all the {response.DeletedObjects.Count} transferd Items");
+                                LogMessage(LogLevel.Normal, $"Successfully removed all the {response.DeletedObjects.Count} transferd Items");
                             }
                             // Catch error
                             catch (DeleteObjectsException e)
                             {
                                 foreach (DeleteError delerr in e.Response.DeleteErrors)
                                 {
-                                    LogLogMessage2(LogLevel.Error, $"Object key: {delerr.Key}\t{delerr.Code}\t{delerr.Message}");
+                                    LogMessage(LogLevel.Error, $"Object key: {delerr.Key}\t{delerr.Code}\t{delerr.Message}");
                                 }
                                 bRetVal = false;
                             }
@@ -229,7 +229,7 @@ namespace AlreTor
                     }
                     catch (Amazon.S3.AmazonS3Exception amazonS3Exception)
                     {
-                        LogLogMessage3(LogLevel.Error, "Amazon error:", amazonS3Exception);
+                        LogMessage(LogLevel.Error, "Amazon error:", amazonS3Exception);
                         bRetVal = false;
                     }
                     amazonS3.Dispose();
@@ -246,12 +246,12 @@ namespace AlreTor
                 catch (Exception e)
                 {
                     bRetVal = false;
-                    LogLogMessage3(LogLevel.Normal, "Directory Exception: " + e.Message, e);
+                    LogMessage(LogLevel.Normal, "Directory Exception: " + e.Message, e);
                 }
 
                 if (bRetVal)
                 {
-                    LogLogMessage2(LogLevel.Debug, string.Format("{0} files selected for transfer.", rgFiles.Length));
+                    LogMessage(LogLevel.Debug, string.Format("{0} files selected for transfer.", rgFiles.Length));
 
                     if (0 < rgFiles.Length)
                     {     // Files to be send found
@@ -259,13 +259,13 @@ namespace AlreTor
 
                         if (parentJob.UseProxy)
                         {
-                            LogLogMessage2(LogLevel.Debug, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
+                            LogMessage(LogLevel.Debug, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
 
                             config.ProxyHost = ParentJob.ProxyAddress;
                             config.ProxyPort = ParentJob.ProxyPort;
                             if (ParentJob.ProxyUsername.Length > 0)
                             {
-                                LogLogMessage2(LogLevel.Debug, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
+                                LogMessage(LogLevel.Debug, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
                                 config.ProxyCredentials = new NetworkCredential(parentJob.ProxyUsername, ParentJob.ProxyPassword);
                             }
                         }
@@ -276,7 +276,7 @@ namespace AlreTor
                             if (endpoint != null)
                             {
                                 config.RegionEndpoint = endpoint;
-                                LogLogMessage2(LogLevel.Normal, string.Format("Connecting to endpoint {0}/{1}", endpoint.SystemName, endpoint.DisplayName));
+                                LogMessage(LogLevel.Normal, string.Format("Connecting to endpoint {0}/{1}", endpoint.SystemName, endpoint.DisplayName));
                             }
                             else
                             {
@@ -295,7 +295,7 @@ namespace AlreTor
                             }
                             catch (AmazonS3Exception ex)
                             {
-                                LogLogMessage3(LogLevel.Error, "Amazon S3 connection failed.", ex);
+                                LogMessage(LogLevel.Error, "Amazon S3 connection failed.", ex);
                                 bRetVal = false;
                                 return bRetVal;
                             }
@@ -305,7 +305,7 @@ namespace AlreTor
                                 string bucketName = TransferGroup.BucketName;
                                 string keyName = ConstructKeyname(TransferGroup.RemoteDir, file.Name);
                                 string filePath = file.FullName;
-                                LogLogMessage2(LogLevel.Normal, string.Format("Put {0} to bucket {1} key {2}", filePath, bucketName, keyName));
+                                LogMessage(LogLevel.Normal, string.Format("Put {0} to bucket {1} key {2}", filePath, bucketName, keyName));
 
                                 Amazon.S3.Model.PutObjectRequest putObjectRequest = new Amazon.S3.Model.PutObjectRequest();
                                 putObjectRequest.FilePath = filePath;
@@ -313,37 +313,37 @@ namespace AlreTor
                                 putObjectRequest.BucketName = bucketName;
                                 if (ParentJob.EncryptionMethodAws == AlreTorJob.ServerSideEncryptionMethods.PasswordEncryption)
                                 {
-                                    LogLogMessage2(LogLevel.Debug, "Custom AES encryption with password used.");
+                                    LogMessage(LogLevel.Debug, "Custom AES encryption with password used.");
                                     putObjectRequest.ServerSideEncryptionCustomerMethod = ServerSideEncryptionCustomerMethod.AES256;
                                     putObjectRequest.ServerSideEncryptionCustomerProvidedKey = GetBase64FromPassword(ParentJob.PasswordAws, 32);
                                 }
                                 else if (ParentJob.EncryptionMethodAws == AlreTorJob.ServerSideEncryptionMethods.DefaultEncryption)
                                 {
-                                    LogLogMessage2(LogLevel.Debug, "Default Serverside AES encryption used.");
+                                    LogMessage(LogLevel.Debug, "Default Serverside AES encryption used.");
                                     putObjectRequest.ServerSideEncryptionMethod = ServerSideEncryptionMethod.AES256;
                                 }
                                 try
                                 {
                                     amazonS3.PutObject(putObjectRequest);
-                                    LogLogMessage2(LogLevel.Normal, "Succeeded");
+                                    LogMessage(LogLevel.Normal, "Succeeded");
 
                                     if (TransferGroup.Delete)
                                     {
-                                        LogLogMessage2(LogLevel.Normal, string.Format("Deleting local file {0}", filePath));
+                                        LogMessage(LogLevel.Normal, string.Format("Deleting local file {0}", filePath));
                                         try
                                         {
                                             File.Delete(file.FullName);
                                         }
                                         catch (Exception e)
                                         {
-                                            LogLogMessage2(LogLevel.Error, string.Format("Delete of {0} failed: {1}", file.FullName, e.Message));
+                                            LogMessage(LogLevel.Error, string.Format("Delete of {0} failed: {1}", file.FullName, e.Message));
                                             bRetVal = false;
                                         }
                                     }
                                 }
                                 catch (AmazonS3Exception amazonS3Exception)
                                 {
-                                    LogLogMessage3(LogLevel.Error, string.Format("Amazon error for key {0}", keyName), amazonS3Exception);
+                                    LogMessage(LogLevel.Error, string.Format("Amazon error for key {0}", keyName), amazonS3Exception);
                                     bRetVal = false;
                                 }
                             }

@@ -26,7 +26,7 @@ namespace AlreTor
             StatusFile sfLogger = StatusFile.GetInstance();
             if (TransferGroup.Direction == TransferDirection.Incoming)
             {
-                LogLogMessage(FileLogging.LogLevel.Verbose, "Azure Storage Blob Jobstep incoming (receiving) started.");
+                LogMessage(FileLogging.LogLevel.Verbose, "Azure Storage Blob Jobstep incoming (receiving) started.");
 
                 string bucketName = TransferGroup.BucketName;
 
@@ -42,13 +42,13 @@ namespace AlreTor
                 }
                 catch (System.Exception exc)
                 {
-                    LogLogMessage(FileLogging.LogLevel.Error, "Azure BlobServiceClient error:", exc);
+                    LogMessage(FileLogging.LogLevel.Error, "Azure BlobServiceClient error:", exc);
                     bSuccess = false;
                 }
                 if (this.parentJob.UseProxy)
                 {
 
-                    LogLogMessage(FileLogging.LogLevel.Error, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
+                    LogMessage(FileLogging.LogLevel.Error, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
                 }
 
                 if (s3Client == null)
@@ -74,7 +74,7 @@ namespace AlreTor
                 }
                 catch (System.Exception exc)
                 {
-                    LogLogMessage(FileLogging.LogLevel.Error, "Azure BlobServiceClient error:", exc);
+                    LogMessage(FileLogging.LogLevel.Error, "Azure BlobServiceClient error:", exc);
                     bSuccess = false;
                 }
                 if (bExists == false)
@@ -100,7 +100,7 @@ namespace AlreTor
 
                     string key = item.Name;
 
-                    LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Checking if {0} matches mask {1} in folder {2}", key, TransferGroup.Mask, TransferGroup.RemoteDir));
+                    LogMessage(FileLogging.LogLevel.Verbose, String.Format("Checking if {0} matches mask {1} in folder {2}", key, TransferGroup.Mask, TransferGroup.RemoteDir));
 
                     bool isMatch = false;
 
@@ -115,11 +115,11 @@ namespace AlreTor
 
                         if (count == count2)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Verbose, "We have a match");
+                            LogMessage(FileLogging.LogLevel.Verbose, "We have a match");
                             isMatch = true;
                         } else
                         {
-                            LogLogMessage(FileLogging.LogLevel.Verbose, "We do not have a real match. It's a subfolder. Lets Skip this.");
+                            LogMessage(FileLogging.LogLevel.Verbose, "We do not have a real match. It's a subfolder. Lets Skip this.");
                             isMatch = false;
                         }
 
@@ -132,11 +132,11 @@ namespace AlreTor
                         long ? size = item.Properties.ContentLength;
                         if (size.HasValue)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Blobsize = {0} bytes", size.Value));
+                            LogMessage(FileLogging.LogLevel.Verbose, string.Format("Blobsize = {0} bytes", size.Value));
                         }
                         else
                         {
-                            LogLogMessage(FileLogging.LogLevel.Verbose, "Blobsize unknown");
+                            LogMessage(FileLogging.LogLevel.Verbose, "Blobsize unknown");
                         }
 
 
@@ -149,7 +149,7 @@ namespace AlreTor
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
+                            LogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
                             bSuccess = false;
                         }
                         if (blobclient == null)
@@ -159,7 +159,7 @@ namespace AlreTor
                         string file = NormalizeKey(item.Name);
                         if (file == null)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Error, String.Format("Blob {0} is no file: it ends with / or names a parent folder or a drive.", item.Name));
+                            LogMessage(FileLogging.LogLevel.Error, String.Format("Blob {0} is no file: it ends with / or names a parent folder or a drive.", item.Name));
                             continue;
                         }
                         string localFile = Path.Combine(TransferGroup.LocalDir, file);
@@ -168,18 +168,18 @@ namespace AlreTor
                         {
                             if (File.Exists(localFile))
                             {
-                                LogLogMessage(FileLogging.LogLevel.Verbose, "Deleting already existing local file");
+                                LogMessage(FileLogging.LogLevel.Verbose, "Deleting already existing local file");
                                 File.Delete(localFile);
                             }
 
-                            LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Downloading to {0}", localFile));
+                            LogMessage(FileLogging.LogLevel.Verbose, String.Format("Downloading to {0}", localFile));
                             Azure.Response response = blobclient.DownloadTo(localFile);
-                            LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Status: {0}", response.Status));
-                            LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Status: {0}", response.ReasonPhrase));
+                            LogMessage(FileLogging.LogLevel.Verbose, String.Format("Status: {0}", response.Status));
+                            LogMessage(FileLogging.LogLevel.Verbose, String.Format("Status: {0}", response.ReasonPhrase));
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Error, "Azure DownloadTo error:", exc);
+                            LogMessage(FileLogging.LogLevel.Error, "Azure DownloadTo error:", exc);
                             bSuccess = false;
                             continue;
                         }
@@ -189,7 +189,7 @@ namespace AlreTor
                         }
                         // DELETE FILE FROM REMOTE CONTAINER
 
-                        LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Delete file {1} from Container {0}", bucketName, file));
+                        LogMessage(FileLogging.LogLevel.Verbose, String.Format("Delete file {1} from Container {0}", bucketName, file));
 
                         try
                         {
@@ -198,7 +198,7 @@ namespace AlreTor
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
+                            LogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
                             bSuccess = false;
                             continue;
                         }
@@ -210,7 +210,7 @@ namespace AlreTor
                     }
                     else
                     {
-                        LogLogMessage(FileLogging.LogLevel.Verbose, "Not Matching");
+                        LogMessage(FileLogging.LogLevel.Verbose, "Not Matching");
                     }
 
 
@@ -221,7 +221,7 @@ namespace AlreTor
                 return bSuccess;
             } else
             {
-                LogLogMessage(FileLogging.LogLevel.Verbose, "Azure Storage Blob Jobstep outgoing (sending) started.");
+                LogMessage(FileLogging.LogLevel.Verbose, "Azure Storage Blob Jobstep outgoing (sending) started.");
 
                 DirectoryInfo dirInfo = new DirectoryInfo(TransferGroup.LocalDir);
                 FileInfo[] files = null;
@@ -236,7 +236,7 @@ namespace AlreTor
                 {
 
                     bSuccess = false;
-                    LogLogMessage(FileLogging.LogLevel.Verbose, "Directory Exception: " + exc.Message, exc);
+                    LogMessage(FileLogging.LogLevel.Verbose, "Directory Exception: " + exc.Message, exc);
 
                 }
 
@@ -244,7 +244,7 @@ namespace AlreTor
                 if (bSuccess)
                 {
 
-                    LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("{0} files selected for transfer.", files.Length));
+                    LogMessage(FileLogging.LogLevel.Verbose, string.Format("{0} files selected for transfer.", files.Length));
 
 
 
@@ -254,13 +254,13 @@ namespace AlreTor
 
                         if (this.parentJob.UseProxy)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
+                            LogMessage(FileLogging.LogLevel.Verbose, string.Format("Using proxy {0} on port {1}.", ParentJob.ProxyAddress, ParentJob.ProxyPort));
                             if (ParentJob.ProxyUsername.Length > 0)
                             {
-                                LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
+                                LogMessage(FileLogging.LogLevel.Verbose, string.Format("User {0} with password used.", ParentJob.ProxyUsername));
                             }
 
-                            LogLogMessage(FileLogging.LogLevel.Error, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
+                            LogMessage(FileLogging.LogLevel.Error, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
 
                         }
 
@@ -274,7 +274,7 @@ namespace AlreTor
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
+                            LogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
                             bSuccess = false;
                         }
 
@@ -302,7 +302,7 @@ namespace AlreTor
                         }
                         catch (System.Exception exc)
                         {
-                            LogLogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
+                            LogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
                             bSuccess = false;
                         }
 
@@ -320,7 +320,7 @@ namespace AlreTor
                             catch (System.Exception exc)
                             {
                                 bSuccess = false;
-                                LogLogMessage(FileLogging.LogLevel.Error, "Azure CreateBlobContainer error:", exc);
+                                LogMessage(FileLogging.LogLevel.Error, "Azure CreateBlobContainer error:", exc);
                             }
 
                         }
@@ -334,7 +334,7 @@ namespace AlreTor
                             catch (System.Exception exc)
                             {
                                 bSuccess = false;
-                                LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobContainerClient error:", exc);
+                                LogMessage(FileLogging.LogLevel.Error, "Azure GetBlobContainerClient error:", exc);
                             }
 
                         }
@@ -347,7 +347,7 @@ namespace AlreTor
 
                                 string keyName = ConstructKeyname(TransferGroup.RemoteDir, file.Name);
 
-                                LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Uploading {0}", file.Name));
+                                LogMessage(FileLogging.LogLevel.Verbose, string.Format("Uploading {0}", file.Name));
 
 
 
@@ -360,7 +360,7 @@ namespace AlreTor
                                     }
                                     catch (System.Exception exc)
                                     {
-                                        LogLogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
+                                        LogMessage(FileLogging.LogLevel.Error, "Azure GetBlobClient error:", exc);
                                         bSuccess = false;
                                     }
                                     if (blobclient != null)
@@ -373,18 +373,18 @@ namespace AlreTor
                                                 {
                                                     String contentType = GetContentType(file.Name);
 
-                                                    LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Content type is: {0}", contentType));
+                                                    LogMessage(FileLogging.LogLevel.Verbose, string.Format("Content type is: {0}", contentType));
                                                     blobclient.Upload(uploadFileStream, new BlobHttpHeaders { ContentType = contentType }, null);
                                                     long sizetotal = blobclient.GetProperties().Value.ContentLength;
 
-                                                    LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Original file size: {0}",  file.Length));
-                                                    LogLogMessage(FileLogging.LogLevel.Verbose, String.Format("Uploaded {0} bytes.", sizetotal));
+                                                    LogMessage(FileLogging.LogLevel.Verbose, String.Format("Original file size: {0}",  file.Length));
+                                                    LogMessage(FileLogging.LogLevel.Verbose, String.Format("Uploaded {0} bytes.", sizetotal));
 
-                                                    LogLogMessage(FileLogging.LogLevel.Verbose, "File uploaded ");
+                                                    LogMessage(FileLogging.LogLevel.Verbose, "File uploaded ");
                                                 }
                                                 catch (System.Exception exc)
                                                 {
-                                                    LogLogMessage(FileLogging.LogLevel.Error, "Azure Upload error:", exc);
+                                                    LogMessage(FileLogging.LogLevel.Error, "Azure Upload error:", exc);
                                                     bSuccess = false;
                                                     continue;
                                                 }
@@ -394,21 +394,21 @@ namespace AlreTor
 
                                             if (TransferGroup.Delete)
                                             {
-                                                LogLogMessage(FileLogging.LogLevel.Verbose, string.Format("Deleting {0} ", file.FullName));
+                                                LogMessage(FileLogging.LogLevel.Verbose, string.Format("Deleting {0} ", file.FullName));
                                                 try
                                                 {
                                                     File.Delete(file.FullName);
                                                 }
                                                 catch (System.Exception e)
                                                 {
-                                                    LogLogMessage(FileLogging.LogLevel.Error, string.Format("Delete of {0} failed: {1}", file.FullName, e.Message));
+                                                    LogMessage(FileLogging.LogLevel.Error, string.Format("Delete of {0} failed: {1}", file.FullName, e.Message));
                                                     bSuccess = false;
                                                 }
                                             }
                                         }
                                         catch (System.Exception exc)
                                         {
-                                            LogLogMessage(FileLogging.LogLevel.Error, "File read error", exc);
+                                            LogMessage(FileLogging.LogLevel.Error, "File read error", exc);
                                             bSuccess = false;
                                         }
                                     }
@@ -418,7 +418,7 @@ namespace AlreTor
                                 catch (System.Exception exc)
                                 {
                                     bSuccess = false;
-                                    LogLogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
+                                    LogMessage(FileLogging.LogLevel.Error, "Azure error:", exc);
                                 }
 
                             }

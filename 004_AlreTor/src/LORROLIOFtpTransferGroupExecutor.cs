@@ -37,11 +37,11 @@ namespace AlreTor
 
             if (TransferGroup.Direction == TransferDirection.Incoming)
             {
-                LogLogMessage(LogLevel.Normal, "FTP Jobstep incoming (receiving) started.");
+                LogMessage(LogLevel.Normal, "FTP Jobstep incoming (receiving) started.");
             }
             else
             {
-                LogLogMessage(LogLevel.Normal, "FTP Jobstep outgoing (sending) started.");
+                LogMessage(LogLevel.Normal, "FTP Jobstep outgoing (sending) started.");
             }
 
             if (TransferGroup.Direction == TransferDirection.Incoming)
@@ -66,7 +66,7 @@ namespace AlreTor
                     ProxyClient proxy = null;
                     if (this.ParentJob.ProxyType == "HTTP" || this.ParentJob.ProxyType == string.Empty)
                     {
-                        LogLogMessage(LogLevel.Normal, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
+                        LogMessage(LogLevel.Normal, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
                         if (this.ParentJob.ProxyUsername.Length == 0)
                         {
                             if (this.ParentJob.ProxyPort == 0)
@@ -75,7 +75,7 @@ namespace AlreTor
                             }
                             else
                             {
-                                LogLogMessage(LogLevel.Normal, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
+                                LogMessage(LogLevel.Normal, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
                                 proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort);
                             }
                         }
@@ -87,13 +87,13 @@ namespace AlreTor
                                 pport = 80;
                             }
                             proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, pport, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
-                            LogLogMessage(LogLevel.Normal, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
+                            LogMessage(LogLevel.Normal, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
                         }
                         ftp.Proxy = proxy;
                     }
                     if (this.ParentJob.ProxyType == "SOCKS4" || this.ParentJob.ProxyType == "SOCKS5")
                     {
-                        LogLogMessage(LogLevel.Normal, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
+                        LogMessage(LogLevel.Normal, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
                     }
                 }
 
@@ -102,11 +102,11 @@ namespace AlreTor
                     ftp.PassiveTransfer = !this.ParentJob.PassiveTransfer;
                     if (ftp.PassiveTransfer)
                     {
-                        LogLogMessage(LogLevel.Debug, "Retry Modus: Passive transfermode used.");
+                        LogMessage(LogLevel.Debug, "Retry Modus: Passive transfermode used.");
                     }
                     else
                     {
-                        LogLogMessage(LogLevel.Debug, "Retry Modus: Active transfermode used.");
+                        LogMessage(LogLevel.Debug, "Retry Modus: Active transfermode used.");
                     }
                 }
                 else
@@ -116,14 +116,14 @@ namespace AlreTor
 
                 if (ftp.PassiveTransfer)
                 {
-                    LogLogMessage(LogLevel.Normal, "Passive transfermode used.");
+                    LogMessage(LogLevel.Normal, "Passive transfermode used.");
                 }
                 else
                 {
-                    LogLogMessage(LogLevel.Normal, "Active transfermode used.");
+                    LogMessage(LogLevel.Normal, "Active transfermode used.");
                 }
 
-                LogLogMessage(LogLevel.Normal, string.Format("Port: {0}", parentJob.Port));
+                LogMessage(LogLevel.Normal, string.Format("Port: {0}", parentJob.Port));
 
                 if (parentJob.CertificateFilename != string.Empty)
                 {
@@ -134,7 +134,7 @@ namespace AlreTor
                     }
                     catch (Exception e)
                     {
-                        LogLogMessage(LogLevel.Normal, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
+                        LogMessage(LogLevel.Normal, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
                         certificate = null;
                     }
                 }
@@ -149,7 +149,7 @@ namespace AlreTor
                             break;
                         case AlreTorJob.LogInModes.ImplicitSSL:
                             if (parentJob.Port != 990)
-                                LogLogMessage(LogLevel.Normal, "port should be 990 for Implicit SSL");
+                                LogMessage(LogLevel.Normal, "port should be 990 for Implicit SSL");
                             ftp.Connect(this.parentJob.Url, this.parentJob.Port, AuthenticationMethod.ImplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate);
                             break;
                         case AlreTorJob.LogInModes.ExplicitSSL30:
@@ -187,27 +187,27 @@ namespace AlreTor
                 catch (FtpInvalidStateException fise)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.Normal, fise);
+                    LogMessage(LogLevel.Normal, fise);
                 }
                 catch (FtpReplyException fre)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.Normal, fre);
+                    LogMessage(LogLevel.Normal, fre);
                 }
                 catch (FtpIOException fioe)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.Normal, fioe);
+                    LogMessage(LogLevel.Normal, fioe);
                 }
                 catch (FtpInternalException fie)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.Normal, fie);
+                    LogMessage(LogLevel.Normal, fie);
                 }
                 catch (Exception e)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.Normal, e);
+                    LogMessage(LogLevel.Normal, e);
                 }
 
                 if (bSuccess)
@@ -219,27 +219,27 @@ namespace AlreTor
                     catch (FtpInvalidStateException fise)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fise);
+                        LogMessage(LogLevel.Normal, fise);
                     }
                     catch (FtpReplyException fre)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fre);
+                        LogMessage(LogLevel.Normal, fre);
                     }
                     catch (FtpIOException fioe)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fioe);
+                        LogMessage(LogLevel.Normal, fioe);
                     }
                     catch (FtpInternalException fie)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fie);
+                        LogMessage(LogLevel.Normal, fie);
                     }
                     catch (Exception e)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, e);
+                        LogMessage(LogLevel.Normal, e);
                     }
                 }
                  
@@ -248,14 +248,14 @@ namespace AlreTor
                     //Change Ftp-Server Folder based on Settings
                     try
                     {
-                        LogLogMessage(LogLevel.Debug, string.Format("Directory before change is: {0}", ftp.GetCurrentFolder()));
+                        LogMessage(LogLevel.Debug, string.Format("Directory before change is: {0}", ftp.GetCurrentFolder()));
                         ftp.ChangeCurrentFolder(TransferGroup.RemoteDir);
-                        LogLogMessage(LogLevel.Debug, string.Format("Directory after change is: {0}", ftp.GetCurrentFolder()));
+                        LogMessage(LogLevel.Debug, string.Format("Directory after change is: {0}", ftp.GetCurrentFolder()));
                     }
                     catch (Exception e)
                     {
-                        LogLogMessage(LogLevel.Fatal, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
-                        LogLogMessage(LogLevel.Fatal, string.Format("Message: {0}", e.Message));
+                        LogMessage(LogLevel.Fatal, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
+                        LogMessage(LogLevel.Fatal, string.Format("Message: {0}", e.Message));
                         if (ftp.Connected)
                         {
                             ftp.Disconnect();
@@ -269,11 +269,11 @@ namespace AlreTor
                     ftp.RepresentationType = TransferGroup.RepresentationType;
                     if (ftp.RepresentationType == Xceed.Ftp.RepresentationType.Binary)
                     {
-                        LogLogMessage(LogLevel.Normal, "Binary transfer.");
+                        LogMessage(LogLevel.Normal, "Binary transfer.");
                     }
                     else
                     {
-                        LogLogMessage(LogLevel.Normal, "ASCII transfer.");
+                        LogMessage(LogLevel.Normal, "ASCII transfer.");
                     }
 
                     if (ParentJob.TryStreamingMode)
@@ -284,7 +284,7 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.Debug, "Warning: could not use streamingmode for this server: " + e.Message, e);
+                            LogMessage(LogLevel.Debug, "Warning: could not use streamingmode for this server: " + e.Message, e);
                         }
                     }
                 }
@@ -298,8 +298,8 @@ namespace AlreTor
                     }
                     catch (Exception e)
                     {
-                        LogLogMessage(LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
-                        LogLogMessage(LogLevel.Normal, string.Format("Warning: Message {0}.", e.Message), e);
+                        LogMessage(LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
+                        LogMessage(LogLevel.Normal, string.Format("Warning: Message {0}.", e.Message), e);
                         everyPutFileSucceded = false;
                     }
                 }
@@ -313,42 +313,42 @@ namespace AlreTor
                         ftpItemInfos = RemoveFilesFromListNotMatchingMask(ftpDirectoryInfo, TransferGroup.Mask);
                         if (ftpItemInfos != null)
                         {
-                            LogLogMessage(LogLevel.Debug, string.Format("{0} number of files are selected for the mask {1} in folder {2}", ftpItemInfos.Count, TransferGroup.Mask, ftp.GetCurrentFolder()));
+                            LogMessage(LogLevel.Debug, string.Format("{0} number of files are selected for the mask {1} in folder {2}", ftpItemInfos.Count, TransferGroup.Mask, ftp.GetCurrentFolder()));
                         }
                         else
                         {
-                            LogLogMessage(LogLevel.Debug, string.Format("No files are selected for the mask {0} in folder {1}", TransferGroup.Mask, ftp.GetCurrentFolder()));
+                            LogMessage(LogLevel.Debug, string.Format("No files are selected for the mask {0} in folder {1}", TransferGroup.Mask, ftp.GetCurrentFolder()));
                         }
                     }
                     catch (FtpTimeoutException fte)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fte);
+                        LogMessage(LogLevel.Normal, fte);
                     }
                     catch (FtpInvalidStateException fise)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fise);
+                        LogMessage(LogLevel.Normal, fise);
                     }
                     catch (FtpReplyException fre)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fre);
+                        LogMessage(LogLevel.Normal, fre);
                     }
                     catch (FtpIOException fioe)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fioe);
+                        LogMessage(LogLevel.Normal, fioe);
                     }
                     catch (FtpInternalException fie)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fie);
+                        LogMessage(LogLevel.Normal, fie);
                     }
                     catch (Exception e)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, e);
+                        LogMessage(LogLevel.Normal, e);
                     }
                 }
                 
@@ -358,24 +358,24 @@ namespace AlreTor
                     {
                         foreach (FtpItemInfo fi in ftpItemInfos) // foreach File/directory in current Ftp-Server directory!
                         {
-                            LogLogMessage(LogLevel.Debug, string.Format("Retrieving file {0}, Size {1}, Created {2}", fi.Name, fi.Size, fi.DateTime.ToString()));
+                            LogMessage(LogLevel.Debug, string.Format("Retrieving file {0}, Size {1}, Created {2}", fi.Name, fi.Size, fi.DateTime.ToString()));
 
                             bSuccess = true;
                             if (fi.Name.IndexOfAny(new[] { '/', '\\', Path.VolumeSeparatorChar }) >= 0 || fi.Name.Trim('.', ' ').Length == 0)
                             {
-                                LogLogMessage(LogLevel.Error, string.Format("Retrieving file {0}. The name holds a path or names a parent folder. Skipping.", fi.Name));
+                                LogMessage(LogLevel.Error, string.Format("Retrieving file {0}. The name holds a path or names a parent folder. Skipping.", fi.Name));
                                 bSuccess = false;
                             }
                             else if (fi.Size == 0)
                             {
                                 if (transferGroup.SkipZeroBytes)
                                 {
-                                    LogLogMessage(LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", fi.Name));
+                                    LogMessage(LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Skipping.", fi.Name));
                                     bSuccess = false;
                                 }
                                 else
                                 {
-                                    LogLogMessage(LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", fi.Name));
+                                    LogMessage(LogLevel.Normal, string.Format("Retrieving file {0}. Size reported 0 by ftp server. Request skipzerobytes=false! Transferring.", fi.Name));
                                 }
                             }
 
@@ -383,37 +383,37 @@ namespace AlreTor
                             {
                                 try
                                 {
-                                    LogLogMessage(LogLevel.Normal, string.Format("GET {0} to {1}, Size: {2}", fi.Name, TransferGroup.LocalDir + @"\" + fi.Name, fi.Size));
+                                    LogMessage(LogLevel.Normal, string.Format("GET {0} to {1}, Size: {2}", fi.Name, TransferGroup.LocalDir + @"\" + fi.Name, fi.Size));
                                     ftp.ReceiveFile(fi.Name, TransferGroup.LocalDir + @"\" + fi.Name, false);
                                 }
                                 catch (FtpInvalidStateException fise)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fise);
+                                    LogMessage(LogLevel.Normal, fise);
                                     bSuccess = false;
                                 }
                                 catch (FtpReplyException fre)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fre);
+                                    LogMessage(LogLevel.Normal, fre);
                                     bSuccess = false;
                                 }
                                 catch (FtpIOException fioe)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fioe);
+                                    LogMessage(LogLevel.Normal, fioe);
                                     bSuccess = false;
                                 }
                                 catch (FtpInternalException fie)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fie);
+                                    LogMessage(LogLevel.Normal, fie);
                                     bSuccess = false;
                                 }
                                 catch (FtpTimeoutException fte)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fte);
+                                    LogMessage(LogLevel.Normal, fte);
                                     bSuccess = false;
                                 }
                                 catch (Exception e)
                                 {
-                                    LogLogMessage(LogLevel.Normal, e);
+                                    LogMessage(LogLevel.Normal, e);
                                     bSuccess = false;
                                 }
                             }
@@ -429,18 +429,18 @@ namespace AlreTor
                                     {
                                         if (ftp.RepresentationType == Xceed.Ftp.RepresentationType.Binary)
                                         {
-                                            LogLogMessage(LogLevel.Error, string.Format("File retrieved does not have the same length. {0} On Server {1}, Local {2}", fi.Name, fi.Size, fiLocal.Length));
+                                            LogMessage(LogLevel.Error, string.Format("File retrieved does not have the same length. {0} On Server {1}, Local {2}", fi.Name, fi.Size, fiLocal.Length));
                                             bSuccess = false;
                                         }
                                     }
                                     else
                                     {
-                                        LogLogMessage(LogLevel.Debug, "SizeCheck: Local Size and Server Size are equal.");
+                                        LogMessage(LogLevel.Debug, "SizeCheck: Local Size and Server Size are equal.");
                                     }
                                 }
                                 else
                                 {
-                                    LogLogMessage(LogLevel.Debug, "Sizecheck Skipped. WithCheck = false");
+                                    LogMessage(LogLevel.Debug, "Sizecheck Skipped. WithCheck = false");
                                 }
                             }
 
@@ -449,32 +449,32 @@ namespace AlreTor
                             {
                                 try
                                 {
-                                    LogLogMessage(LogLevel.Normal, string.Format("Delete {0} from server", fi.Name));
+                                    LogMessage(LogLevel.Normal, string.Format("Delete {0} from server", fi.Name));
                                     ftp.DeleteFile(fi.Name);
                                 }
                                 catch (FtpInvalidStateException fise)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fise);
+                                    LogMessage(LogLevel.Normal, fise);
                                     bSuccess = false;
                                 }
                                 catch (FtpReplyException fre)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fre);
+                                    LogMessage(LogLevel.Normal, fre);
                                     bSuccess = false;
                                 }
                                 catch (FtpIOException fioe)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fioe);
+                                    LogMessage(LogLevel.Normal, fioe);
                                     bSuccess = false;
                                 }
                                 catch (FtpInternalException fie)
                                 {
-                                    LogLogMessage(LogLevel.Normal, fie);
+                                    LogMessage(LogLevel.Normal, fie);
                                     bSuccess = false;
                                 }
                                 catch (Exception e)
                                 {
-                                    LogLogMessage(LogLevel.Normal, e);
+                                    LogMessage(LogLevel.Normal, e);
                                     bSuccess = false;
                                 }
                             }
@@ -507,7 +507,7 @@ namespace AlreTor
                     }
                     catch (Exception e)
                     {
-                        LogLogMessage(LogLevel.Fatal, "Could not remove lockfile." + e.Message);
+                        LogMessage(LogLevel.Fatal, "Could not remove lockfile." + e.Message);
                         stf.LogStatus("ALL", 4, StatusFile.Direction.Get);
                     }
                 }
@@ -547,7 +547,7 @@ namespace AlreTor
                 catch (Exception e)
                 {
                     bSuccess = false;
-                    LogLogMessage(LogLevel.Normal, "Directory Exception: " + e.Message, e);
+                    LogMessage(LogLevel.Normal, "Directory Exception: " + e.Message, e);
                 }
 
                 if (bSuccess && fisLocal.Length != 0)
@@ -571,7 +571,7 @@ namespace AlreTor
                         ProxyClient proxy = null;
                         if (this.ParentJob.ProxyType == "HTTP" || this.ParentJob.ProxyType == string.Empty)
                         {
-                            LogLogMessage(LogLevel.Normal, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
+                            LogMessage(LogLevel.Normal, string.Format("Using Proxy {0}", this.ParentJob.ProxyAddress));
                             if (this.ParentJob.ProxyUsername.Length == 0)
                             {
                                 if (this.ParentJob.ProxyPort == 0)
@@ -580,7 +580,7 @@ namespace AlreTor
                                 }
                                 else
                                 {
-                                    LogLogMessage(LogLevel.Normal, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
+                                    LogMessage(LogLevel.Normal, string.Format("Using Proxy Port: {0}", this.ParentJob.ProxyPort));
                                     proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, this.ParentJob.ProxyPort);
                                 }
                             }
@@ -592,13 +592,13 @@ namespace AlreTor
                                     pport = 80;
                                 }
                                 proxy = new HttpProxyClient(this.ParentJob.ProxyAddress, pport, this.ParentJob.ProxyUsername, this.ParentJob.ProxyPassword);
-                                LogLogMessage(LogLevel.Normal, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
+                                LogMessage(LogLevel.Normal, string.Format("Using Port {0} for user {1}", pport, parentJob.ProxyUsername));
                             }
                             ftp.Proxy = proxy;
                         }
                         if (this.ParentJob.ProxyType == "SOCKS4" || this.ParentJob.ProxyType == "SOCKS5")
                         {
-                            LogLogMessage(LogLevel.Normal, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
+                            LogMessage(LogLevel.Normal, "SOCKS not supported for FTP. Use SFTP. Proxy settings ignored.");
                         }
                     }
 
@@ -609,11 +609,11 @@ namespace AlreTor
                         ftp.PassiveTransfer = !this.ParentJob.PassiveTransfer;
                         if (ftp.PassiveTransfer)
                         {
-                            LogLogMessage(LogLevel.Debug, "Retry Modus: Passive transfermode used.");
+                            LogMessage(LogLevel.Debug, "Retry Modus: Passive transfermode used.");
                         }
                         else
                         {
-                            LogLogMessage(LogLevel.Debug, "Retry Modus: Active transfermode used.");
+                            LogMessage(LogLevel.Debug, "Retry Modus: Active transfermode used.");
                         }
                     }
                     else
@@ -623,14 +623,14 @@ namespace AlreTor
 
                     if (ftp.PassiveTransfer)
                     {
-                        LogLogMessage(LogLevel.Normal, "Passive transfermode used.");
+                        LogMessage(LogLevel.Normal, "Passive transfermode used.");
                     }
                     else
                     {
-                        LogLogMessage(LogLevel.Normal, "Active transfermode used.");
+                        LogMessage(LogLevel.Normal, "Active transfermode used.");
                     }
 
-                    LogLogMessage(LogLevel.Normal, string.Format("Port: {0}", parentJob.Port));
+                    LogMessage(LogLevel.Normal, string.Format("Port: {0}", parentJob.Port));
 
 
                     if (certificate != null)
@@ -646,7 +646,7 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.Normal, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
+                            LogMessage(LogLevel.Normal, string.Format("Client Certificate load failed: {0}", e.Message.ToString()), e);
                             certificate = null;
                         }
                     }
@@ -663,7 +663,7 @@ namespace AlreTor
                                 break;
                             case AlreTorJob.LogInModes.ImplicitSSL:
                                 if (parentJob.Port != 990)
-                                    LogLogMessage(LogLevel.Normal, "port should be 990 for Implicit SSL");
+                                    LogMessage(LogLevel.Normal, "port should be 990 for Implicit SSL");
                                 ftp.Connect(this.parentJob.Url, this.parentJob.Port, AuthenticationMethod.ImplicitAllowSSLV3SessionReuse, VerificationFlags.None, certificate);
                                 break;
                             case AlreTorJob.LogInModes.ExplicitSSL30:            
@@ -701,27 +701,27 @@ namespace AlreTor
                     catch (FtpInvalidStateException fise)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fise);
+                        LogMessage(LogLevel.Normal, fise);
                     }
                     catch (FtpReplyException fre)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fre);
+                        LogMessage(LogLevel.Normal, fre);
                     }
                     catch (FtpIOException fioe)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fioe);
+                        LogMessage(LogLevel.Normal, fioe);
                     }
                     catch (FtpInternalException fie)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, fie);
+                        LogMessage(LogLevel.Normal, fie);
                     }
                     catch (Exception e)
                     {
                         bSuccess = false;
-                        LogLogMessage(LogLevel.Normal, e);
+                        LogMessage(LogLevel.Normal, e);
                     }
 
                     if (bSuccess)
@@ -732,8 +732,8 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.Error, "Could not login for user " + ParentJob.User);
-                            LogLogMessage(LogLevel.Error, e);
+                            LogMessage(LogLevel.Error, "Could not login for user " + ParentJob.User);
+                            LogMessage(LogLevel.Error, e);
                             if (ftp.Connected)
                             {
                                 ftp.Disconnect();
@@ -752,8 +752,8 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.Fatal, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
-                            LogLogMessage(LogLevel.Fatal, string.Format("Message: {0}", e.Message), e);
+                            LogMessage(LogLevel.Fatal, string.Format("ERROR (fatal): Could not change to target folder: {0}", TransferGroup.RemoteDir));
+                            LogMessage(LogLevel.Fatal, string.Format("Message: {0}", e.Message), e);
                             if (ftp.Connected)
                             {
                                 ftp.Disconnect();
@@ -774,7 +774,7 @@ namespace AlreTor
                             }
                             catch (Exception e)
                             {
-                                LogLogMessage(LogLevel.Debug, "Warning: can not use streamingmode (ZLib Compression) on this ftp server: " + e.Message, e);
+                                LogMessage(LogLevel.Debug, "Warning: can not use streamingmode (ZLib Compression) on this ftp server: " + e.Message, e);
                             }
                         }
                     }
@@ -789,8 +789,8 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
-                            LogLogMessage(LogLevel.Normal, string.Format("Warning: Message {0}", e.Message), e);
+                            LogMessage(LogLevel.Normal, "Warning: Could not create lock file. Proceding without lock.");
+                            LogMessage(LogLevel.Normal, string.Format("Warning: Message {0}", e.Message), e);
                             everyPutFileSucceded = false;
                         }
                     }
@@ -806,7 +806,7 @@ namespace AlreTor
                             //PUT File
                             try
                             {
-                                LogLogMessage(LogLevel.Normal, string.Format("PUT {0} to {1}, Size: {2}", fi.FullName, fi.Name, fi.Length));
+                                LogMessage(LogLevel.Normal, string.Format("PUT {0} to {1}, Size: {2}", fi.FullName, fi.Name, fi.Length));
                                 if (ParentJob.Timeout > 0)
                                 {
                                     ftp.Timeout = ParentJob.Timeout;
@@ -819,7 +819,7 @@ namespace AlreTor
                             }
                             catch (Exception e)
                             {
-                                LogLogMessage(LogLevel.Error, e);
+                                LogMessage(LogLevel.Error, e);
                                 bSuccess = false;
                             }
 
@@ -838,7 +838,7 @@ namespace AlreTor
                                     }
                                     catch (Exception e)
                                     {
-                                        LogLogMessage(LogLevel.Error, e);
+                                        LogMessage(LogLevel.Error, e);
                                         bSuccess = false;
                                     }
                                     if (bSuccess)
@@ -851,25 +851,25 @@ namespace AlreTor
                                                 {
                                                     if (f.Size == fiLocal.Length)
                                                     {
-                                                        LogLogMessage(LogLevel.Debug, "Filesize on server and local are equal. Transfer OK!");
+                                                        LogMessage(LogLevel.Debug, "Filesize on server and local are equal. Transfer OK!");
                                                     }
                                                     else
                                                     {
                                                         bSuccess = false;
-                                                        LogLogMessage(LogLevel.Error, "Filesize on server and local differs. This should not be for a binary file.");
+                                                        LogMessage(LogLevel.Error, "Filesize on server and local differs. This should not be for a binary file.");
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            LogLogMessage(LogLevel.Debug, "Sizecheck skipped. WithCheck = false");
+                                            LogMessage(LogLevel.Debug, "Sizecheck skipped. WithCheck = false");
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    LogLogMessage(LogLevel.Debug, "Filesize check skipped - WithCheck=false");
+                                    LogMessage(LogLevel.Debug, "Filesize check skipped - WithCheck=false");
                                 }
                             }
                             
@@ -877,14 +877,14 @@ namespace AlreTor
                             //Delete local Files
                             if (bSuccess && TransferGroup.Delete)
                             {
-                              LogLogMessage(LogLevel.Normal, string.Format("Deleting {0} ", fi.FullName));
+                              LogMessage(LogLevel.Normal, string.Format("Deleting {0} ", fi.FullName));
                                 try
                                 {
                                     File.Delete(fi.FullName);
                                 }
                                 catch (Exception e)
                                 {
-                                    LogLogMessage(LogLevel.Error, string.Format("Delete of {0} failed: {1}", fi.FullName, e.Message));
+                                    LogMessage(LogLevel.Error, string.Format("Delete of {0} failed: {1}", fi.FullName, e.Message));
                                     bSuccess = false;
                                 }
                             }
@@ -926,7 +926,7 @@ namespace AlreTor
                         }
                         catch (Exception e)
                         {
-                            LogLogMessage(LogLevel.Fatal, "Could not remove lockfile." + e.Message, e);
+                            LogMessage(LogLevel.Fatal, "Could not remove lockfile." + e.Message, e);
                             stf.LogStatus("ALL", 4, StatusFile.Direction.Put);
                         }
                     }
@@ -958,7 +958,7 @@ namespace AlreTor
                     }
                 }
             }
-            LogLogMessage(LogLevel.Normal, "FTP Job(step) execution ended.");
+            LogMessage(LogLevel.Normal, "FTP Job(step) execution ended.");
             return bSuccess && !bAnyFileFailed;
         }
 
@@ -970,13 +970,13 @@ namespace AlreTor
                 {
                     if (e.ServerCertificate != null)
                     {
-                        LogLogMessage(LogLevel.Error, string.Format("The FTPS server you are connected to uses an untrusted server certificate. It's identity is not guaranteed. (rejected) - {0}", e.Status.ToString()));
+                        LogMessage(LogLevel.Error, string.Format("The FTPS server you are connected to uses an untrusted server certificate. It's identity is not guaranteed. (rejected) - {0}", e.Status.ToString()));
                     }
 
                 }
                 else
                 {
-                    LogLogMessage(LogLevel.Error,(string.Format("(rejected:) Server Certificate invalid: {0}", e.Status.ToString())));
+                    LogMessage(LogLevel.Error,(string.Format("(rejected:) Server Certificate invalid: {0}", e.Status.ToString())));
                 }
                 e.Action = VerificationAction.Reject;
             }
@@ -987,23 +987,23 @@ namespace AlreTor
 
             if (e.ServerCertificate != null)
             {
-                LogLogMessage(LogLevel.Error, "Server Certficate information: ");
+                LogMessage(LogLevel.Error, "Server Certficate information: ");
 
                 if (((X509Certificate2)e.ServerCertificate).SerialNumber != null)
                 {
-                    LogLogMessage(LogLevel.Error,string.Format("    Serial number: {0}", ((X509Certificate2)e.ServerCertificate).SerialNumber));
+                    LogMessage(LogLevel.Error,string.Format("    Serial number: {0}", ((X509Certificate2)e.ServerCertificate).SerialNumber));
                 }
                 if (e.ServerCertificate.Issuer != null)
                 {
-                    LogLogMessage(LogLevel.Error, string.Format("    Issuer       : {0}", e.ServerCertificate.Issuer));
+                    LogMessage(LogLevel.Error, string.Format("    Issuer       : {0}", e.ServerCertificate.Issuer));
                 }
                 if (e.ServerCertificate.Subject != null )
                 {
-                    LogLogMessage(LogLevel.Error, string.Format("    Subject      : {0}", e.ServerCertificate.Subject));
+                    LogMessage(LogLevel.Error, string.Format("    Subject      : {0}", e.ServerCertificate.Subject));
                 }
                 if (((X509Certificate2)e.ServerCertificate).Thumbprint != null)
                 {
-                    LogLogMessage(LogLevel.Error,string.Format("    Thumbprint   : {0}", ((X509Certificate2)e.ServerCertificate).Thumbprint.ToString()));
+                    LogMessage(LogLevel.Error,string.Format("    Thumbprint   : {0}", ((X509Certificate2)e.ServerCertificate).Thumbprint.ToString()));
                 }
             }
         }
@@ -1020,7 +1020,7 @@ namespace AlreTor
             }
             catch (Exception e)
             {
-                LogLogMessage(LogLevel.Error, "Locking rename failed:" + e.Message,e);
+                LogMessage(LogLevel.Error, "Locking rename failed:" + e.Message,e);
                 bSuccess = false;
             }
 
