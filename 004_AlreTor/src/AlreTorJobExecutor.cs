@@ -48,7 +48,7 @@ namespace AlreTor
             // sleep wegen Screenupdate zum Start
             Thread.Sleep(2000);
 
-            this.Excecutor();
+            this.ExecuteTransferGroups();
 
             if (OnExecutionComplete != null)
             {
@@ -57,7 +57,7 @@ namespace AlreTor
             }
 		}
 
-        public virtual bool Excecutor()
+        public virtual bool ExecuteTransferGroups()
         {
             AlreTorCollection transferGroupCollection;
             for (int i = 0; i < 2; i++)

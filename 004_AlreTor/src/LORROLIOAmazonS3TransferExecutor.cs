@@ -22,7 +22,7 @@ namespace AlreTor
         /// </summary>
         /// <param name="name">Case insensative region name</param>
         /// <returns></returns>
-        private RegionEndpoint StringToReqionEndpoint(string name)
+        private RegionEndpoint StringToRegionEndpoint(string name)
         {
             Dictionary<string, RegionEndpoint> conversion = new Dictionary<string, RegionEndpoint>();
             name = name.ToLower();
@@ -63,7 +63,7 @@ namespace AlreTor
 
             StatusFile.GetInstance();
 
-            if (0 == TransferGroup.Direction)
+            if (TransferGroup.Direction == TransferDirection.Incoming)
             {
                 LogMessage(LogLevel.Normal, "Amazon S3 Jobstep incoming (receiving) started.");
             }
@@ -72,7 +72,7 @@ namespace AlreTor
                 LogMessage(LogLevel.Normal, "Amazon S3 Jobstep outgoing (sending) started.");
             }
 
-            if (0 == TransferGroup.Direction)
+            if (TransferGroup.Direction == TransferDirection.Incoming)
             {
                 AmazonS3Config config = new AmazonS3Config();
 
@@ -91,7 +91,7 @@ namespace AlreTor
                 if (parentJob.RegionEndpoint.Length > 0)
                 {
                     RegionEndpoint endpoint = null;
-                    endpoint = StringToReqionEndpoint(parentJob.RegionEndpoint);
+                    endpoint = StringToRegionEndpoint(parentJob.RegionEndpoint);
                     if (endpoint != null)
                     {
                         config.RegionEndpoint = endpoint;
@@ -272,7 +272,7 @@ namespace AlreTor
                         if (parentJob.RegionEndpoint.Length > 0)
                         {
                             RegionEndpoint endpoint = null;
-                            endpoint = StringToReqionEndpoint(parentJob.RegionEndpoint);
+                            endpoint = StringToRegionEndpoint(parentJob.RegionEndpoint);
                             if (endpoint != null)
                             {
                                 config.RegionEndpoint = endpoint;

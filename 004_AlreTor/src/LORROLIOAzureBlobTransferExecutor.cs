@@ -32,11 +32,11 @@ namespace AlreTor
 
                 string accessKey = this.parentJob.AccessKey;
 
-                BlobServiceClient s3Client = null;
+                BlobServiceClient blobServiceClient = null;
                 // Create Azure Blobclient
                 try
                 {
-                    s3Client = new BlobServiceClient(accessKey);
+                    blobServiceClient = new BlobServiceClient(accessKey);
 
 
                 }
@@ -51,14 +51,14 @@ namespace AlreTor
                     LogMessage(FileLogging.LogLevel.Error, "Proxy not yet supported for Azure Storage Blobs. Not using proxy");
                 }
 
-                if (s3Client == null)
+                if (blobServiceClient == null)
                 {
                     return false;
                 }
 
                 // Check existence of the Blob Container
-                BlobContainerClient buck = null;
-                var blobContainers = s3Client.GetBlobContainers();
+                BlobContainerClient containerClient = null;
+                var blobContainers = blobServiceClient.GetBlobContainers();
                 bool bExists = false;
 
                 try
@@ -84,14 +84,14 @@ namespace AlreTor
                 }
                 else
                 {
-                    buck = s3Client.GetBlobContainerClient(bucketName);
+                    containerClient = blobServiceClient.GetBlobContainerClient(bucketName);
                 }
 
 
 
 
 
-                Azure.Pageable<BlobItem> Allobjects = buck.GetBlobs();
+                Azure.Pageable<BlobItem> Allobjects = containerClient.GetBlobs();
 
                 Wildcard    wc = new Wildcard(ConstructKeyname(transferGroup.RemoteDir, transferGroup.Mask), RegexOptions.IgnoreCase);
 
@@ -145,7 +145,7 @@ namespace AlreTor
 
                         try
                         {
-                            blobclient = buck.GetBlobClient(item.Name);
+                            blobclient = containerClient.GetBlobClient(item.Name);
                         }
                         catch (System.Exception exc)
                         {
@@ -225,7 +225,7 @@ namespace AlreTor
 
                 DirectoryInfo dirInfo = new DirectoryInfo(TransferGroup.LocalDir);
                 FileInfo[] files = null;
-                BlobServiceClient s3Client = null;
+                BlobServiceClient blobServiceClient = null;
 
 
                 try
@@ -269,7 +269,7 @@ namespace AlreTor
                         try
                         {
 
-                            s3Client = new BlobServiceClient(accessKey);
+                            blobServiceClient = new BlobServiceClient(accessKey);
 
                         }
                         catch (System.Exception exc)
@@ -278,15 +278,15 @@ namespace AlreTor
                             bSuccess = false;
                         }
 
-                        if (s3Client == null)
+                        if (blobServiceClient == null)
                         {
                             return false;
                         }
 
                         string bucketName = transferGroup.BucketName;
-                        BlobContainerClient buck = null;
+                        BlobContainerClient containerClient = null;
 
-                        var blobContainers = s3Client.GetBlobContainers();
+                        var blobContainers = blobServiceClient.GetBlobContainers();
                         bool bExists = false;
 
                         try
@@ -313,7 +313,7 @@ namespace AlreTor
                         {
                             try
                             {
-                                buck = s3Client.CreateBlobContainer(bucketName, PublicAccessType.None);
+                                containerClient = blobServiceClient.CreateBlobContainer(bucketName, PublicAccessType.None);
 
 
                             }
@@ -329,7 +329,7 @@ namespace AlreTor
 
                             try
                             {
-                                buck = s3Client.GetBlobContainerClient(bucketName);
+                                containerClient = blobServiceClient.GetBlobContainerClient(bucketName);
                             }
                             catch (System.Exception exc)
                             {
@@ -356,7 +356,7 @@ namespace AlreTor
                                     BlobClient blobclient = null;
                                     try
                                     {
-                                        blobclient = buck.GetBlobClient(keyName);
+                                        blobclient = containerClient.GetBlobClient(keyName);
                                     }
                                     catch (System.Exception exc)
                                     {

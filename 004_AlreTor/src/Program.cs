@@ -86,8 +86,7 @@ namespace AlreTor
 
             FileLogging.GetInstance().SetKeepLog(bKeeplog);
 
-            // Without a loglevel switch the level defaults to WARN, which the help text calls
-            // Normal (3).
+            // Without a loglevel switch the level is Normal (3).
             if (myArgs["loglevel"] != null)
             {
                 String sLogLevel = myArgs["loglevel"];
@@ -96,13 +95,12 @@ namespace AlreTor
                 // level is set here.
                 if ((sLogLevel != null) && (sLogLevel.Length > 0) && (int.TryParse(sLogLevel,out nLogLevel)))
                 {
-                    nLogLevel = int.Parse(sLogLevel);
                     if ((nLogLevel > 0) && (nLogLevel < 7))
                     {
                         FileLogging log = FileLogging.GetInstance(); 
                         // Maps the documented 1 to 5 onto logger levels. For example, /loglevel=2
-                        // selects INFO, and 3 selects WARN, the same level used when the switch is
-                        // absent.
+                        // selects Verbose, and 3 selects Normal, the same level used when the switch
+                        // is absent.
                         switch (nLogLevel)
                         {
                             case 1:
