@@ -28,13 +28,13 @@ public static class MyPathExtensions
 
         // rebuild the filename    
         string fileNameCombine = System.IO.Path.Combine(filePath, System.DateTime.Now.ToString("yyyMMdd") + "_" + onlyFileName);
-        string fileNameExtenstion = System.IO.Path.GetExtension(fileName);
-        if (fileNameExtenstion == null)
+        string fileNameExtension = System.IO.Path.GetExtension(fileName);
+        if (fileNameExtension == null)
         {
-            fileNameExtenstion = string.Empty;
+            fileNameExtension = string.Empty;
         }
           
-        return fileNameCombine + fileNameExtenstion;
+        return fileNameCombine + fileNameExtension;
         
     } // end of IncludeDate
 } // end of class MyPathExtensions!

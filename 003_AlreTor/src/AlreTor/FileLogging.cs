@@ -144,7 +144,7 @@ namespace AlreTor
 		private FileLogging()
 		{
 			currentLevel = LogLevel.Debug;
-            sLogName = @System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + @"\acasync.log";
+            sLogName = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + @"\acasync.log";
 			single = this;
 			created = true;
 			sw = null;
