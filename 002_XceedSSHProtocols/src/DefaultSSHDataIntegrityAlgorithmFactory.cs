@@ -6,42 +6,42 @@ namespace Xceed.SSH.Protocols
   {
     public ISSHDataIntegrityAlgorithm Create( string algorithmName )
     {
-      ISSHDataIntegrityAlgorithm algorith = null;
+      ISSHDataIntegrityAlgorithm algorithm = null;
 
       if( string.IsNullOrEmpty( algorithmName ) )
-        return algorith;
+        return algorithm;
 
       if( StringComparer.Ordinal.Compare( algorithmName, "hmac-sha1" ) == 0 )
-        algorith = new HMacSha1DataIntegrityAlgorithm();
+        algorithm = new HMacSha1DataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-sha1-96" ) == 0 )
-        algorith = new HMacSha196DataIntegrityAlgorithm();
+        algorithm = new HMacSha196DataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-md5" ) == 0 )
-        algorith = new HMacMD5DataIntegrityAlgorithm();
+        algorithm = new HMacMD5DataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-md5-96" ) == 0 )
-        algorith = new HMacMD596DataIntegrityAlgorithm();
+        algorithm = new HMacMD596DataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "none" ) == 0 )
-        algorith = new NoDataIntegrityAlgorithm();
+        algorithm = new NoDataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "aes128-gcm" ) == 0 )
-        algorith = new Aes128GcmDataIntegrityAlgorithm( algorithmName );
+        algorithm = new Aes128GcmDataIntegrityAlgorithm( algorithmName );
       else if( StringComparer.Ordinal.Compare( algorithmName, "aes256-gcm" ) == 0 )
-        algorith = new Aes256GcmDataIntegrityAlgorithm( algorithmName );
+        algorithm = new Aes256GcmDataIntegrityAlgorithm( algorithmName );
       else if( StringComparer.Ordinal.Compare( algorithmName, "aes128-gcm@openssh.com" ) == 0 )
-        algorith = new Aes128GcmDataIntegrityAlgorithm( algorithmName );
+        algorithm = new Aes128GcmDataIntegrityAlgorithm( algorithmName );
       else if( StringComparer.Ordinal.Compare( algorithmName, "aes256-gcm@openssh.com" ) == 0 )
-        algorith = new Aes256GcmDataIntegrityAlgorithm( algorithmName );
+        algorithm = new Aes256GcmDataIntegrityAlgorithm( algorithmName );
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-sha2-256" ) == 0 )
-        algorith = new HMacSha2256DataIntegrityAlgorithm();
+        algorithm = new HMacSha2256DataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-sha2-256-96" ) == 0 )
-        algorith = new HMacSha225696DataIntegrityAlgorithm();
+        algorithm = new HMacSha225696DataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-sha2-512" ) == 0 )
-        algorith = new HMacSha2512DataIntegrityAlgorithm();
+        algorithm = new HMacSha2512DataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-sha2-256-etm@openssh.com" ) == 0 )
-        algorith = new HMacSha2256EtmDataIntegrityAlgorithm();
+        algorithm = new HMacSha2256EtmDataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-sha2-512-etm@openssh.com" ) == 0 )
-        algorith = new HMacSha2512EtmDataIntegrityAlgorithm();
+        algorithm = new HMacSha2512EtmDataIntegrityAlgorithm();
       else if( StringComparer.Ordinal.Compare( algorithmName, "hmac-sha1-etm@openssh.com" ) == 0 )
-        algorith = new HMacSha1EtmDataIntegrityAlgorithm();
-      return algorith;
+        algorithm = new HMacSha1EtmDataIntegrityAlgorithm();
+      return algorithm;
     }
   }
 }

@@ -87,7 +87,7 @@ namespace Xceed.SSH.Protocols
       return (int) count;
     }
     
-    public T FindExtention<T>(string extensionName) where T : SSHExtensionPayload
+    public T FindExtension<T>(string extensionName) where T : SSHExtensionPayload
     {
       if (Extensions != null && !String.IsNullOrEmpty(extensionName))
       {

@@ -322,7 +322,7 @@ namespace Xceed.SSH.Protocols
     {
       // Returns the current low bit, then steps the register: a left shift, plus an XOR with 0x71
       // when the top bit falls out.
-      bool retour = ( LFSR & 0x01 ) != 0;
+      bool result = ( LFSR & 0x01 ) != 0;
 
       if( ( LFSR & 0x80 ) != 0 )
       {
@@ -334,7 +334,7 @@ namespace Xceed.SSH.Protocols
         LFSR <<= 1;
       }
 
-      return retour;
+      return result;
     }
 
     private static void KeccakF1600_StatePermute( byte[] state )

@@ -840,12 +840,12 @@ namespace Xceed.SSH.Protocols
       int encryptionIVSize = encryptionAlgorithm.IVSize;
 
       // Initial IV: IV_C2S = HASH (K || H || "A" || session_id)
-      byte[] encryptionIVClientToSever = this.FitKey( keyExchangeAlgorithm, sharedSecret, exchangeHash, ivClientToServer, encryptionIVSize );
+      byte[] encryptionIVClientToServer = this.FitKey( keyExchangeAlgorithm, sharedSecret, exchangeHash, ivClientToServer, encryptionIVSize );
 
       // Encryption key: Key_C2S = HASH (K || H || "C" || session_id)
       byte[] encryptionKeyClientToServerComputed = this.FitKey( keyExchangeAlgorithm, sharedSecret, exchangeHash, encryptionKeyClientToServer, encryptionKeySize );
 
-      encryptor = encryptionAlgorithmTypeClient.CreateEncryptor( encryptionKeyClientToServerComputed, encryptionIVClientToSever );
+      encryptor = encryptionAlgorithmTypeClient.CreateEncryptor( encryptionKeyClientToServerComputed, encryptionIVClientToServer );
       encryptionAlgorithm.CurrentTransform = encryptor;
 
       // Initial Integrity key generation for client-to-server.
@@ -1518,7 +1518,7 @@ namespace Xceed.SSH.Protocols
       IAuthenticatedEncryptionAssociatedDataAlgorithm authenticatedEncryptionAssociatedDataAlgorithm = decryptor as IAuthenticatedEncryptionAssociatedDataAlgorithm;
 
       IEncryptThenMACAlgorithm encryptThenMACAlgorithm = this.DataIntegrityAlgorithmServerToClientInternal as IEncryptThenMACAlgorithm;
-      int cipherBlackSize = this.EncryptionAlgorithmServerToClientInternal.CipherBlockSize;
+      int cipherBlockSize = this.EncryptionAlgorithmServerToClientInternal.CipherBlockSize;
 
       HashAlgorithm dataIntegrityAlgorithm = this.DataIntegrityAlgorithmServerToClientInternal.DataIntegrityAlgorithm;
       dataIntegrityAlgorithm.Initialize( );
@@ -1542,7 +1542,7 @@ namespace Xceed.SSH.Protocols
 
       if( authenticatedEncryptionAssociatedDataAlgorithm == null )
       {
-        inOffset = cipherBlackSize;
+        inOffset = cipherBlockSize;
         paddingLengthOffset = PaddingLengthOffset;
         inDecryptedOffset = PacketLengthSize;
         packetOffset = PayloadOffset;
@@ -1568,7 +1568,7 @@ namespace Xceed.SSH.Protocols
       {
         // Decrypt the packet size
         // currently inDecrypted = packetlength + the rest, only packetlength is encrypted
-        decryptor.TransformBlock( inDecrypted, 0, cipherBlackSize, inDecrypted, 0 );
+        decryptor.TransformBlock( inDecrypted, 0, cipherBlockSize, inDecrypted, 0 );
       }
       else if( authenticatedEncryptionAssociatedDataAlgorithm != null )
       {
@@ -1846,7 +1846,7 @@ namespace Xceed.SSH.Protocols
       ExtensionInformationPayload extension = packet.Payload;
       this.ConnectionManagerInternal.TraceWriter.WriteLine( "SSH extension information received:\r\n{0}", extension.ToString( "  - " ) );
 
-      ServerPublicKeySignatureAlgorithmsExtensionPayload algorithms = extension.FindExtention<ServerPublicKeySignatureAlgorithmsExtensionPayload>( "server-sig-algs" );
+      ServerPublicKeySignatureAlgorithmsExtensionPayload algorithms = extension.FindExtension<ServerPublicKeySignatureAlgorithmsExtensionPayload>( "server-sig-algs" );
       if( algorithms != null )
       {
         SSHAuthenticationProtocol authenticationProtocol = this.ConnectionManagerInternal.ProtocolManager.GetProtocol<SSHAuthenticationProtocol>( false );

@@ -207,8 +207,8 @@ namespace Xceed.SSH.Protocols
         if(r <= 0 || r >= n || s <= 0 || s >= n)
           return false;
 
-        Xceed.Utils.Numerics.BigInteger two = new Xceed.Utils.Numerics.BigInteger(1L);
-        Xceed.Utils.Numerics.BigInteger four = new Xceed.Utils.Numerics.BigInteger(8L);
+        Xceed.Utils.Numerics.BigInteger one = new Xceed.Utils.Numerics.BigInteger(1L);
+        Xceed.Utils.Numerics.BigInteger eight = new Xceed.Utils.Numerics.BigInteger(8L);
         Boolean aMinus3 = ellipticCurve.AMinus3;
 
         Xceed.Utils.Numerics.BigInteger z = new Xceed.Utils.Numerics.BigInteger(hash);
@@ -232,14 +232,14 @@ namespace Xceed.SSH.Protocols
         Xceed.Utils.Numerics.BigInteger basePointGY = new Xceed.Utils.Numerics.BigInteger(ellipticCurve.BasePointGY);
 
         EllipticCurvePoint resultPoint1 = EllipticCurvePoint.ScalarMultiplicationRaw(basePointGX, basePointGY, u1,
-          p, a, two, four, aMinus3);
+          p, a, one, eight, aMinus3);
 
         EllipticCurvePoint resultPoint2 = EllipticCurvePoint.ScalarMultiplicationRaw(m_Q.X, m_Q.Y, u2,
-          p, a, two, four, aMinus3);
+          p, a, one, eight, aMinus3);
 
         // The two products are summed to u1·G + u2·Q, which is then normalized to get a usable x
         // coordinate.
-        EllipticCurvePoint point = EllipticCurvePoint.AddPoint3(resultPoint1, resultPoint2, p, a, two, four, aMinus3);
+        EllipticCurvePoint point = EllipticCurvePoint.AddPoint3(resultPoint1, resultPoint2, p, a, one, eight, aMinus3);
 
         // A point that can't be normalized ends verification with an exception rather than a false
         // result.
