@@ -681,7 +681,7 @@ namespace Xceed.SSH.Protocols
 				// put the limit back at UInt32.MaxValue.
 				long localMaximumDataChunkSize;
 				uint bytes = 0;
-				int data_offset = 0;
+				int dataOffset = 0;
 				int dataRemaining = dataLength;
 				int chunkCounter = 1;
 
@@ -722,10 +722,10 @@ namespace Xceed.SSH.Protocols
 					localMaximumDataChunkSize = ( defaultTargetMaximumRemoteDataSize <= channelCurrentRemoteWindowSize ) ? defaultTargetMaximumRemoteDataSize : (int)channelCurrentRemoteWindowSize;
 					int localPacketDataLength = ( dataRemaining <= localMaximumDataChunkSize ) ? dataRemaining : (int)localMaximumDataChunkSize;
 
-					windowDataConsumer.SetDataWindow( data_offset, localPacketDataLength );
+					windowDataConsumer.SetDataWindow( dataOffset, localPacketDataLength );
 					dataRemaining -= localPacketDataLength;
 
-					this.TraceWriterInternal.WriteLine( "SSHConnectionProtocolChannel.SendPayload() sends {0} segment {1}. {3}:{4} of {2}. {5} remain", (SSHConstants.PacketID)payload.ID, chunkCounter, dataLength, data_offset, localPacketDataLength, dataRemaining );
+					this.TraceWriterInternal.WriteLine( "SSHConnectionProtocolChannel.SendPayload() sends {0} segment {1}. {3}:{4} of {2}. {5} remain", (SSHConstants.PacketID)payload.ID, chunkCounter, dataLength, dataOffset, localPacketDataLength, dataRemaining );
 
 					// The consumer now reports only the current data window, so this charges just
 					// this chunk's bytes. It may still block if another sender drained the window
@@ -734,7 +734,7 @@ namespace Xceed.SSH.Protocols
 
 					bytes += (uint)packetIOManager.SendPayload( payload, trace );
 
-					data_offset += localPacketDataLength;
+					dataOffset += localPacketDataLength;
 					chunkCounter++;
 				}
 

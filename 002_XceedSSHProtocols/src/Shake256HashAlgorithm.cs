@@ -39,31 +39,31 @@ namespace Xceed.SSH.Protocols
     }
 
     /// <summary>
-    /// r_w is the rate in 64-bit words, o_p the domain suffix byte and e_b the output length in
-    /// bytes; HashFinal passes 17 (136 bytes), 0x1F and 114.
+    /// rateInWords is the rate in 64-bit words, suffix the domain suffix byte and outputLength the
+    /// output length in bytes; HashFinal passes 17 (136 bytes), 0x1F and 114.
     /// </summary>
-    private byte[] Sha3Raw( byte[] array, int r_w, int o_p, int e_b )
+    private byte[] Sha3Raw( byte[] array, int rateInWords, int suffix, int outputLength )
     {
-      int blockSize_b = 8 * r_w;
+      int blockSizeInBytes = 8 * rateInWords;
       ulong[] stateArray = new ulong[ 25 ];
       int offset = 0;
 
       /* for each complete block (where the full r_b bits of r_b have been xored, go.. */
-      int utilisationInteger = array.Length / blockSize_b;
+      int fullBlockCount = array.Length / blockSizeInBytes;
 
       // E.g. for a 300-byte message, two full blocks (272 bytes) are absorbed here and 28 bytes
       // remain for the padded block.
-      for( int i = 0; i < utilisationInteger; i++ )
+      for( int i = 0; i < fullBlockCount; i++ )
       {
         /* ..load its bits into the first words of a state array, and..*/
-        ReinterpretToWordsAndXOr( stateArray, array, offset, Math.Min( blockSize_b, array.Length - offset ) );
-        offset += blockSize_b;
+        ReinterpretToWordsAndXOr( stateArray, array, offset, Math.Min( blockSizeInBytes, array.Length - offset ) );
+        offset += blockSizeInBytes;
         /* ..derive a new state by running KECCAK_p over it.*/
         Sha3Transform( stateArray );
       }
 
       // spill the rest here in an uncomplete block
-      var paddedBlock = new byte[ blockSize_b ];
+      var paddedBlock = new byte[ blockSizeInBytes ];
 
       // The padded block is absorbed even when the message ends on a block boundary; it then holds
       // only padding, so an empty message gives a block that starts with the suffix.
@@ -73,7 +73,7 @@ namespace Xceed.SSH.Protocols
       int nb = array.Length - offset;
       // The suffix goes right after the last message byte (index 28 in the 300-byte example); if
       // it lands on byte 135, the 0x80 below merges into the same byte.
-      paddedBlock[ nb ] = (byte)o_p;
+      paddedBlock[ nb ] = (byte)suffix;
       /* .. and run the padding..*/
       paddedBlock[ paddedBlock.Length - 1 ] |= 0x80;
 
@@ -84,17 +84,17 @@ namespace Xceed.SSH.Protocols
       /* The first r_b bits of Z are available: add them to the stored hash to make it permenant */
       int j = 0; // To know until were we have hash the array of bytes
 
-      // Each pass writes r_w words (136 bytes) and then permutes; for e_b 114 the loop runs once,
-      // as j jumps from 0 to 136.
-      while( j < e_b )
+      // Each pass writes rateInWords words (136 bytes) and then permutes; for an outputLength of 114
+      // the loop runs once, as j jumps from 0 to 136.
+      while( j < outputLength )
       {
-        j = ReinterpretToOctets( m_hashValue, j, stateArray, 0, r_w ); // It returns he index new location in the output array
+        j = ReinterpretToOctets( m_hashValue, j, stateArray, 0, rateInWords ); // It returns he index new location in the output array
         Sha3Transform( stateArray );
       }
 
       // Copied out so the caller does not share the reused m_hashValue buffer.
-      var hashValue = new byte[ e_b ];
-      Array.Copy( m_hashValue, 0, hashValue, 0, e_b );
+      var hashValue = new byte[ outputLength ];
+      Array.Copy( m_hashValue, 0, hashValue, 0, outputLength );
 
       return hashValue;
     }

@@ -59,34 +59,34 @@ namespace Xceed.SSH.Protocols
       RSACryptoServiceProvider rsaCryptoServiceProvider = new RSACryptoServiceProvider();
       RSAParameters rsaParameters = new RSAParameters();
 
-      BigInteger bigInteger1;
-      BigInteger bigInteger2;
-      BigInteger bigInteger3;
-      BigInteger bigInteger4;
+      BigInteger privateExponent;
+      BigInteger primeP;
+      BigInteger primeQ;
+      BigInteger value;
 
       // Initial conversion
-      bigInteger1 = new BigInteger( sshRsaPrivateKeyPayload.PrivateExponent );
-      rsaParameters.D = bigInteger1.getBytes( false );
+      privateExponent = new BigInteger( sshRsaPrivateKeyPayload.PrivateExponent );
+      rsaParameters.D = privateExponent.getBytes( false );
 
-      bigInteger2 = new BigInteger( sshRsaPrivateKeyPayload.P );
-      rsaParameters.P = bigInteger2.getBytes( false );
-      bigInteger4 = new BigInteger( bigInteger1 % ( bigInteger2 - 1 ) );
-      rsaParameters.DP = bigInteger4.getBytes( false );
+      primeP = new BigInteger( sshRsaPrivateKeyPayload.P );
+      rsaParameters.P = primeP.getBytes( false );
+      value = new BigInteger( privateExponent % ( primeP - 1 ) );
+      rsaParameters.DP = value.getBytes( false );
 
-      bigInteger3 = new BigInteger( sshRsaPrivateKeyPayload.Q );
-      rsaParameters.Q = bigInteger3.getBytes( false );
-      bigInteger4 = new BigInteger( bigInteger1 % ( bigInteger3 - 1 ) );
-      rsaParameters.DQ = bigInteger4.getBytes( false );
+      primeQ = new BigInteger( sshRsaPrivateKeyPayload.Q );
+      rsaParameters.Q = primeQ.getBytes( false );
+      value = new BigInteger( privateExponent % ( primeQ - 1 ) );
+      rsaParameters.DQ = value.getBytes( false );
 
-      bigInteger4 = new BigInteger( sshRsaPrivateKeyPayload.InverseQModP );
-      rsaParameters.InverseQ = bigInteger4.getBytes( false );
+      value = new BigInteger( sshRsaPrivateKeyPayload.InverseQModP );
+      rsaParameters.InverseQ = value.getBytes( false );
 
       // Everything else
-      bigInteger4 = new BigInteger( sshRsaPublicKeyPayload.E );
-      rsaParameters.Exponent = bigInteger4.getBytes( false );
+      value = new BigInteger( sshRsaPublicKeyPayload.E );
+      rsaParameters.Exponent = value.getBytes( false );
 
-      bigInteger4 = new BigInteger( sshRsaPublicKeyPayload.N );
-      rsaParameters.Modulus = bigInteger4.getBytes( false );
+      value = new BigInteger( sshRsaPublicKeyPayload.N );
+      rsaParameters.Modulus = value.getBytes( false );
 
       rsaCryptoServiceProvider.ImportParameters( rsaParameters );
 
