@@ -69,80 +69,80 @@ namespace Xceed.SSH.Protocols
    packetIOManager.AddPacketPayloadType<DiffieHellmanGroupExchangePrimeAndGeneratorPayload>( (byte) SSHConstants.DiffieHellmanGroupKeyExchangePacketID.GroupExchangePrimeAndGeneratorPacketID );
    packetIOManager.AddPacketPayloadType<DiffieHellmanGroupExchangeReplyPayload>( (byte) SSHConstants.DiffieHellmanGroupKeyExchangePacketID.GroupExchangeReplyPacketID );
 
-   ISSHTraceWriter trace_writer = transportLayerProtocol.ConnectionManager.TraceWriter;
+   ISSHTraceWriter traceWriter = transportLayerProtocol.ConnectionManager.TraceWriter;
 
-   string plugin_name = keyExchangeAlgorithm.GetType( ).Name;
+   string keyExchangeName = keyExchangeAlgorithm.GetType( ).Name;
 
    try
    {
-    SSHPacketPayload request_group_exchange_payload;
+    SSHPacketPayload groupRequestPayload;
 
     // The same flag later decides whether min and max go into the exchange hash, so the hash
     // always matches the request form that was sent.
     if( useOldRequestMethod == false )
     {
-     DiffieHellmanGroupExchangeRequestPayload request_payload = new DiffieHellmanGroupExchangeRequestPayload( );
-     request_payload.MinGroupSize = minGroupSize;
-     request_payload.PreferredGroupSize = preferredGroupSize;
-     request_payload.MaxGroupSize = maxGroupSize;
+     DiffieHellmanGroupExchangeRequestPayload requestPayload = new DiffieHellmanGroupExchangeRequestPayload( );
+     requestPayload.MinGroupSize = minGroupSize;
+     requestPayload.PreferredGroupSize = preferredGroupSize;
+     requestPayload.MaxGroupSize = maxGroupSize;
 
-     SSHConstants.DiffieHellmanGroupKeyExchangePacketID packet_id = (SSHConstants.DiffieHellmanGroupKeyExchangePacketID)request_payload.ID;
-     trace_writer.WriteLine( "{0} sends {1}: {2}<{3}<{4}", plugin_name, packet_id, request_payload.MinGroupSize, request_payload.PreferredGroupSize, request_payload.MaxGroupSize );
+     SSHConstants.DiffieHellmanGroupKeyExchangePacketID packetID = (SSHConstants.DiffieHellmanGroupKeyExchangePacketID)requestPayload.ID;
+     traceWriter.WriteLine( "{0} sends {1}: {2}<{3}<{4}", keyExchangeName, packetID, requestPayload.MinGroupSize, requestPayload.PreferredGroupSize, requestPayload.MaxGroupSize );
 
-     request_group_exchange_payload = request_payload;
+     groupRequestPayload = requestPayload;
     }
     else
     {
-     DiffieHellmanGroupExchangeRequestOldPayload request_payload = new DiffieHellmanGroupExchangeRequestOldPayload( );
-     request_payload.PreferredGroupSize = preferredGroupSize;
+     DiffieHellmanGroupExchangeRequestOldPayload requestPayload = new DiffieHellmanGroupExchangeRequestOldPayload( );
+     requestPayload.PreferredGroupSize = preferredGroupSize;
 
-     SSHConstants.DiffieHellmanGroupKeyExchangePacketID packet_id = (SSHConstants.DiffieHellmanGroupKeyExchangePacketID)request_payload.ID;
-     trace_writer.WriteLine( "{0} sends {1}: {2}", plugin_name, packet_id, request_payload.PreferredGroupSize );
+     SSHConstants.DiffieHellmanGroupKeyExchangePacketID packetID = (SSHConstants.DiffieHellmanGroupKeyExchangePacketID)requestPayload.ID;
+     traceWriter.WriteLine( "{0} sends {1}: {2}", keyExchangeName, packetID, requestPayload.PreferredGroupSize );
 
-     request_group_exchange_payload = request_payload;
+     groupRequestPayload = requestPayload;
     }
 
-    packetIOManager.SendPayload( request_group_exchange_payload, false );
+    packetIOManager.SendPayload( groupRequestPayload, false );
 
-    DiffieHellmanGroupExchangePrimeAndGeneratorPayload received_group_exchange_payload = packetIOManager.ReceivePayload<DiffieHellmanGroupExchangePrimeAndGeneratorPayload>( );
+    DiffieHellmanGroupExchangePrimeAndGeneratorPayload primeAndGeneratorPayload = packetIOManager.ReceivePayload<DiffieHellmanGroupExchangePrimeAndGeneratorPayload>( );
 
     // The bit length starts from the first nonzero byte, so a leading zero byte, as an mpint may
     // carry, does not inflate the size.
-    int prime_bit_length = DiffieHellmanGroupKeyExchange.GetBitLength( received_group_exchange_payload.SafePrime );
+    int primeBitLength = DiffieHellmanGroupKeyExchange.GetBitLength( primeAndGeneratorPayload.SafePrime );
 
     // For example, with the defaults of 1024 to 4096, a 2048-bit prime passes and a 768-bit prime
     // throws.
-    if( ( prime_bit_length < minGroupSize ) || ( prime_bit_length > maxGroupSize ) )
+    if( ( primeBitLength < minGroupSize ) || ( primeBitLength > maxGroupSize ) )
     {
-     throw new SSHKeyExchangeException( "KeyExchange: DiffieHellman received a group prime of " + prime_bit_length + " bits, which is outside the requested range of " + minGroupSize + " to " + maxGroupSize + " bits." );
+     throw new SSHKeyExchangeException( "KeyExchange: DiffieHellman received a group prime of " + primeBitLength + " bits, which is outside the requested range of " + minGroupSize + " to " + maxGroupSize + " bits." );
     }
 
     BigInteger one = new BigInteger( 1 );
-    BigInteger safe_prime = new BigInteger( received_group_exchange_payload.SafePrime );
+    BigInteger safePrime = new BigInteger( primeAndGeneratorPayload.SafePrime );
     // p - 1 is the upper bound used below for the server's value f.
-    BigInteger large_safe_prime = safe_prime - one;
+    BigInteger safePrimeMinusOne = safePrime - one;
 
     // Generate multiplier x (0 < x <= P - 1 / 2 )
-    BigInteger x = safe_prime - one;
+    BigInteger x = safePrime - one;
     // The exponent is drawn between 1 and (p - 1) / 2; for p = 23 that is 1 to 11.
     x = x / (BigInteger)2;
     x = DiffieHellmanFixedGroupKeyExchange.GetRandomPositiveNumber( (BigInteger)1, x, random );
 
     // Calculate public key e
-    BigInteger e = DiffieHellmanFixedGroupKeyExchange.CalculatePublicKey( new BigInteger( received_group_exchange_payload.Generator ), x, safe_prime );
+    BigInteger e = DiffieHellmanFixedGroupKeyExchange.CalculatePublicKey( new BigInteger( primeAndGeneratorPayload.Generator ), x, safePrime );
 
-    DiffieHellmanGroupExchangeInitializationPayload initialization_payload = new DiffieHellmanGroupExchangeInitializationPayload( );
+    DiffieHellmanGroupExchangeInitializationPayload initializationPayload = new DiffieHellmanGroupExchangeInitializationPayload( );
     // These bytes are sent and later hashed as an mpint, so both use the same array.
-    initialization_payload.E = e.getBytes( );
+    initializationPayload.E = e.getBytes( );
 
-    SSHConstants.DiffieHellmanGroupKeyExchangePacketID packet_id1 = (SSHConstants.DiffieHellmanGroupKeyExchangePacketID)initialization_payload.ID;
-    trace_writer.WriteLine( "{0} sends {1}", plugin_name, packet_id1 );
-    packetIOManager.SendPayload( initialization_payload, false );
+    SSHConstants.DiffieHellmanGroupKeyExchangePacketID initializationPacketID = (SSHConstants.DiffieHellmanGroupKeyExchangePacketID)initializationPayload.ID;
+    traceWriter.WriteLine( "{0} sends {1}", keyExchangeName, initializationPacketID );
+    packetIOManager.SendPayload( initializationPayload, false );
 
     // Wait for the DiffieHellmanGroupExchangeReplyPayload from the server
-    DiffieHellmanGroupExchangeReplyPayload reply_payload = packetIOManager.ReceivePayload<DiffieHellmanGroupExchangeReplyPayload>( );
+    DiffieHellmanGroupExchangeReplyPayload replyPayload = packetIOManager.ReceivePayload<DiffieHellmanGroupExchangeReplyPayload>( );
 
-    BigInteger f = new BigInteger( reply_payload.F );
+    BigInteger f = new BigInteger( replyPayload.F );
 
     // f must lie in 1..p-1. For p = 23, values 1 to 22 pass, while 0 and anything from 23 up
     // throw.
@@ -151,32 +151,32 @@ namespace Xceed.SSH.Protocols
      throw new SSHKeyExchangeException( "KeyExchange: DiffieHellman received a public key {1} that is < 1. This is invalid.", f );
     }
 
-    if( f > new BigInteger( large_safe_prime ) )
+    if( f > safePrimeMinusOne )
     {
      throw new SSHKeyExchangeException( "KeyExchange: DiffieHellman received a public key {1} that is > 'large safe prime - 1'. This is invalid.", f );
     }
 
     // Process Public host key
-    transportLayerProtocol.HostKeyReceived( publicKeyAlgorithm, reply_payload.ServerPublicHostKey );
+    transportLayerProtocol.HostKeyReceived( publicKeyAlgorithm, replyPayload.ServerPublicHostKey );
 
     // Calculate the shared secret k
-    BigInteger k = DiffieHellmanFixedGroupKeyExchange.CalculateSharedSecret( reply_payload.F, x, safe_prime );
+    BigInteger k = DiffieHellmanFixedGroupKeyExchange.CalculateSharedSecret( replyPayload.F, x, safePrime );
 
     // Set shared secret
     sharedSecret = k.getBytes( );
 
     // Calculate the exchange hash H
-    using( HashAlgorithm hash_algorithm = keyExchangeAlgorithm.CreateHashAlgorithm( ) )
+    using( HashAlgorithm hashAlgorithm = keyExchangeAlgorithm.CreateHashAlgorithm( ) )
     {
      // The hash order is: identification strings, both init payloads, host key, min (new form
      // only), preferred, max (new form only), p, g, e, f, then the secret.
-     using( CryptoStream cs = new CryptoStream( Stream.Null, hash_algorithm, CryptoStreamMode.Write ) )
+     using( CryptoStream cs = new CryptoStream( Stream.Null, hashAlgorithm, CryptoStreamMode.Write ) )
      {
       SSHString.Write( transportLayerProtocol.ClientSSHIdentificationString.GetRawIDString( false ), cs );
       SSHString.Write( transportLayerProtocol.ServerSSHIdentificationString.GetRawIDString( false ), cs );
       SSHString.Write( clientKeyExchangeInitialization.RawData, cs );
       SSHString.Write( serverKeyExchangeInitialization.RawData, cs );
-      SSHString.Write( reply_payload.ServerPublicHostKey, cs );
+      SSHString.Write( replyPayload.ServerPublicHostKey, cs );
 
       if( useOldRequestMethod == false )
       {
@@ -190,29 +190,29 @@ namespace Xceed.SSH.Protocols
        SSHUInt32.Write( maxGroupSize, cs );
       }
 
-      SSHMPInt.Write( received_group_exchange_payload.SafePrime, cs );
-      SSHMPInt.Write( received_group_exchange_payload.Generator, cs );
-      SSHMPInt.Write( initialization_payload.E, cs );
-      SSHMPInt.Write( reply_payload.F, cs );
+      SSHMPInt.Write( primeAndGeneratorPayload.SafePrime, cs );
+      SSHMPInt.Write( primeAndGeneratorPayload.Generator, cs );
+      SSHMPInt.Write( initializationPayload.E, cs );
+      SSHMPInt.Write( replyPayload.F, cs );
       SSHMPInt.Write( sharedSecret, cs );
      }
      // Hash is read only after the CryptoStream above is disposed, because the dispose step
      // finalizes the digest.
-     exchangeHash = hash_algorithm.Hash;
+     exchangeHash = hashAlgorithm.Hash;
     }
 
     // Verify the server's signature
     SshPublicKeyPayload serverSSHPublicKey = publicKeyAlgorithm.CreatePublicKeyPayload( );
     // The host key blob is parsed into the public key algorithm's payload, and the verification
     // key is built from it.
-    serverSSHPublicKey.ReadPayload( reply_payload.ServerPublicHostKey );
+    serverSSHPublicKey.ReadPayload( replyPayload.ServerPublicHostKey );
 
     using( AsymmetricAlgorithm publicKey = publicKeyAlgorithm.CreatePublicKey( serverSSHPublicKey ) )
     {
      AsymmetricSignatureDeformatter signatureDeformatter = publicKeyAlgorithm.CreateSignatureVerifier( publicKey );
 
      SshSignaturePayload signaturePayload = publicKeyAlgorithm.CreateSignaturePayload( );
-     signaturePayload.ReadPayload( reply_payload.Signature );
+     signaturePayload.ReadPayload( replyPayload.Signature );
 
      using( HashAlgorithm hash = publicKeyAlgorithm.CreateHashAlgorithm( ) )
      {
@@ -227,7 +227,7 @@ namespace Xceed.SSH.Protocols
       }
      }
 
-     exchangeHashSignature = reply_payload.Signature;
+     exchangeHashSignature = replyPayload.Signature;
     }
    }
    finally
