@@ -307,21 +307,21 @@ namespace Xceed.SSH.Protocols
 
       public override bool VerifySignature( byte[] hash, byte[] signature )
       {
-        int count1 = signature.Length;
-        if( ( count1 & 1 ) != 0 )
+        int length = signature.Length;
+        if( ( length & 1 ) != 0 )
         {
-          throw new SSHInvalidSignatureException( "The DSS signature's length is an odd number: '{0}'. It should be an even number.", count1 );
+          throw new SSHInvalidSignatureException( "The DSS signature's length is an odd number: '{0}'. It should be an even number.", length );
         }
 
-        count1 = ( count1 / 2 );
+        length = ( length / 2 );
 
-        byte[] rs = new byte[count1 + 1];
-        byte[] ss = new byte[count1 + 1];
+        byte[] rs = new byte[length + 1];
+        byte[] ss = new byte[length + 1];
 
-        for( int count2 = 0; count2 < count1; count2++ )
+        for( int index = 0; index < length; index++ )
         {
-          rs[count2 + 1] = signature[count2];
-          ss[count2 + 1] = signature[count2 + count1];
+          rs[index + 1] = signature[index];
+          ss[index + 1] = signature[index + length];
         }
 
         BigInteger r = new BigInteger( rs );
