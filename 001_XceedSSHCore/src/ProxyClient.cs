@@ -109,9 +109,9 @@ namespace Xceed.SSH.Core
             {
                hostEntry = Dns.GetHostEntry( m_hostName );
             }
-            catch( SocketException sex )
+            catch( SocketException socketException )
             {
-               throw new SSHProxyClientException( "An error occurred while resolving the server host name to a valid IP address.", sex );
+               throw new SSHProxyClientException( "An error occurred while resolving the server host name to a valid IP address.", socketException );
             }
             catch( Exception ex )
             {
@@ -123,11 +123,11 @@ namespace Xceed.SSH.Core
 
             // The first IPv4 address in DNS order is used; a host with only IPv6 addresses fails
             // with the exception below.
-            foreach( IPAddress aNetworkInterface in hostEntry.AddressList )
+            foreach( IPAddress hostAddress in hostEntry.AddressList )
             {
-               if( aNetworkInterface.AddressFamily == AddressFamily.InterNetwork )
+               if( hostAddress.AddressFamily == AddressFamily.InterNetwork )
                {
-                  address = aNetworkInterface;
+                  address = hostAddress;
                   break;
                }
             }

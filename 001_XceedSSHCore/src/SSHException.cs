@@ -69,13 +69,13 @@ namespace Xceed.SSH.Core
         return string.Empty;
       }
 
-      StringBuilder list_enhanced = new StringBuilder();
+      StringBuilder builder = new StringBuilder();
 
       foreach (T obj in list)
       {
-        if (list_enhanced.Length > 0)
+        if (builder.Length > 0)
         {
-          list_enhanced.Append(", ");
+          builder.Append(", ");
         }
 
         string res;
@@ -88,10 +88,10 @@ namespace Xceed.SSH.Core
           res = obj.ToString();
         }
 
-        list_enhanced.Append(res);
+        builder.Append(res);
       }
 
-      return list_enhanced.ToString();
+      return builder.ToString();
     }
     #endregion
 

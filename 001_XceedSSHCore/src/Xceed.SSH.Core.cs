@@ -75,7 +75,7 @@ namespace Xceed.SSH.Core
 			public Predicate<SSHPacketPayload> MatchPayload;
 			public EventWaitHandle EventWaitHandle;
 			public WaitHandle[] WaitHandles;
-			public int Topic;
+			public int TraceID;
 
 			private volatile SSHPacket m_packet;
 			public SSHPacket Packet
@@ -714,7 +714,7 @@ namespace Xceed.SSH.Core
 						if( handled = this.SelectPacket( packet, packetSelector ) )
 						{
 							if( trace )
-								this.TraceWriterInternal.WriteLine( "{0}. Selected by {1:X}. Signaling event.", traceString, packetSelector.Topic );
+								this.TraceWriterInternal.WriteLine( "{0}. Selected by {1:X}. Signaling event.", traceString, packetSelector.TraceID );
 
 							// Packet is to be passed to packetSelector.
 							packetSelector.Packet = packet;
@@ -863,7 +863,7 @@ namespace Xceed.SSH.Core
 				{
 					PacketSelector packetSelector = packetSelectorNode.Value;
 					if( trace )
-						this.TraceWriterInternal.WriteLine( "...{0}.ReceivePayload() waits for packet using selector {1:X}", traceString, packetSelector.Topic );
+						this.TraceWriterInternal.WriteLine( "...{0}.ReceivePayload() waits for packet using selector {1:X}", traceString, packetSelector.TraceID );
 
 					// A packet handed to the selector just as the wait ended, cancelled or timed out,
 					// is still taken below.
@@ -875,7 +875,7 @@ namespace Xceed.SSH.Core
 							cancelled = cancelReceive.WaitOne( 0 );
 
 						if( cancelled && trace )
-							this.TraceWriterInternal.WriteLine( "...{0}.ReceivePayload() selector {1:X} canceled", traceString, packetSelector.Topic );
+							this.TraceWriterInternal.WriteLine( "...{0}.ReceivePayload() selector {1:X} canceled", traceString, packetSelector.TraceID );
 
 						// Always release packet selector.
 						this.ReleasePacketSelectorNode( packetSelectorNode );
@@ -912,7 +912,7 @@ namespace Xceed.SSH.Core
 						{
 							if( trace )
 								this.TraceWriterInternal.WriteLine( "...{0}.ReceivePayload() takes packet {1} from selector {2:X}",
-																	traceString, packet.IDString, packetSelector.Topic );
+																	traceString, packet.IDString, packetSelector.TraceID );
 
 							payload = packet.OpaquePayload;
 
@@ -957,7 +957,7 @@ namespace Xceed.SSH.Core
 			packetSelector.PayloadTypes = null;
 			packetSelector.MatchPayload = null;
 			packetSelector.Packet = null;
-			packetSelector.Topic = 0;
+			packetSelector.TraceID = 0;
 			this.PacketSelectorCacheInternal.ReleaseObject( packetSelectorNode );
 		}
 
@@ -1136,7 +1136,7 @@ namespace Xceed.SSH.Core
 						PacketSelector packetSelector = packetSelectorNode.Value;
 						packetSelector.PayloadTypes = payloadTypes;
 						packetSelector.MatchPayload = match;
-						packetSelector.Topic = Environment.TickCount;
+						packetSelector.TraceID = Environment.TickCount;
 						packetSelector.Packet = null;
 						this.ReceivedPacketSelectorsInternal.AddLast( packetSelectorNode );
 					}
