@@ -523,10 +523,10 @@ namespace Xceed.SSH.Protocols
       var xc2 = xs2.modSub( dbl2, p );
 
       //calculate yc
-      var tmp3_1 = unchecked( yd.modSub( xc2, p ) );
-      var tmp3_2 = unchecked( xc.modMul( tmp3_1, p ) );
+      var tmp3_1 = yd.modSub( xc2, p );
+      var tmp3_2 = xc.modMul( tmp3_1, p );
       var tmp4_1 = a.Y.modPow( 2, p ).modPow( 2, p );
-      var tmp4_2 = unchecked( tmp4_1.modMul( eight, p ) );
+      var tmp4_2 = tmp4_1.modMul( eight, p );
       var yc2 = tmp3_2.modSub( tmp4_2, p );
 
       //calculate zc
@@ -534,7 +534,7 @@ namespace Xceed.SSH.Protocols
       if( a.Z == null )
         tmp2_2 = new BigInteger( a.Y );
       else
-        tmp2_2 = unchecked( a.Y.modMul( a.Z, p ) );
+        tmp2_2 = a.Y.modMul( a.Z, p );
 
       var zc = DoubleField( tmp2_2, p );
 

@@ -351,10 +351,7 @@ namespace Xceed.SSH.Protocols
 
                 if (SSHIdentificationString.IsASCIIPrintable(asciiChar) == true)
                 {
-                    unchecked
-                    {
-                        raw[offset + i] = (byte)asciiChar;
-                    }
+                    raw[offset + i] = (byte)asciiChar;
                 }
             }
 
